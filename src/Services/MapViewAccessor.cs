@@ -578,7 +578,7 @@ namespace LANNOLOR.Welrilio.MapView.Services
                 MapToolBase.MapRefresh(MapToolBase.TrackOverlay);
             }
             else
-                MapToolBase.MapRefresh(null);
+                MapToolBase.MapRefresh();
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace LANNOLOR.Welrilio.MapView.Services
             if (extent == null) return;
             // Centring alone does not redraw, so the refresh follows it.
             MapToolBase.MapCenterAt(MapUtils.GetRectangleShape(extent).GetCenterPoint());
-            MapToolBase.MapRefresh(null);
+            MapToolBase.MapRefresh();
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace LANNOLOR.Welrilio.MapView.Services
         {
             if (extent == null) return;
             MapToolBase.MapCenterAt(extent.GetCenterPoint());
-            MapToolBase.MapRefresh(null);
+            MapToolBase.MapRefresh();
         }
 
         /// <summary>

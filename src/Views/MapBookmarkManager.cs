@@ -1,6 +1,5 @@
 using LANNOLOR.Welrilio.MapView.Interface.Services;
 using LANNOLOR.Welrilio.SharedComponents;
-using LANNOLOR.Welrilio.SharedComponents.Extensions;
 using LANNOLOR.Welrilio.Tools.Interface.Services;
 using Microsoft.Practices.CompositeUI;
 

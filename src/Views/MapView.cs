@@ -597,7 +597,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
                                                                          _presenter.WorkItem.EventTopics["MapInitialized"].Fire(this, new Infrastructure.Interface.EventArgs<InvokeReason>(reason), null, PublicationScope.Global);
 
                                                                          labelMapInit.Hide();
-                                                                         _presenter.AsyncValidateDataTables(bigdata: MapUtility.ActiveModel.NetLinkTotalCount > 10000);
+                                                                         _presenter.AsyncValidateDataTables(showWait: MapUtility.ActiveModel.NetLinkTotalCount > 10000);
 
                                                                          // The context menu is attached only after a
                                                                          // successful initialization. ClearViewData detaches
@@ -1213,7 +1213,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
         {
             // Networks with more than 10000 links are validated in big-data mode. The same limit
             // is used after map initialization.
-            _presenter.AsyncValidateDataTables(bigdata: MapUtility.ActiveModel.NetLinkTotalCount > 10000);
+            _presenter.AsyncValidateDataTables(showWait: MapUtility.ActiveModel.NetLinkTotalCount > 10000);
         }
 
         /// <summary>

@@ -32,7 +32,6 @@ namespace LANNOLOR.Welrilio.MapView.Views
     using LANNOLOR.Welrilio.MapView.Views.MapTools;
     using LANNOLOR.Welrilio.MapView.Views.MapUtility;
     using LANNOLOR.Welrilio.MapView.Views.WDMap;
-    using LANNOLOR.Welrilio.Navigator.Interface.Model;
     using LANNOLOR.Welrilio.Navigator.Interface.Services;
     using LANNOLOR.Welrilio.ProjectNodeData.Interface;
     using LANNOLOR.Welrilio.ProjectNodeData.SymbologyCommon;

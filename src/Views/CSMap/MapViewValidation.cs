@@ -2,7 +2,6 @@ using LANNOLOR.Welrilio.CSEditors.Interface.Services;
 using LANNOLOR.Welrilio.DataModule.Interface.EventArgs;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
-using LANNOLOR.Welrilio.Infrastructure.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Interface;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using LANNOLOR.Welrilio.SimulationModule.Interface;

@@ -7,8 +7,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using LANNOLOR.Welrilio.DataModule.Interface.DataType;
     using LANNOLOR.Welrilio.DataModule.Interface.Services;
     using LANNOLOR.Welrilio.MapView.Interface;
-    using LANNOLOR.Welrilio.MapView.Interface.Presenter;
-    using LANNOLOR.Welrilio.MapView.Views.Layers;
     using LANNOLOR.Welrilio.Navigator.Interface;
     using LANNOLOR.Welrilio.SharedComponents;
     using ThinkGeo.MapSuite.Core;

@@ -92,7 +92,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             else MapCtrl.Refresh(overlay);
         }
 
-        internal static void MapRefresh(Overlay[] overlays)
+        internal static void MapRefresh(params Overlay[] overlays)
         {
             MapCtrl.Refresh(overlays);
         }

@@ -7,7 +7,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using LANNOLOR.Welrilio.DataModule.Interface.DataType;
     using LANNOLOR.Welrilio.DataModule.Interface.Services;
     using LANNOLOR.Welrilio.MapView.Interface;
-    using LANNOLOR.Welrilio.MapView.Views.Layers;
     using LANNOLOR.Welrilio.MapView.Views.Overlays;
     using LANNOLOR.Welrilio.Navigator.Interface;
     using LANNOLOR.Welrilio.SharedComponents;
@@ -161,6 +160,14 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             MapToolBase.MapCtrl.MapClick -= this.MapHook_MapClick;
             MapToolBase.MapCtrl.MouseMove -= this.MapHook_MouseMove;
             base.OnDisabled();
+        }
+
+        /// <summary>
+        /// The tool writes its change from the context menu (OnChangeElementType), not from here.
+        /// </summary>
+        protected override IDBCommand UpdateDataBase(object shape)
+        {
+            return null;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 #region Using Directives
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 #endregion
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools

@@ -3,7 +3,6 @@
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
-using LANNOLOR.Welrilio.Infrastructure.Interface.Services.UndoRedoManager.Implementation;
 using System.Windows.Forms;
 using System.Linq;
 using ThinkGeo.MapSuite.Core;

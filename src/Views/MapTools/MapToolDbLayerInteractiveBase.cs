@@ -6,7 +6,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using ThinkGeo.MapSuite.DesktopEdition;
     using LANNOLOR.Welrilio.DataModule.Interface.Services;
     using LANNOLOR.Welrilio.Infrastructure.Interface;
-    using LANNOLOR.Welrilio.MapView.Interface.CSMap;
     using Microsoft.Practices.CompositeUI.EventBroker;
 
     /// <summary>

@@ -1,9 +1,7 @@
 using System.Windows.Forms;
-using LANNOLOR.Welrilio.DataModule.Interface.DataAccess;
 using LANNOLOR.Welrilio.Infrastructure;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.MapView.Views.Overlays;
-using LANNOLOR.Welrilio.MapView.Views.Tool;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using ThinkGeo.MapSuite.Core;

@@ -8,7 +8,6 @@ using LANNOLOR.Welrilio.MapView.Views.Overlays;
 using LANNOLOR.Welrilio.SharedComponents;
 using ThinkGeo.MapSuite.Core;
 using ThinkGeo.MapSuite.DesktopEdition;
-using LANNOLOR.Welrilio.DataModule.Interface.Services.GeoGraphySearching;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

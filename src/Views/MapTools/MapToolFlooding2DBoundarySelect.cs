@@ -7,8 +7,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using LANNOLOR.Welrilio.DataModule.Interface;
     using LANNOLOR.Welrilio.Flooding.Interface;
     using LANNOLOR.Flooding.Interface.DataModule;
-    using LANNOLOR.Welrilio.Flooding.Interface.Presenter;
-    using LANNOLOR.Welrilio.Flooding.Interface.View;
 
     using ThinkGeo.MapSuite.Core;
 

@@ -69,7 +69,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         /// </summary>
         protected override bool IsEnable()
         {
-            return floodingService.FloodingDataContainer.Domain2DType < Flooding.Interface.DataModule.Domain2DType.UnstructuredMesh && base.IsEnable();
+            return floodingService.FloodingDataContainer.Domain2DType < Domain2DType.UnstructuredMesh && base.IsEnable();
         }
 
         #endregion

@@ -9,7 +9,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {
     using ThinkGeo.MapSuite.Core;
     using ThinkGeo.MapSuite.DesktopEdition;
-    using LANNOLOR.Welrilio.MapView.Interface.CSMap;
 
     internal class MapToolFloodingDomainNodeSelect : MapToolFloodingSelectionBase
     {

@@ -89,7 +89,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
         protected override bool IsEnable()
         {
-            return floodingService.FloodingDataContainer.Domain2DType < Flooding.Interface.DataModule.Domain2DType.UnstructuredMesh && base.IsEnable();
+            return floodingService.FloodingDataContainer.Domain2DType < Infrastructure.Interface.Enum.Domain2DType.UnstructuredMesh && base.IsEnable();
         }
         #endregion
 

@@ -3,7 +3,6 @@ using LANNOLOR.Welrilio.MapView.Interface;
 using LANNOLOR.Flooding.Interface.DataModule;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
-using Microsoft.Practices.CompositeUI.WinFormsUI.Services;
 using System.Threading.Tasks;
 using System.Threading;
 

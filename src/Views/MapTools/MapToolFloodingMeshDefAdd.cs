@@ -2,14 +2,10 @@ using LANNOLOR.Welrilio.MapView.Views.Overlays;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools {
 	using LANNOLOR.Welrilio.DataModule.Interface.DataType;
-	using LANNOLOR.Welrilio.DataModule.Interface.Repository;
 	using LANNOLOR.Welrilio.DataModule.Interface.Services;
-	using LANNOLOR.Welrilio.DataModule.Interface.Util;
 	using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 	using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 	using LANNOLOR.Welrilio.ProjectNodeData;
-	using LANNOLOR.Welrilio.ProjectNodeData.Services;
-	using LANNOLOR.Welrilio.SharedComponents.CustomControls;
 	using LANNOLOR.Flooding.Interface.DataModule;
 	using System;
 	using System.Collections.Generic;

@@ -4,6 +4,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
     using ThinkGeo.MapSuite.Core;
     using ThinkGeo.MapSuite.DesktopEdition;
+    using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
     internal abstract class MapToolFloodingSelectionBase: MapToolFloodingBase
     {

@@ -1,4 +1,3 @@
-using LANNOLOR.Welrilio.SharedComponents.Enums;
 using ThinkGeo.MapSuite.Core;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools

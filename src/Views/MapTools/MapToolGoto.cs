@@ -1,6 +1,5 @@
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools {
 	using LANNOLOR.Welrilio.CSEditors.Interface.Services;
-	using LANNOLOR.Welrilio.Infrastructure.Interface.Services;
 	using System.Collections.Generic;
 	using System.Windows.Forms;
 	using ThinkGeo.MapSuite.DesktopEdition;

@@ -77,7 +77,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         #endregion
 
         #region Public Methods
-        internal static void FireInMemObjOperation(InMemObjOperation operation, object[] inMemObj)
+        internal static void FireInMemObjOperation(InMemObjOperation operation, params object[] inMemObj)
         {
             try
             {

@@ -1,10 +1,8 @@
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools {
 	using LANNOLOR.Welrilio.DataModule.Interface.DataType;
-	using LANNOLOR.Welrilio.DataModule.Interface.Repository;
 	using LANNOLOR.Welrilio.DataModule.Interface.Services;
 	using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 	using LANNOLOR.Welrilio.ProjectNodeData;
-	using LANNOLOR.Welrilio.ProjectNodeData.Services;
 	using System.Drawing;
 	using System.Windows.Forms;
 	using ThinkGeo.MapSuite.Core;

@@ -6,14 +6,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using System.Windows.Forms; 
     using Microsoft.Practices.CompositeUI; 
     using ThinkGeo.MapSuite.Core; 
-    using LANNOLOR.Welrilio.MapView.Views.MapTools.MapControlNavigationTools; 
     using LANNOLOR.Welrilio.MapView.Views.MapTools.WDTools; 
     using LANNOLOR.Welrilio.MapView.Views.Overlays;
     using LANNOLOR.Welrilio.MapView.Views.MapUtility;
-    using LANNOLOR.Welrilio.MapView.Views.MapAdornment;
     using LANNOLOR.Welrilio.MapView.Views.CustomizedStyles;
     using LANNOLOR.Welrilio.MapView.Views.CSMap;
-    using LANNOLOR.Welrilio.MapView.Views.MapTools.FlyThrough;
     using ThinkGeo.MapSuite.DesktopEdition;
     using DevExpress.XtraEditors.Repository;
     using DevExpress.XtraBars;

@@ -9,6 +9,7 @@ using LANNOLOR.Welrilio.SharedComponents;
 
 using ThinkGeo.MapSuite.Core;
 using ThinkGeo.MapSuite.DesktopEdition;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

@@ -3,7 +3,6 @@ using ThinkGeo.MapSuite.DesktopEdition;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {
-    using LANNOLOR.Welrilio.MapView.Controller;
 
     internal class MapToolPanToSelection : MapToolBase
     {
@@ -20,7 +19,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 return;
 
             MapCtrl.CenterAt(newCenter.GetCenterPoint());
-            MapRefresh(null);
+            MapRefresh();
         }
 
         protected override bool IsEnable()

@@ -3,6 +3,7 @@ using System.Linq;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using ThinkGeo.MapSuite.DesktopEdition;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using ThinkGeo.MapSuite.DesktopEdition;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

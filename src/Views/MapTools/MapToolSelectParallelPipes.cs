@@ -5,9 +5,9 @@ using LANNOLOR.Welrilio.MapView.Views;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using ThinkGeo.MapSuite.DesktopEdition;
 using ThinkGeo.MapSuite.Core;
-using LANNOLOR.Welrilio.Common;
 using LANNOLOR.Projections;
 using System.Windows.Forms;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

@@ -3,8 +3,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using LANNOLOR.Welrilio.Infrastructure.Interface;
     using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
     using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
-    using LANNOLOR.Welrilio.MapView.Views.Layers;
-    using LANNOLOR.Welrilio.MapView.Views.Map;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -14,8 +12,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
     using UiEventFireScope = Microsoft.Practices.CompositeUI.EventBroker.PublicationScope;
     using ThinkGeo.MapSuite.Core;
     using ThinkGeo.MapSuite.DesktopEdition;
-    using LANNOLOR.Welrilio.Infrastructure.Interface.DalDataContracts;
-    using LANNOLOR.Welrilio.MapView.Views.Tools;
 
     internal abstract class MapToolSelectorBase : MapToolCrossLayerBase
     {

@@ -87,7 +87,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             // empty list before the selection is cleared, so the notification can report them as
             // deselected.
             var selectionDict = new Dictionary<string, List<string>>();
-            if (SelectionOption == SelectOption.New)
+            if (SelectionOption == SelectionOptionEnum.NewSelection)
             {
                 foreach (var keyvaluepair in SelectionMuids)
                 {

@@ -107,7 +107,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             // In Replace mode every table that had a selection gets an empty list first, so
             // outside listeners also learn which tables were cleared. This must run before the
             // clears below, which empty the dictionaries being read.
-            if (SelectionOption == SelectionOption.Replace)
+            if (SelectionOption == SelectionOptionEnum.NewSelection)
             {
                 foreach (KeyValuePair<string, HashSet<string>> kv in SelectionMuids)
                     notifyingSelection.Add(kv.Key, new List<string>());

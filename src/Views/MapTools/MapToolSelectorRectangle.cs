@@ -124,7 +124,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             var selectionDict = new Dictionary<string, List<string>>();
             // Previously selected tables and layers are entered with empty lists so the
             // notification also covers what is being deselected.
-            if (SelectionOption == SelectOption.New)
+            if (SelectionOption == SelectionOptionEnum.NewSelection)
             {
                 foreach (var keyvaluepair in SelectionMuids)
                 {

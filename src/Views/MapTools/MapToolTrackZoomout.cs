@@ -24,7 +24,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         {
             // Each click zooms out by a fixed 30 percent and then redraws.
             MapCtrl.ZoomOut(30);
-            MapRefresh(null);
+            MapRefresh();
         }
     }
 }

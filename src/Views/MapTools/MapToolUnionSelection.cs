@@ -8,6 +8,7 @@ using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using LANNOLOR.Welrilio.SharedComponents;
 using ThinkGeo.MapSuite.Core;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

@@ -9,6 +9,7 @@ using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using LANNOLOR.Welrilio.MapView.Views.Overlays;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 using LANNOLOR.Welrilio.SharedComponents;
+using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {

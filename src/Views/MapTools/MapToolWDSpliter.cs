@@ -191,7 +191,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                     string newPipeNode = null;
                     string newNodeName = null;
 
-                    var splitCommand = LANNOLOR.Welrilio.MapView.Views.MapUtility.MapUtils.SplitLinkBase((IMUFromToNodesTable)MuTable, "mw_Junction", (LineShape)shape, _splitPoint, startSnapTop, out currentPipeNode, out newPipeNode, out newNodeName, true);
+                    var splitCommand = LANNOLOR.Welrilio.MapView.Views.MapUtility.MapUtils.SplitLinkBase((IMUFromToNodesTable)MuTable, "mw_Junction", (LineShape)shape, _splitPoint, startSnapTop, ref currentPipeNode, ref newPipeNode, ref newNodeName, true);
                     // Only an executed command is returned. Otherwise the method returns null.
                     if (splitCommand != null && splitCommand.Status == UndoCommandStatus.Executed)
                     {

@@ -11,11 +11,8 @@ using LANNOLOR.Welrilio.DataModule.Interface;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
-using LANNOLOR.Welrilio.UIComponents;
 using LANNOLOR.Welrilio.Navigator.Interface;
 using LANNOLOR.Welrilio.Symbology.Interface;
-using LANNOLOR.Welrilio.MapView.Views.VNDCSMap;
-using LANNOLOR.Welrilio.MapView.Views.MzMap;
 using LANNOLOR.Welrilio.MapView.Views.CSMap;
 using LANNOLOR.Welrilio.MapView.Views.WDMap;
 

@@ -7,7 +7,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapUtility
     using System.Drawing;
     using System.Windows.Forms;
     using LANNOLOR.Welrilio.Infrastructure.Interface;
-    using LANNOLOR.Welrilio.MapView.Report;
     using LANNOLOR.Welrilio.ProjectNodeData.Interface;
     using LANNOLOR.Welrilio.Symbology.Interface;
     using LANNOLOR.Welrilio.Symbology.Interface.Services;

@@ -26,6 +26,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.Overlays
         LineVertex,
         PolygonVertex,
         LineEdge,
-        PolygonEdge
+        PolygonEdge,
+        None
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Forms;
-using LANNOLOR.Welrilio.MapView.Views.CustomFeatureLayers;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 using ThinkGeo.MapSuite.Core;

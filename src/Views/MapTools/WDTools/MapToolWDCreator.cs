@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
-using LANNOLOR.Welrilio.MapView.Interface.Enum;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 using LANNOLOR.Welrilio.MapView.Views.Overlays;
 using LANNOLOR.Welrilio.SharedComponents;

@@ -101,8 +101,15 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapBackground
                                           });
             // The key and IV are the first 32 and the next 16 bytes from one derivation stream, so
             // changing the order of these two calls changes both.
-            byte[] decryptedkey = KeyIV(pdb.GetBytes(32), pdb.GetBytes(16));
-            _clientKey = Encoding.Unicode.GetString(decryptedkey);
+            try
+            {
+                byte[] decryptedkey = KeyIV(pdb.GetBytes(32), pdb.GetBytes(16));
+                _clientKey = Encoding.Unicode.GetString(decryptedkey);
+            }
+            catch (FormatException)
+            {
+                // No client key is configured: the map starts without the background service key.
+            }
             _mcw = new MzChartWrapper();
             _mcw.Create(IntPtr.Zero, MzPlotType.ConstMap, 0, 0, 1, 1, "", "", false, false);
 

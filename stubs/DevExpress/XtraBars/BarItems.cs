@@ -252,14 +252,10 @@ namespace DevExpress.XtraBars
             link.Separator.Available = link.Shown;
         }
 
-        /// <summary>On bars an item with a glyph shows the glyph only, unless its paint style asks for the caption too.</summary>
+        /// <summary>An item with a glyph shows its caption beside it (the module's glyphs are blank placeholders here).</summary>
         internal ToolStripItemDisplayStyle DisplayStyleFor(BarItemLink link)
         {
-            if (SmallImage == null)
-                return ToolStripItemDisplayStyle.Text;
-            if (link.Owner.Kind == LinkKind.Bar && _paintStyle != BarItemPaintStyle.CaptionGlyph)
-                return ToolStripItemDisplayStyle.Image;
-            return ToolStripItemDisplayStyle.ImageAndText;
+            return SmallImage == null ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.ImageAndText;
         }
 
         internal virtual void PerformClick()

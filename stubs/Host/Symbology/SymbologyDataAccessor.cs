@@ -1,8 +1,11 @@
 // Stand-in for the symbology module's service (LANNOLOR.Welrilio.Symbology.Interface.Services): symbology nodes
-// kept in memory; none unless the host sets some.
+// kept in memory; a new project's defaults: one single symbol for each database layer of the CS map.
 namespace LANNOLOR.Welrilio.Symbology.Interface.Services
 {
     using System.Collections.Generic;
+    using System.Drawing;
+    using LANNOLOR.MapSuite.UserControls.Symbology.Data;
+    using LANNOLOR.MapSuite.UserControls.Symbology.Data.Interface;
     using LANNOLOR.Welrilio.ProjectNodeData.Interface;
 
     public interface ISymbologyDataAccessor
@@ -17,7 +20,27 @@ namespace LANNOLOR.Welrilio.Symbology.Interface.Services
     /// <summary>Symbology nodes in memory.</summary>
     public class SymbologyDataAccessor : ISymbologyDataAccessor
     {
+        public SymbologyDataAccessor()
+        {
+            foreach (var layer in new[] { "NodesLayer", "LoadPointsLayer", "StationsLayer" })
+                AddDefault(layer, new SymbologyPointFeatureStyle { FillColor = layer == "NodesLayer" ? Color.RoyalBlue : Color.DarkOrange });
+            foreach (var layer in new[] { "LinksLayer", "WeirsLayer", "PumpsLayer", "ValvesLayer", "OrificesLayer", "CurbInletLayer" })
+                AddDefault(layer, new SymbologyPolylineFeatureStyle { LineColor = layer == "LinksLayer" ? Color.Blue : Color.SlateGray });
+            foreach (var layer in new[] { "LoadPointsConnLayer", "StationsConnLayer", "CatchConnsLayer" })
+                AddDefault(layer, new SymbologyPolylineFeatureStyle { LineColor = Color.Gray, LineWidth = 1 });
+            AddDefault("CatchmentsLayer", new SymbologyPolygonFeatureStyle());
+        }
+
         public Dictionary<string, IProjectData> Nodes { get; } = new Dictionary<string, IProjectData>();
+
+        private void AddDefault(string layer, ISymbologyFeatureStyle style)
+        {
+            Nodes.Add(layer, new ProjectSymbologyData
+            {
+                LayerCatogary = LayerCatogary.CSDbLayer, NodeKeyName = layer, NodeTitle = layer,
+                SymbologyType = SymbologyOption.SingleSymbol, FeatureStyle = style
+            });
+        }
 
         public List<KeyValuePair<string, List<string>>> LayerOrder { get; } = new List<KeyValuePair<string, List<string>>>();
 

@@ -288,7 +288,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
                 }
 
                 _lastSize = Size;
-                SetExtent(fitted, false);
+                _currentExtent = GetDrawing(fitted);
             }
 
             base.OnSizeChanged(e);

@@ -71,6 +71,16 @@ namespace MapViewHost
             modelChoice.SelectedIndexChanged += (s, e) => SetActiveModel(modelChoice.SelectedIndex == 1 ? MUModelOption.WaterDistribution : MUModelOption.CSharp);
             statusStrip.Items.Add(new ToolStripStatusLabel("Active model:"));
             statusStrip.Items.Add(modelChoice);
+            var open = new ToolStripButton("Open database...");
+            open.Click += (s, e) =>
+            {
+                using (var dialog = new OpenFileDialog { Filter = "Model database (*.sqlite;*.sql)|*.sqlite;*.sql" })
+                {
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                        OpenDatabase(dialog.FileName);
+                }
+            };
+            statusStrip.Items.Add(open);
             ModelChoice = modelChoice;
             RootWorkItem.Items.Add(this);
         }
@@ -86,20 +96,11 @@ namespace MapViewHost
         private ToolStripComboBox ModelChoice { get; }
 
         /// <summary>
-        /// Registers the host's services, loads the map module and opens the model database: a
-        /// SQLite file, or a SQL script that is first loaded into a new SQLite file.
+        /// Registers the host's services, loads the map module and opens the model database.
         /// </summary>
         public void Start(string database, MUModelOption model)
         {
-            if (database.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
-            {
-                var file = Path.Combine(Path.GetTempPath(), "MapViewHost-" + Guid.NewGuid().ToString("N") + ".sqlite");
-                SqliteDataSource.CreateDatabaseFromScript(database, file);
-                database = file;
-            }
-
-            DataSource = new SqliteDataSource(database);
-            DataSource.OpenDatabase();
+            DataSource = new SqliteDataSource(DatabaseFile(database));
             DataTables = new SqliteDataTableContainer(DataSource, RootWorkItem) { ActiveModel = model };
             Flooding = new FloodingService(RootWorkItem);
             var services = RootWorkItem.Services;
@@ -113,11 +114,38 @@ namespace MapViewHost
             services.Add<IBookmarkToolService>(new BookmarkToolService(RootWorkItem));
 
             RootWorkItem.Items.AddNew<LANNOLOR.Welrilio.MapView.Module>().Load();
+            OpenDatabase(null);
+            ModelChoice.SelectedIndex = model == MUModelOption.WaterDistribution ? 1 : 0;
+        }
 
+        /// <summary>
+        /// Opens the model database, or another one when a file is given, telling the modules
+        /// before and after as the data module does.
+        /// </summary>
+        public void OpenDatabase(string database)
+        {
             var args = new DbChangeEventArgs(DBTypes.SpatiaLite, InvokeReason.DataBaseChanged);
+            if (database != null)
+            {
+                RootWorkItem.EventTopics["DataBaseChanging"].Fire(this, args, null, PublicationScope.Global);
+                DataSource.FileName = DatabaseFile(database);
+            }
+
+            DataSource.OpenDatabase();
             RootWorkItem.EventTopics["DataBaseChanged"].Fire(this, args, null, PublicationScope.Global);
             Flooding.RaiseFloodingDataReady();
-            ModelChoice.SelectedIndex = model == MUModelOption.WaterDistribution ? 1 : 0;
+        }
+
+        /// <summary>
+        /// The SQLite file of the database: a SQL script is first loaded into a new file.
+        /// </summary>
+        private static string DatabaseFile(string database)
+        {
+            if (!database.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
+                return database;
+            var file = Path.Combine(Path.GetTempPath(), "MapViewHost-" + Guid.NewGuid().ToString("N") + ".sqlite");
+            SqliteDataSource.CreateDatabaseFromScript(database, file);
+            return file;
         }
 
         /// <summary>

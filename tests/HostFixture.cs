@@ -47,6 +47,21 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         public EventRecorder Events { get; private set; }
 
+        /// <summary>
+        /// Opens a fresh copy of the sample database in the given model, as the shell does when
+        /// another database is opened, and waits until the map is initialized again.
+        /// </summary>
+        public void Reopen(MUModelOption model = MUModelOption.CSharp)
+        {
+            var count = Events.Count("MapInitialized");
+            Ui(() =>
+            {
+                Shell.DataTables.ActiveModel = model;
+                Shell.OpenDatabase(SampleSql);
+            });
+            Assert.True(WaitUntil(() => Events.Count("MapInitialized") > count), "the map was not initialized again");
+        }
+
         public T Ui<T>(Func<T> func)
         {
             return (T)Shell.Invoke(func);

@@ -41,7 +41,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
             FileName = Path.GetFullPath(fileName);
         }
 
-        public string FileName { get; }
+        public string FileName { get; set; }
 
         public object DbConnection => _connection;
 

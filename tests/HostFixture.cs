@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using MapViewHost;
 using Microsoft.Practices.CompositeUI.EventBroker;
+using ThinkGeo.MapSuite.Core;
+using ThinkGeo.MapSuite.DesktopEdition;
 using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
@@ -84,6 +88,104 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
 
             return false;
+        }
+
+        /// <summary>The map control of the map view.</summary>
+        public WinformsMap Map
+        {
+            get { return Ui(() => Controls(Shell).OfType<WinformsMap>().First()); }
+        }
+
+        /// <summary>
+        /// Clicks the shell's or the map view's tool strip item (ribbon or bar item) with the
+        /// caption, as the user does; the first enabled one when several show the caption.
+        /// </summary>
+        public void Click(string caption)
+        {
+            Ui(() =>
+            {
+                var items = Controls(Shell).OfType<ToolStrip>().SelectMany(t => Items(t.Items)).Where(i => i.Text == caption && i.Available).ToList();
+                Assert.True(items.Count > 0, "no item " + caption);
+                (items.FirstOrDefault(i => i.Enabled) ?? items[0]).PerformClick();
+            });
+        }
+
+        /// <summary>Presses, moves and releases a mouse button on the map at world coordinates, as the user does.</summary>
+        public void MouseDown(double x, double y, MouseButtons button = MouseButtons.Left)
+        {
+            Mouse("OnMouseDown", x, y, button, 1);
+        }
+
+        public void MouseMove(double x, double y, MouseButtons button = MouseButtons.None)
+        {
+            Mouse("OnMouseMove", x, y, button, 0);
+        }
+
+        public void MouseUp(double x, double y, MouseButtons button = MouseButtons.Left)
+        {
+            Mouse("OnMouseUp", x, y, button, 1);
+        }
+
+        /// <summary>A click (down, up and click) on the map at world coordinates.</summary>
+        public void MouseClick(double x, double y, MouseButtons button = MouseButtons.Left)
+        {
+            MouseMove(x, y);
+            MouseDown(x, y, button);
+            MouseUp(x, y, button);
+            Mouse("OnMouseClick", x, y, button, 1);
+        }
+
+        public void MouseDoubleClick(double x, double y)
+        {
+            MouseClick(x, y);
+            MouseDown(x, y);
+            MouseUp(x, y);
+            Mouse("OnMouseDoubleClick", x, y, MouseButtons.Left, 2);
+        }
+
+        /// <summary>A drag with a button held from one world point to another.</summary>
+        public void MouseDrag(double x1, double y1, double x2, double y2, MouseButtons button = MouseButtons.Left)
+        {
+            MouseMove(x1, y1);
+            MouseDown(x1, y1, button);
+            MouseMove((x1 + x2) / 2, (y1 + y2) / 2, button);
+            MouseMove(x2, y2, button);
+            MouseUp(x2, y2, button);
+        }
+
+        private void Mouse(string method, double x, double y, MouseButtons button, int clicks)
+        {
+            Ui(() =>
+            {
+                var map = Controls(Shell).OfType<WinformsMap>().First();
+                var point = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
+                typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                    .Invoke(map, new object[] { new MouseEventArgs(button, clicks, (int)Math.Round(point.X), (int)Math.Round(point.Y), 0) });
+                Application.DoEvents();
+            });
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in Controls(child))
+                    yield return grandChild;
+            }
+        }
+
+        private static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                yield return item;
+                if (item is ToolStripDropDownItem dropDown)
+                {
+                    foreach (var child in Items(dropDown.DropDownItems))
+                        yield return child;
+                }
+            }
         }
 
         public void Dispose()

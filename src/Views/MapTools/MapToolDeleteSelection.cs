@@ -51,16 +51,23 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             return (MapToolSelectorBase.SelectionMuids.Count > 0) && base.IsEnable();
         }
 
+        public override void Initialize()
+        {
+            base.Initialize();
+            // This tool is never the active one, so its key handler is hooked here, whichever tool
+            // is active.
+            MapCtrl.KeyDown -= MapHook_KeyDown;
+            MapCtrl.KeyDown += MapHook_KeyDown;
+        }
+
         protected override void MapHook_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // The Delete key only acts when the tool would be enabled by a click; the key is still
-            // passed on to the base handler either way.
+            // The Delete key only acts when the tool would be enabled by a click. The base handler
+            // is left to the active tool.
             if (e.KeyCode == System.Windows.Forms.Keys.Delete && IsEnable())
             {
                 OnClicked();
             }
-
-            base.MapHook_KeyDown(sender, e);
         }
 
 

@@ -167,9 +167,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         // this call and the association updates need it.
                         linkTable.DuplicateRowByCommand(muidToBeUpdated, out outputMuid, GeoAPIHelper.GetWKBLinePoints(nodeShapes), extraAttributes);
 
-                        // Only associations that point at the template link are moved.
-                        // Associations of the other merged links are not reassigned here.
-                        UpdateLinkAssociations(linkTable.DataTables, muidToBeUpdated, outputMuid);                        
+                        // The associations of every merged link move to the merged link.
+                        foreach (var muid in muids)
+                            UpdateLinkAssociations(linkTable.DataTables, muid, outputMuid);
 
                         // Delete the original links
                         foreach (var muid in muids)
@@ -249,8 +249,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                     // as its geometry.
                     catchTable.DuplicateRowByCommand(largestCatchmentMuid, out outputMuid, mergedPolygonShape.GetWellKnownBinary(), extraAttributes);
 
-                    // Update associations
-                    UpdateCatchmentAssociations(catchTable.DataTables, largestCatchmentMuid, outputMuid);
+                    // The associations of every merged catchment move to the merged catchment.
+                    foreach (var muid in muids)
+                        UpdateCatchmentAssociations(catchTable.DataTables, muid, outputMuid);
 
                     // Delete the original catchments
                     foreach (var muid in muids)
@@ -272,7 +273,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         {
             // Update associations with manholes
             var uaTable = dataTables[MSM.CATCHCON];
-            // Catchment connections that pointed at the largest catchment are moved to the merged
+            // Catchment connections that pointed at the given catchment are moved to the merged
             // one.
             var ids = uaTable.GetMUIDs(MSM.CATCHCON_Fields.CatchID, largestCatchmentMuid, showMessageIfNotExist: false);
             foreach (var id in ids) uaTable.SetValueByCommand(id, MSM.CATCHCON_Fields.CatchID, mergedCatchMuid);

@@ -6,6 +6,7 @@ using DevExpress.XtraEditors;
 using LANNOLOR.Welrilio.DataModule.Interface.EventArgs;
 using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using LANNOLOR.Welrilio.MapView.Views.Overlays;
 using ThinkGeo.MapSuite.Core;
 using Xunit;
 
@@ -266,6 +267,40 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Select("msm_Link", "Link_1", "Link_2");
             Assert.Equal(1, AnswerMessageBoxes(() => _host.Click("Union selection")));
             Assert.Contains("Link_1", LayerMuids("msm_Link"));
+        }
+            /// <summary>Sets the snapping group's check box, distance and unit, as the user does.</summary>
+        private void Snapping(bool enabled, int distance, ToleranceUnit unit)
+        {
+            _host.Ui(() =>
+            {
+                var controls = All(_host.Shell).ToList();
+                controls.OfType<CheckBox>().First(c => c.Text == "Enable snapping").Checked = enabled;
+                controls.OfType<SpinEdit>().First(c => c.Parent.Controls.OfType<Label>().Any(l => l.Text == "Distance")).Value = distance;
+                controls.OfType<ComboBoxEdit>().First(c => c.Properties.Items.Contains(unit)).SelectedItem = unit;
+            });
+        }
+
+        [Fact]
+        public void SnappingSettingsReachBothSnappingOverlays()
+        {
+            var map = _host.Map;
+            var track = _host.Ui(() => (SnapToLayerTrackInteractiveOverlay)map.TrackOverlay);
+            var edit = _host.Ui(() => (SnapToLayerEditInteractiveOverlay)map.EditOverlay);
+            try
+            {
+                Snapping(false, 12, ToleranceUnit.Meter);
+                Assert.False(track.SnappingEnabled || edit.SnappingEnabled);
+                Assert.Equal(new[] { 12d, 12d }, new[] { track.Tolerance, edit.Tolerance });
+                Assert.Equal(new[] { ToleranceCoordinates.World, ToleranceCoordinates.World }, new[] { track.ToleranceType, edit.ToleranceType });
+                Assert.Equal(new[] { DistanceUnit.Meter, DistanceUnit.Meter }, new[] { track.ToleranceUnit, edit.ToleranceUnit });
+            }
+            finally
+            {
+                Snapping(true, 6, ToleranceUnit.Pixel);
+            }
+
+            Assert.True(track.SnappingEnabled && edit.SnappingEnabled);
+            Assert.Equal(new[] { ToleranceCoordinates.Screen, ToleranceCoordinates.Screen }, new[] { track.ToleranceType, edit.ToleranceType });
         }
     }
 }

@@ -177,8 +177,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         }
 
         /// <summary>
-        /// Pixel tolerance only changes the track overlay. The edit overlay keeps whatever
-        /// tolerance type it had, and other units change nothing.
+        /// Sets the unit of both snapping overlays; other units change nothing.
         /// </summary>
         public static void SetMapSnappingToleranceType(ToleranceUnit type)
         {
@@ -186,10 +185,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 case ToleranceUnit.Pixel:
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceType = ToleranceCoordinates.Screen;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceType = ToleranceCoordinates.Screen;
                     break;
                 case ToleranceUnit.Meter:
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceType = ToleranceCoordinates.World;
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceUnit = DistanceUnit.Meter;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceType = ToleranceCoordinates.World;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceUnit = DistanceUnit.Meter;
                     break;
             }
         }

@@ -103,14 +103,17 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             return true;
         }
 
+        private static SelectionOptionEnum _optionBeforeCtrl;
+
         /// <summary>
-        /// Holding Ctrl switches every selector to append, and releasing it switches back to new
-        /// selection. The option is static, so it is shared by all tools.
+        /// Holding Ctrl switches every selector to append, and releasing it switches back to the
+        /// option chosen before. The option is static, so it is shared by all tools.
         /// </summary>
         protected override void MapHook_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.ControlKey)
             {
+                _optionBeforeCtrl = SelectionOption;
                 SelectionOption = SelectionOptionEnum.AppendSelection;
             }
             base.MapHook_KeyDown(sender, e);
@@ -120,7 +123,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         {
             if (e.KeyCode == Keys.ControlKey)
             {
-                SelectionOption = SelectionOptionEnum.NewSelection;
+                SelectionOption = _optionBeforeCtrl;
             }
             base.MapHook_KeyUp(sender, e);
         }

@@ -189,7 +189,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             uniqueValuesListBox.Items.Clear();
             string dbTableName = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.MapLayerNameToDbTableName[layerComboBox.Text];
 
-            SqlFeatureLayerEx targetLayer = _mapPresenter.CsMapManager.GetDbTargetLayer(dbTableName);
+            SqlFeatureLayerEx targetLayer = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.GetDbTargetLayer(dbTableName);
 
             try
             {
@@ -254,7 +254,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 string dbTableName = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.MapLayerNameToDbTableName[layerComboBox.Text];
 
-                SqlFeatureLayerEx targetLayer = _mapPresenter.CsMapManager.GetDbTargetLayer(dbTableName);
+                SqlFeatureLayerEx targetLayer = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.GetDbTargetLayer(dbTableName);
                 // Any failure here, such as an invalid condition, shows SQLExpressionError and
                 // changes no selection.
                 List<string> muids = targetLayer.MuTable.GetMUIDsWhere(queryTextBox.Text);
@@ -302,7 +302,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
             string dbTableName = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.MapLayerNameToDbTableName[layerComboBox.Text];
 
-            SqlFeatureLayerEx targetLayer = _mapPresenter.CsMapManager.GetDbTargetLayer(dbTableName);
+            SqlFeatureLayerEx targetLayer = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.GetDbTargetLayer(dbTableName);
 
             string item;
             if (targetLayer.MuTable.Columns[fieldListBox.SelectedItem.ToString()].IsDomain)
@@ -330,7 +330,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
             string dbTableName = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.MapLayerNameToDbTableName[layerComboBox.Text];
 
-            SqlFeatureLayerEx targetLayer = _mapPresenter.CsMapManager.GetDbTargetLayer(dbTableName);
+            SqlFeatureLayerEx targetLayer = LANNOLOR.Welrilio.MapView.Views.MapUtility.ActiveModel.GetDbTargetLayer(dbTableName);
 
             for (int i = 0; i < targetLayer.MuTable.Columns.Count; i++)
             {

@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
+using LANNOLOR.Welrilio.MapView.Views.MapTools;
+using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using Xunit;
+
+namespace LANNOLOR.Welrilio.MapView.Tests
+{
+    /// <summary>Selection (issue 12, jobs J21-J30).</summary>
+    [Collection("Host")]
+    public class Issue12Tests
+    {
+        private readonly HostFixture _host;
+
+        public Issue12Tests(HostFixture host)
+        {
+            _host = host;
+            // Keeps the X pointer off the map, so that no real mouse move clears what the tools snapped to.
+            _host.Ui(() => Cursor.Position = new System.Drawing.Point(1279, 899));
+        }
+
+        private string[] Selected(string table)
+        {
+            return _host.Ui(() => MapToolSelectorBase.SelectionMuids.TryGetValue(table, out var set) ? set.OrderBy(m => m).ToArray() : new string[0]);
+        }
+
+        /// <summary>The tables and muids of the last selection the map published.</summary>
+        private Dictionary<string, List<string>> LastPublished()
+        {
+            lock (_host.Events.Fired)
+                return _host.Events.Fired.Where(p => p.Key == "DbViewOperationNotification").Select(p => (DbViewOpEventArgs)p.Value)
+                    .Last(e => e.Operation == DbViewOperation.SelectionChanged).TableMuids;
+        }
+
+        /// <summary>Picks an entry of the ribbon's "Selection method" combo as the user does.</summary>
+        private void Method(int index)
+        {
+            _host.Ui(() => Controls(_host.Shell).OfType<ComboBoxEdit>()
+                
+                .First(c => c.Properties.Items.Cast<object>().Any(i => i.ToString() == Properties.Resources.SelectionTypeNew)).SelectedIndex = index);
+        }
+
+        private void Key(string method, Keys key)
+        {
+            _host.Ui(() => typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(_host.Map, new object[] { new KeyEventArgs(key) }));
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
+        [Fact]
+        public void J21_ClickSelectsInEachMethod()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            _host.MouseClick(500200, 6200380);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(1);
+            _host.MouseClick(500300, 6200350);
+            Assert.Equal(new[] { "Node_2", "Node_3" }, Selected("msm_Node"));
+            Method(2);
+            _host.MouseClick(500300, 6200350);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(3);
+            _host.MouseClick(500200, 6200380);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(0);
+            Key("OnKeyDown", Keys.ControlKey);
+            _host.MouseClick(500100, 6200400);
+            Key("OnKeyUp", Keys.ControlKey);
+            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J21_RectangleAndPolygonSelect()
+        {
+            _host.Reopen();
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
+            _host.MouseDrag(500700, 6200500, 500800, 6200600);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            Method(1);
+            _host.Click("Select by Polygon");
+            _host.MouseClick(500290, 6200340);
+            _host.MouseClick(500310, 6200340);
+            _host.MouseDoubleClick(500300, 6200360);
+            Assert.Equal(new[] { "Node_1", "Node_3" }, Selected("msm_Node"));
+            Assert.Equal(new[] { "Node_1", "Node_3" }, LastPublished()["msm_Node"].OrderBy(m => m));
+            Method(0);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void ReleasingCtrlKeepsTheMethodOfTheCombo()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Method(1);
+            Key("OnKeyDown", Keys.ControlKey);
+            Key("OnKeyUp", Keys.ControlKey);
+            _host.MouseClick(500200, 6200380);
+            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
+            Method(0);
+            _host.Click("Pan Map");
+        }
+
+        private string[] All(string table)
+        {
+            return _host.Ui(() => _host.Shell.DataTables[table].GetMUIDs().OrderBy(m => m).ToArray());
+        }
+
+        private bool Enabled(string caption)
+        {
+            return _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+                .Where(i => i.Text == caption).All(i => i.Enabled));
+        }
+
+        private void SelectNodes(params string[] muids)
+        {
+            _host.Ui(() => MapToolSelectorBase.ShowSelection("msm_Node", muids.ToList()));
+        }
+
+        [Fact]
+        public void J22_ClearSelectionEmptiesEveryTable()
+        {
+            _host.Reopen();
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            _host.Click("Clear selection");
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures));
+            var published = LastPublished();
+            Assert.Contains("msm_Node", published.Keys);
+            Assert.Contains("msm_Link", published.Keys);
+            Assert.All(published.Values, Assert.Empty);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J23_InvertSelection()
+        {
+            _host.Reopen();
+            SelectNodes("Node_1", "Node_2");
+            _host.Click("Invert selection");
+            Assert.Equal(All("msm_Node").Except(new[] { "Node_1", "Node_2" }), Selected("msm_Node"));
+            Assert.Empty(Selected("msm_Link"));
+            _host.Click("Clear selection");
+            _host.Click("Invert selection");
+            Assert.Equal(All("msm_Link"), Selected("msm_Link"));
+            Assert.Equal(All("msm_Catchment"), LastPublished()["msm_Catchment"].OrderBy(m => m));
+        }
+
+        [Fact]
+        public void J24_SelectAllSelectsEveryMapTable()
+        {
+            _host.Reopen();
+            _host.Click("Select All");
+            foreach (var table in new[] { "msm_Node", "msm_Link", "msm_Catchment", "msm_LoadPoint", "m_Station" })
+            {
+                Assert.Equal(All(table), Selected(table));
+                Assert.Equal(All(table), LastPublished()[table].OrderBy(m => m));
+            }
+        }
+
+        [Fact]
+        public void J30_SelectionToolsFollowTheSelection()
+        {
+            _host.Reopen();
+            var items = new[] { "Clear selection", "Zoom to Selection", "Pan to Selection", "Delete selection" };
+            Assert.All(items, c => Assert.False(Enabled(c), c));
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Assert.All(items, c => Assert.True(Enabled(c), c));
+            Assert.False(Enabled("Flip selected links"));
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            Assert.True(Enabled("Flip selected links"));
+            _host.Click("Clear selection");
+            Assert.All(items, c => Assert.False(Enabled(c), c));
+            _host.Click("Pan Map");
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread; each modal dialog it shows is given to the answer
+        /// (by default closed, as a message box is). Returns how many were shown.
+        /// </summary>
+        private int Answering(Action action, Action<Form> answer = null)
+        {
+            return _host.Ui(() =>
+            {
+                var shown = 0;
+                var timer = new Timer { Interval = 50 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        shown++;
+                        (answer ?? (f => f.Close()))(form);
+                    }
+                };
+                timer.Start();
+                action();
+                timer.Dispose();
+                return shown;
+            });
+        }
+
+        private static T Part<T>(Control parent, string name) where T : Control
+        {
+            return (T)Controls(parent).First(c => c.Name == name);
+        }
+
+        private static void DoubleClick(Control control)
+        {
+            typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void J25_SelectByAttributeAppliesTheQueryInEachMethod()
+        {
+            _host.Reopen();
+            _host.Click("Select by Attributes");
+            var dialog = _host.Ui(() => Application.OpenForms.OfType<SelectByAttributeDialog>().Single());
+            var query = _host.Ui(() => Part<TextBox>(dialog, "queryTextBox"));
+            void Apply(int method, string text)
+            {
+                _host.Ui(() =>
+                {
+                    Part<ComboBox>(dialog, "methodComboBox").SelectedIndex = method;
+                    query.Text = text;
+                    Part<Button>(dialog, "applyButton").PerformClick();
+                });
+            }
+
+            _host.Ui(() =>
+            {
+                var layers = Part<ComboBox>(dialog, "layerComboBox");
+                Assert.Equal(ActiveModel.MapLayerNameToDbTableName.Keys, layers.Items.Cast<string>());
+                layers.SelectedItem = "NodesLayer";
+                var fields = Part<ListBox>(dialog, "fieldListBox");
+                Assert.Contains("GroundLevel", fields.Items.Cast<string>());
+                fields.SelectedItem = "TypeNo";
+                Part<Button>(dialog, "uniqueValuesButton").PerformClick();
+                var values = Part<ListBox>(dialog, "uniqueValuesListBox");
+                Assert.Equal(new[] { "1 - Manhole", "2 - Basin", "3 - Outlet", "5 - Soakaway" }, values.Items.Cast<string>());
+                DoubleClick(fields);
+                Part<Button>(dialog, "equalButton").PerformClick();
+                values.SelectedIndex = 1;
+                DoubleClick(values);
+                Assert.Equal("TypeNo = 2", query.Text);
+                Part<Button>(dialog, "applyButton").PerformClick();
+            });
+            Assert.Equal(new[] { "Node_4" }, Selected("msm_Node"));
+            Apply(1, "TypeNo = 1");
+            Assert.Equal(new[] { "Node_1", "Node_2", "Node_3", "Node_4", "Node_5", "Node_7", "Node_8", "Node_9" }, Selected("msm_Node"));
+            Apply(2, "GroundLevel > 11.5");
+            Assert.Equal(new[] { "Node_1", "Node_2", "Node_7" }, Selected("msm_Node"));
+            Apply(3, "MUID = 'Node_2'");
+            Assert.Equal(new[] { "Node_1", "Node_7" }, LastPublished()["msm_Node"].OrderBy(m => m));
+            Assert.Equal(1, Answering(() => Apply(0, "TypeNo = = 1")));
+            Assert.Equal(new[] { "Node_1", "Node_7" }, Selected("msm_Node"));
+            _host.Ui(() => Part<Button>(dialog, "closeButton").PerformClick());
+        }
+
+        [Fact]
+        public void SelectByAttributeWorksOnTheWaterNetwork()
+        {
+            _host.Reopen(MUModelOption.WaterDistribution);
+            _host.Click("Select by Attributes");
+            _host.Ui(() =>
+            {
+                var dialog = Application.OpenForms.OfType<SelectByAttributeDialog>().Single();
+                Part<ComboBox>(dialog, "layerComboBox").SelectedItem = ActiveModel.MapLayerNameToDbTableName.First(p => p.Value == "mw_Pipe").Key;
+                Part<TextBox>(dialog, "queryTextBox").Text = "Diameter < 0.2";
+                Part<Button>(dialog, "applyButton").PerformClick();
+                dialog.Close();
+            });
+            Assert.Equal(new[] { "Pipe_8", "Pipe_9" }, Selected("mw_Pipe"));
+            _host.Reopen();
+        }
+    }
+}

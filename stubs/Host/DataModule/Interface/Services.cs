@@ -144,8 +144,8 @@ namespace LANNOLOR.Welrilio.DataModule.Interface.Services
 
         List<string> GetMUIDsWhere(string whereSql, string orderBy = null, bool activeOnly = true);
 
-        /// <summary>"field IN ('a','b')", or an empty string for no values.</summary>
-        string BuildWhereInContent(string field, IEnumerable<string> values, bool parenthesize);
+        /// <summary>"field IN ('a','b')" ("field NOT IN (...)" with notIn), or an empty string for no values.</summary>
+        string BuildWhereInContent(string field, IEnumerable<string> values, bool notIn);
 
         string GetString(string muid, string field);
 

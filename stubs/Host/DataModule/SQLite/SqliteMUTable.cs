@@ -86,13 +86,12 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
 
         public List<string> GetMUIDsWhere(string whereSql, string orderBy = null, bool activeOnly = true) => GetMUIDsWhere(whereSql, orderBy, activeOnly, new string[0]);
 
-        public string BuildWhereInContent(string field, IEnumerable<string> values, bool parenthesize)
+        public string BuildWhereInContent(string field, IEnumerable<string> values, bool notIn)
         {
             var list = values.Select(v => "'" + v.Replace("'", "''") + "'").ToList();
             if (list.Count == 0)
                 return string.Empty;
-            var content = field + " IN (" + string.Join(",", list) + ")";
-            return parenthesize ? "(" + content + ")" : content;
+            return field + (notIn ? " NOT IN (" : " IN (") + string.Join(",", list) + ")";
         }
 
         public string GetString(string muid, string field) => Convert.ToString(GetValue(muid, field), CultureInfo.InvariantCulture);

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
@@ -293,6 +295,57 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
             Assert.Equal(new[] { "Pipe_8", "Pipe_9" }, Selected("mw_Pipe"));
             _host.Reopen();
+        }
+
+        private static void Call(Type type, object target, string method, object args)
+        {
+            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(target, new[] { args });
+        }
+
+        [Fact]
+        public void J26_SelectableLayersAndTheirMenus()
+        {
+            _host.Reopen();
+            _host.Click("Show Map Layers");
+            var form = _host.Ui(() => Controls(_host.Shell).OfType<SelectionLayersForm>().Single(f => f.Visible));
+            var tree = _host.Ui(() => Part<TreeList>(form, "selectionTree"));
+            int Row(string table) => _host.Ui(() => tree.Nodes.Cast<TreeListNode>().ToList().FindIndex(n => ActiveModel.MapLayerNameToDbTableName[(string)n.Tag] == table));
+            object Count(string table) => _host.Ui(() => tree.Nodes[Row(table)].GetValue(2));
+            void Menu(string table, string item)
+            {
+                _host.Ui(() =>
+                {
+                    var cell = tree.GetCellDisplayRectangle(0, Row(table), false);
+                    Call(typeof(Control), tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0));
+                    var menu = (ContextMenuStrip)typeof(SelectionLayersForm).GetField("contextMenuStrip", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    menu.Items.Cast<ToolStripItem>().Single(i => i.Text == item).PerformClick();
+                    menu.Close();
+                });
+            }
+
+            Assert.Equal(ActiveModel.MapLayerNameToDbTableName.Count, _host.Ui(() => tree.Nodes.Count));
+            _host.Ui(() => Part<Button>(form, "btnUnselectAll").PerformClick());
+            Assert.False(Enabled("Select by Rectangle"));
+            _host.Ui(() =>
+            {
+                tree.CurrentCell = tree.Rows[Row("msm_Link")].Cells[1];
+                Call(typeof(DataGridView), tree, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(1, Row("msm_Link"), 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            });
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            Assert.Empty(Selected("msm_Node"));
+            Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
+            Assert.Equal(1, Count("msm_Link"));
+            Menu("msm_Link", "Revert selection");
+            Assert.Equal(All("msm_Link").Except(new[] { "Link_1" }), Selected("msm_Link"));
+            Menu("msm_Node", "Select all");
+            Assert.Equal(All("msm_Node"), Selected("msm_Node"));
+            Assert.Equal(All("msm_Node").Length, Count("msm_Node"));
+            Menu("msm_Link", "Clear selection");
+            Assert.Empty(Selected("msm_Link"));
+            Assert.Equal(0, Count("msm_Link"));
+            _host.Ui(() => Part<Button>(form, "btnSelectAll").PerformClick());
+            _host.Click("Pan Map");
         }
     }
 }

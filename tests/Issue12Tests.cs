@@ -347,5 +347,82 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Ui(() => Part<Button>(form, "btnSelectAll").PerformClick());
             _host.Click("Pan Map");
         }
+
+        [Fact]
+        public void J27_ExpandSelectionFromSelectedNodesAndLinks()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Key("OnKeyDown", Keys.ControlKey);
+            _host.MouseClick(500220, 6200240);
+            Key("OnKeyUp", Keys.ControlKey);
+            _host.Click("Select catchments connected to selected nodes/links");
+            Assert.Equal(new[] { "Catchment_1", "Catchment_2" }, Selected("msm_Catchment"));
+            Assert.Equal(new[] { "Catchment_1", "Catchment_2" }, LastPublished()["msm_Catchment"].OrderBy(m => m));
+            _host.Click("Select load points connected to selected nodes/links");
+            Assert.Equal(new[] { "LoadPoint_2" }, Selected("msm_LoadPoint"));
+            _host.Click("Select nodes connected to selected links");
+            Assert.Equal(new[] { "Node_7", "Node_8" }, Selected("msm_Node"));
+            Assert.Equal(new[] { "Link_4" }, Selected("msm_Link"));
+            _host.Click("Clear selection");
+            _host.Events.Clear();
+            _host.Click("Select catchments connected to selected nodes/links");
+            _host.Click("Select nodes connected to selected links");
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
+            Assert.Equal(0, _host.Events.Count("DbViewOperationNotification"));
+        }
+
+        [Fact]
+        public void J28_TopologicalSelection()
+        {
+            _host.Reopen();
+            // Without its curb inlet, Node_1 hangs on Link_1 alone.
+            _host.Ui(() => _host.Shell.DataTables["msm_CurbInlet"].DeleteByCommand("CurbInlet_1"));
+            _host.Click("Select end nodes");
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            _host.Click("Select end pipes");
+            Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
+            _host.Click("Select loops");
+            Assert.Equal(All("msm_Link").Except(new[] { "Link_1" }), Selected("msm_Link"));
+            Assert.Equal(All("msm_Node").Except(new[] { "Node_1", "Node_10" }), Selected("msm_Node"));
+            Assert.Equal(new[] { "Pump_1" }, Selected("msm_Pump"));
+            _host.Click("Select parallel pipes");
+            Assert.Equal(new[] { "Link_7", "Link_8" }, Selected("msm_Link"));
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            _host.Click("Select disconnected elements");
+            Assert.Equal(new[] { "Node_10", "Node_6" }, Selected("msm_Node"));
+            Assert.Empty(LastPublished()["msm_Link"]);
+            _host.Click("Clear selection");
+            Assert.Equal(1, Answering(() => _host.Click("Select disconnected elements")));
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J29_SelectionColourRecoloursTheSelectionStyles()
+        {
+            _host.Reopen();
+            var before = _host.Ui(() => MapToolSelectorBase.MapSelectionColour);
+            Assert.Equal(1, Answering(() => _host.Click("Selection Colour"), d => d.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick()));
+            Assert.Equal(before, _host.Ui(() => MapToolSelectorBase.MapSelectionColour));
+            Assert.Equal(1, Answering(() => _host.Click("Selection Colour"), dialog =>
+            {
+                // The user clicks the first basic colour, then OK.
+                var swatch = dialog.Controls.Cast<Control>().Single(c => c.GetType().Name == "BaseColorControl").Controls[0];
+                swatch.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(swatch, new object[] { EventArgs.Empty });
+                dialog.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            }));
+            _host.Ui(() =>
+            {
+                var chosen = MapToolSelectorBase.MapSelectionColour;
+                Assert.NotEqual(before, chosen);
+                var styles = MapToolSelectorBase.MapSelectionLayer.ZoomLevelSet.ZoomLevel01;
+                Assert.Equal(chosen, styles.DefaultLineStyle.InnerPen.Color);
+                Assert.Equal(chosen, styles.DefaultAreaStyle.FillSolidBrush.Color);
+                Assert.Equal(chosen, styles.DefaultPointStyle.CustomPointStyles[0].SymbolSolidBrush.Color);
+            });
+        }
     }
 }

@@ -11,6 +11,7 @@ using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using ThinkGeo.MapSuite.Core;
 using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
@@ -26,6 +27,24 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host = host;
             // Keeps the X pointer off the map, so that no real mouse move clears what the tools snapped to.
             _host.Ui(() => Cursor.Position = new System.Drawing.Point(1279, 899));
+        }
+
+        /// <summary>Whether the selection layer, drawn as the map draws it, colours the map point.</summary>
+        private bool Highlighted(double x, double y)
+        {
+            return _host.Ui(() =>
+            {
+                var map = _host.Map;
+                using (var bitmap = new System.Drawing.Bitmap(map.Width, map.Height))
+                {
+                    var canvas = new GdiPlusGeoCanvas();
+                    canvas.BeginDrawing(bitmap, map.CurrentExtent, map.MapUnit);
+                    MapToolSelectorBase.MapSelectionLayer.Draw(canvas, new System.Collections.ObjectModel.Collection<SimpleCandidate>());
+                    canvas.EndDrawing();
+                    var point = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
+                    return bitmap.GetPixel((int)point.X, (int)point.Y).A > 0;
+                }
+            });
         }
 
         private string[] Selected(string table)
@@ -94,6 +113,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseDrag(500090, 6200390, 500110, 6200410);
             Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
             Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
+            Assert.True(Highlighted(500150, 6200390));
+            Assert.False(Highlighted(500250, 6200378));
             _host.MouseDrag(500700, 6200500, 500800, 6200600);
             Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
             Method(1);

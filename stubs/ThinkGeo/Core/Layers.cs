@@ -1,5 +1,6 @@
 // Stand-in for ThinkGeo MapSuite Core: layers, zoom levels, query and edit tools. A FeatureLayer draws the features of
-// the canvas extent (fetched through its FeatureSource's ...Core methods) with the styles of the zoom level in effect.
+// the canvas extent (fetched through its FeatureSource's ...Core methods) with the styles of the zoom level in effect;
+// each default style is given the features of its own kind (areas, lines, points).
 // Raster layers draw an image placed by a world file or a given extent, read with System.Drawing (no GDAL: formats
 // System.Drawing cannot read are not drawn). OgrFeatureLayer reads shapefiles only. BingMapsLayer draws nothing (no network).
 namespace ThinkGeo.MapSuite.Core
@@ -240,9 +241,16 @@ namespace ThinkGeo.MapSuite.Core
             var labelsInThisLayer = new Collection<SimpleCandidate>();
             foreach (Style style in styles)
             {
-                style.Draw(features, canvas, labelsInThisLayer, labelsInAllLayers);
+                style.Draw(level.CustomStyles.Count > 0 ? features : OfKind(features, style), canvas, labelsInThisLayer, labelsInAllLayers);
             }
         }
+
+        /// <summary>The features a default style draws: areas, lines or points (collections go to each).</summary>
+        private static IEnumerable<Feature> OfKind(Collection<Feature> features, Style style) =>
+            style is AreaStyle ? features.Where(f => !(f.Geometry is NetTopologySuite.Geometries.ILineal || f.Geometry is NetTopologySuite.Geometries.IPuntal))
+            : style is LineStyle ? features.Where(f => !(f.Geometry is NetTopologySuite.Geometries.IPolygonal || f.Geometry is NetTopologySuite.Geometries.IPuntal))
+            : style is PointStyle ? features.Where(f => !(f.Geometry is NetTopologySuite.Geometries.IPolygonal || f.Geometry is NetTopologySuite.Geometries.ILineal))
+            : features;
     }
 
     /// <summary>A feature layer over an <see cref="InMemoryFeatureSource"/>.</summary>

@@ -12,6 +12,7 @@ using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 using ThinkGeo.MapSuite.Core;
+using Microsoft.Practices.CompositeUI.EventBroker;
 using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
@@ -216,6 +217,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(Enabled("Flip selected links"));
             _host.Click("Clear selection");
             Assert.All(items, c => Assert.False(Enabled(c), c));
+            // A selection made outside the map, as the host's editors publish it.
+            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["DbViewOperationNotification"].Fire(_host.Shell,
+                new DbViewOpEventArgs(DbViewOperation.SelectionChanged, new Dictionary<string, List<string>> { { "msm_Link", new List<string> { "Link_2" } } }), null, PublicationScope.Global));
+            Assert.All(items, c => Assert.True(Enabled(c), c));
+            Assert.True(Enabled("Flip selected links"));
             _host.Click("Pan Map");
         }
 
@@ -444,6 +450,25 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Assert.Equal(chosen, styles.DefaultAreaStyle.FillSolidBrush.Color);
                 Assert.Equal(chosen, styles.DefaultPointStyle.CustomPointStyles[0].SymbolSolidBrush.Color);
             });
+        }
+
+        [Fact]
+        public void ZoomAndPanToSelection()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            var full = _host.Ui(() => _host.Map.CurrentExtent);
+            _host.Click("Zoom to Selection");
+            var zoomed = _host.Ui(() => _host.Map.CurrentExtent);
+            Assert.True(zoomed.Width < full.Width / 10);
+            Assert.Equal(500100, zoomed.GetCenterPoint().X, 3);
+            _host.Click("Full Extent");
+            _host.Click("Pan to Selection");
+            var panned = _host.Ui(() => _host.Map.CurrentExtent);
+            Assert.Equal(full.Width, panned.Width, 3);
+            Assert.Equal(6200400, panned.GetCenterPoint().Y, 3);
+            _host.Click("Pan Map");
         }
     }
 }

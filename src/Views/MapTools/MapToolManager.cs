@@ -1063,7 +1063,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         private void OnShowLegend_CheckedChanged(object sender, ItemClickEventArgs e)
         {
             BarCheckItem checkItem = ((BarCheckItem)e.Item);
-            _mapPresenter.AdornmentsManager.LegendLayer.IsVisible = checkItem.Checked;
+            _mapPresenter.AdornmentsManager.MapLegendVisible(checkItem.Checked);
             MapToolBase.MapRefresh(MapToolBase.AdornmentOverlay);
         }
 

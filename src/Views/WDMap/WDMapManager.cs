@@ -379,8 +379,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
                     // closed once the features are read, so the shared connection is not used off
                     // the UI thread.
                     IDataSource syncDataSource = _mapPresenter.DataSource.ReadOnlyClone();
-                    // Unlike CreateOverViewLayer, no table list is passed here.
-                    syncDataSource.CreateOverview(5000);
+                    syncDataSource.CreateOverview(5000, new[] { "mw_Pipe" });
                     statusInfoEventArgs = new StatusInfoEventArgs(Resources.RecreatingOverviewDone, false,
                                                                   TraceEventType.Information);
                     _mapPresenter.WorkItem.EventTopics["StatusUpdate"].Fire(this, statusInfoEventArgs, null, PublicationScope.Global);

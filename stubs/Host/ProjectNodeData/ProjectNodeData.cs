@@ -4,6 +4,7 @@ namespace LANNOLOR.Welrilio.ProjectNodeData.Interface
 {
     using System.Collections.Generic;
     using LANNOLOR.Generic.MikeZero.MzChart;
+    using LANNOLOR.MapSuite.UserControls.Symbology.Data;
     using LANNOLOR.MapSuite.UserControls.Symbology.Data.Interface;
     using LANNOLOR.UI.GoogleMap.MapSuite;
 
@@ -181,6 +182,89 @@ namespace LANNOLOR.Welrilio.ProjectNodeData.Interface
         public bool ShapeFileColorRamp { get; set; }
 
         public bool MapVisible { get; set; }
+    }
+
+    /// <summary>A custom layer node of a vector file (shapefile or another OGR file).</summary>
+    public class ProjectFeatureFileData : ProjectSymbologyData, IFeatureFileLayerSymbology
+    {
+        public ProjectFeatureFileData()
+        {
+            LayerCatogary = LayerCatogary.ShapeLayer;
+        }
+
+        public string FileName { get; set; }
+
+        public CustomFeatureFileType FeatureFileType { get; set; }
+
+        public ISymbologyFeatureStyle PolygonSymbology { get; set; } = new SymbologyPolygonFeatureStyle();
+
+        public ISymbologyFeatureStyle PolylineSymbology { get; set; } = new SymbologyPolylineFeatureStyle();
+
+        public ISymbologyFeatureStyle PointSymbology { get; set; } = new SymbologyPointFeatureStyle();
+    }
+
+    /// <summary>A custom layer node of an image placed by its world file or by the given corners.</summary>
+    public class ProjectImageLayerData : ProjectSymbologyData, IImageLayerSymbology
+    {
+        public ProjectImageLayerData()
+        {
+            LayerCatogary = LayerCatogary.ImageLayer;
+        }
+
+        public string FileName { get; set; }
+
+        public bool UseWorldFile { get; set; } = true;
+
+        public double LowerLeftX { get; set; }
+
+        public double LowerLeftY { get; set; }
+
+        public double UpperRightX { get; set; }
+
+        public double UpperRightY { get; set; }
+    }
+
+    /// <summary>A custom layer node of a gridded raster (dfs2 item or ESRI ASCII grid) drawn by the chart engine.</summary>
+    public class ProjectMzChartRasterData : ProjectSymbologyData, IMzChartRasterSymbology, ISymbologyPalette
+    {
+        public ProjectMzChartRasterData()
+        {
+            LayerCatogary = LayerCatogary.mzChartRasterLayer;
+        }
+
+        public string FileName { get; set; }
+
+        public int ItemNo { get; set; } = 1;
+
+        public CustomMzChartRasterType MzChartRasterType { get; set; }
+
+        /// <summary>Unit code of the values (1000: metre).</summary>
+        public int ZValueUnitEnum { get; set; } = 1000;
+
+        public MzPalette Palette { get; set; } = new MzPalette();
+
+        public float Transparency { get; set; }
+    }
+
+    /// <summary>A custom layer node of a colour raster (GDAL formats).</summary>
+    public class ProjectThinkGeoRasterData : ProjectSymbologyData, IThinkGeoRasterProps
+    {
+        public ProjectThinkGeoRasterData()
+        {
+            LayerCatogary = LayerCatogary.thinkgeoColorRasterLayer;
+        }
+
+        public string FileName { get; set; }
+
+        public CustomThinkGeoRasterType ColorRasterType { get; set; }
+
+        public double R { get; set; }
+
+        public double G { get; set; }
+
+        public double B { get; set; }
+
+        public double Transparency { get; set; }
     }
 }
 

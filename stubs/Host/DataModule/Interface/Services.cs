@@ -29,7 +29,7 @@ namespace LANNOLOR.Welrilio.DataModule.Interface.Services
 
         void CloseDBConnection(object connection);
 
-        /// <summary>Fills the overview table from the link tables (default: the link tables that exist).</summary>
+        /// <summary>Fills the overview table from the link tables (default: the CS link table, msm_Link).</summary>
         void CreateOverview(int resolution, string[] tables = null);
 
         /// <summary>Number of active rows, optionally matching a where predicate.</summary>

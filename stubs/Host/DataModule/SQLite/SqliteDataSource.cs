@@ -85,7 +85,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
 
         public void CreateOverview(int resolution, string[] tables = null)
         {
-            tables = tables ?? new[] { "msm_Link", "mw_Pipe" }.Where(TableExists).ToArray();
+            tables = tables ?? new[] { "msm_Link" }.Where(TableExists).ToArray();
             var geometries = new Dictionary<string, Geometry>();
             foreach (var table in tables)
             {

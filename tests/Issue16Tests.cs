@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
+using LANNOLOR.Welrilio.MapView.Interface.Services;
+using LANNOLOR.Welrilio.MapView.Views;
+using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using LANNOLOR.Welrilio.ProjectNodeData.Interface;
+using LANNOLOR.Welrilio.SharedComponents;
+using LANNOLOR.Welrilio.Tools.Interface.Services;
+using LANNOLOR.MapSuite.UserControls.Symbology.Data.Interface;
+using Microsoft.Practices.CompositeUI.EventBroker;
+using Microsoft.Practices.CompositeUI.Utility;
+using ThinkGeo.MapSuite.Core;
+using ThinkGeo.MapSuite.DesktopEdition;
+using Xunit;
+
+namespace LANNOLOR.Welrilio.MapView.Tests
+{
+    [Collection("Host")]
+    public class Issue16Tests
+    {
+        private readonly HostFixture _host;
+
+        public Issue16Tests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        private MapViewPresenter Presenter => _host.Ui(() => ActiveModel.MapPresenter);
+
+        /// <summary>Clicks the ribbon check box with the caption, as the user does.</summary>
+        private void Check(string caption)
+        {
+            _host.Ui(() =>
+            {
+                var box = Controls(_host.Shell).OfType<CheckBox>().Single(c => c.Text == caption && c.Enabled);
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { EventArgs.Empty });
+            });
+        }
+
+        /// <summary>Clicks the map's context menu item with the caption.</summary>
+        private void ContextMenu(string caption)
+        {
+            _host.Ui(() => _host.Map.ContextMenuStrip.Items.OfType<ToolStripItem>().Single(i => i.Text == caption).PerformClick());
+        }
+
+        /// <summary>Sends changed symbology nodes to the map, as the symbology module does.</summary>
+        private void Symbology(string key, IProjectData node)
+        {
+            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["topic://Symbology/SymbologySettingModified"].Fire(this,
+                new DataEventArgs<Dictionary<string, IProjectData>>(new Dictionary<string, IProjectData> { { key, node } }), null, PublicationScope.Global));
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in Controls(child))
+                    yield return grandChild;
+            }
+        }
+
+        private PointShape World(float screenX, float screenY)
+        {
+            return _host.Ui(() => ExtentHelper.ToWorldCoordinate(_host.Map.CurrentExtent, screenX, screenY, _host.Map.Width, _host.Map.Height));
+        }
+
+        [Fact]
+        public void AdornmentChecksShowAndHideTheLegendScaleBarCompassAndGrid()
+        {
+            var adornments = Presenter.AdornmentsManager;
+            var grid = Presenter.BackgroundMapManager.MzGeoGridOverlay;
+            Check("Show legend");
+            Assert.True(_host.Ui(() => adornments.LegendLayer.IsVisible && adornments.LegendLayer.LegendItems.Contains("CatchmentsLayer")));
+            Check("Show scale bar");
+            Check("Show combass");
+            Check("Show long/lat grid");
+            Assert.False(_host.Ui(() => adornments.ScaleBarLayer.IsVisible || adornments.CompassLayer.IsVisible));
+            Assert.True(_host.Ui(() => grid.IsVisible && _host.Map.Overlays.Contains(grid)));
+            Check("Show legend");
+            Check("Show scale bar");
+            Check("Show combass");
+            Check("Show long/lat grid");
+            Assert.True(_host.Ui(() => !adornments.LegendLayer.IsVisible && adornments.ScaleBarLayer.IsVisible && adornments.CompassLayer.IsVisible && !grid.IsVisible));
+        }
+
+        [Fact]
+        public void TheShownLegendIsDraggedAndAPressBesideItPansTheMap()
+        {
+            var legend = Presenter.AdornmentsManager.LegendLayer;
+            Check("Show legend");
+            var x = _host.Ui(() => legend.XOffsetInPixel + legend.Width / 2);
+            var y = _host.Ui(() => legend.YOffsetInPixel + legend.Height / 2);
+            var extent = _host.Ui(() => _host.Map.CurrentExtent);
+            var from = World(x, y);
+            var to = World(x + 100, y - 50);
+            _host.MouseDrag(from.X, from.Y, to.X, to.Y);
+            Assert.Equal(x + 100, _host.Ui(() => legend.XOffsetInPixel + legend.Width / 2), 0);
+            Assert.Equal(y - 50, _host.Ui(() => legend.YOffsetInPixel + legend.Height / 2), 0);
+            Assert.Equal(extent.UpperLeftPoint.X, _host.Ui(() => _host.Map.CurrentExtent.UpperLeftPoint.X), 6);
+
+            from = World(x + 300, y - 200);
+            to = World(x + 350, y - 200);
+            _host.MouseDrag(from.X, from.Y, to.X, to.Y);
+            Assert.Equal(x + 100, _host.Ui(() => legend.XOffsetInPixel + legend.Width / 2), 0);
+            Assert.NotEqual(extent.UpperLeftPoint.X, _host.Ui(() => _host.Map.CurrentExtent.UpperLeftPoint.X), 6);
+            Check("Show legend");
+            _host.Click("Full Extent");
+        }
+
+        [Fact]
+        public void TheBackgroundMapChoiceOfTheSymbologyShowsOneBackground()
+        {
+            var background = Presenter.BackgroundMapManager;
+            var bing = _host.Ui(() => background.BackgroundMapOverlay.Layers.OfType<BingMapsLayer>().Single());
+            var google = background.GoogleMapOvelay;
+            Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.BackgroundMapBing, MapVisible = true });
+            Assert.True(_host.Ui(() => background.BackgroundMapOverlay.IsVisible && bing.IsVisible && !google.IsVisible));
+            Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.BackgroundMapGoogle, MapVisible = true });
+            Assert.True(_host.Ui(() => !background.BackgroundMapOverlay.IsVisible && !bing.IsVisible && google.IsVisible));
+            Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.BackgroundMapNone, MapVisible = true });
+            Assert.True(_host.Ui(() => !background.BackgroundMapOverlay.IsVisible && !bing.IsVisible && !google.IsVisible));
+        }
+
+        [Theory]
+        [InlineData(MUModelOption.CSharp, "msm_Link")]
+        [InlineData(MUModelOption.WaterDistribution, "mw_Pipe")]
+        public void RecreateOverviewRebuildsTheOverviewOfTheModelsLinksAndTellsTheStatus(MUModelOption model, string linkTable)
+        {
+            _host.Reopen(model);
+            var layer = model == MUModelOption.CSharp ? Presenter.CsMapManager.LinkOverViewLayer : Presenter.WdMapManager.PipeOverViewLayer;
+            _host.Ui(() => layer.InternalFeatures.Clear());
+            _host.Events.Clear();
+            ContextMenu("Recreate overview");
+            Assert.True(_host.WaitUntil(() => layer.InternalFeatures.Count > 0));
+            Assert.Equal(_host.Ui(() => _host.Shell.DataTables[linkTable].GetMUIDs().OrderBy(m => m).ToArray()),
+                _host.Ui(() => layer.InternalFeatures.Select(f => f.Id).OrderBy(m => m).ToArray()));
+            Assert.Equal(2, _host.Events.Count("StatusUpdate"));
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void RefreshBoundaryVisualizationDrawsTheBoundariesOfTheModel()
+        {
+            _host.Reopen();
+            var boundaries = Presenter.CsMapManager.BoundaryVisulization;
+            ContextMenu("Refresh boundary visualization");
+            int Count(string layer) => _host.Ui(() => boundaries.GetTargetLayer(layer).InternalFeatures.Count);
+            Assert.Equal(3, Count("boundaryRainfallLayer"));
+            Assert.Equal(1, Count("boundaryInflowToNodeLayer"));
+            Assert.Equal(2, Count("boundaryInflowToLinkLayer"));
+            Assert.Equal(1, Count("boundaryOutletWLLayer"));
+            Assert.True(Count("boundaryLoadPointDischarge") > 0);
+        }
+
+        [Fact]
+        public void ABookmarkIsAddedShownAndZoomedTo()
+        {
+            var bookmarks = (BookmarkToolService)_host.Shell.RootWorkItem.Services.Get<IBookmarkToolService>();
+            var manager = _host.Shell.RootWorkItem.Services.Get<IMapBookmarkManager>();
+            _host.Click("Full Extent");
+            var home = _host.Ui(() => _host.Map.CurrentExtent);
+            ContextMenu("Add bookmark");
+            var name = bookmarks.Bookmarks.Keys.Last();
+            _host.Ui(() => manager.ZoomTo(new Rectangle(new Point2D(500100, 6200100), new Point2D(500200, 6200200))));
+            Assert.True(_host.Ui(() => _host.Map.CurrentExtent.Width) < home.Width / 2);
+            ContextMenu("Show bookmarks");
+            _host.Ui(() =>
+            {
+                var form = Application.OpenForms.OfType<Form>().Single(f => f.Text == "Bookmarks");
+                var list = form.Controls.OfType<ListBox>().Single();
+                list.SelectedItem = name;
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
+                form.Close();
+            });
+            Assert.Equal(home.GetCenterPoint().X, _host.Ui(() => _host.Map.CurrentExtent.GetCenterPoint().X), 3);
+            Assert.Equal(home.Width, _host.Ui(() => _host.Map.CurrentExtent.Width), 3);
+        }
+
+        [Fact]
+        public void CustomizeToolbarsHidesAndShowsTheBarsTheUserChecks()
+        {
+            var bar = _host.Ui(() =>
+            {
+                var view = Controls(_host.Shell).OfType<Views.MapView>().Single();
+                return ((DevExpress.XtraBars.BarManager)typeof(Views.MapView).GetField("mapBarManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view)).Bars.First();
+            });
+            Customize(0, false, DialogResult.Cancel);
+            Assert.True(_host.Ui(() => bar.Visible));
+            Customize(0, false, DialogResult.OK);
+            Assert.False(_host.Ui(() => bar.Visible));
+            Customize(0, true, DialogResult.OK);
+            Assert.True(_host.Ui(() => bar.Visible));
+        }
+
+        /// <summary>Opens "Customize toolbars...", sets the check of one entry and closes the dialog.</summary>
+        private void Customize(int entry, bool check, DialogResult result)
+        {
+            _host.Ui(() => _host.Shell.BeginInvoke(new Action(() => ContextMenu("Customize toolbars..."))));
+            Form dialog = null;
+            Assert.True(_host.WaitUntil(() => (dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "Customize toolbars" && f.Visible)) != null));
+            _host.Ui(() =>
+            {
+                dialog.Controls.OfType<CheckedListBox>().Single().SetItemChecked(entry, check);
+                if (result == DialogResult.OK)
+                    dialog.Controls.OfType<Button>().Single().PerformClick();
+                else
+                    dialog.DialogResult = result;
+            });
+            Assert.True(_host.WaitUntil(() => !dialog.Visible));
+        }
+    }
+}

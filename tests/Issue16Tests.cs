@@ -57,6 +57,20 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 new DataEventArgs<Dictionary<string, IProjectData>>(new Dictionary<string, IProjectData> { { key, node } }), null, PublicationScope.Global));
         }
 
+        /// <summary>Removes custom layers from the map, as the symbology module does.</summary>
+        private void RemoveLayer(string key)
+        {
+            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["topic://SymbologyViewModule/SymbologyRemoveLayerEvent"].Fire(this,
+                new DataEventArgs<Dictionary<string, IProjectData>>(new Dictionary<string, IProjectData> { { key, null } }), null, PublicationScope.Global));
+        }
+
+        private static string TempFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "Issue16-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
         private static IEnumerable<Control> Controls(Control parent)
         {
             foreach (Control child in parent.Controls)
@@ -127,6 +141,81 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(_host.Ui(() => !background.BackgroundMapOverlay.IsVisible && !bing.IsVisible && google.IsVisible));
             Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.BackgroundMapNone, MapVisible = true });
             Assert.True(_host.Ui(() => !background.BackgroundMapOverlay.IsVisible && !bing.IsVisible && !google.IsVisible));
+        }
+
+        [Fact]
+        public void AShapefileLayerOfTheSymbologyIsDrawnSelectableHiddenAndRemoved()
+        {
+            var file = Path.Combine(TempFolder(), "parcels.shp");
+            var factory = new NetTopologySuite.Geometries.GeometryFactory();
+            NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(new[] { 500100, 500300 }.Select(x => new NetTopologySuite.Features.Feature(
+                factory.ToGeometry(new NetTopologySuite.Geometries.Envelope(x, x + 50, 6200100, 6200150)),
+                new NetTopologySuite.Features.AttributesTable { { "Name", "P" + x } })), file);
+            var manager = Presenter.CustomOverlaysManager;
+            Symbology("Parcels", new ProjectFeatureFileData { LayerCatogary = LayerCatogary.CSShapFile, FileName = file });
+            var overlay = _host.Ui(() => manager.GetTargetOverlay("Parcels"));
+            Assert.True(_host.Ui(() => overlay.IsVisible && _host.Map.Overlays.Contains(overlay)));
+            Assert.Equal(2, _host.Ui(() => manager.GetSelectablelayer("Parcels").InternalFeatures.Count));
+            Assert.Contains("Parcels", _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewLayers>().GetNonDbSelectableLayerNames()));
+            Symbology("Parcels", new ProjectFeatureFileData { LayerCatogary = LayerCatogary.CSShapFile, FileName = file, Visible = false });
+            Assert.False(_host.Ui(() => overlay.IsVisible));
+            RemoveLayer("Parcels");
+            Assert.False(_host.Ui(() => manager.CustomOverlays.ContainsKey("Parcels") || _host.Map.Overlays.Contains(overlay)));
+        }
+
+        [Theory]
+        [InlineData(MUModelOption.CSharp, "photo.pngw", "[MIKE_0_Graphical_Images]\n [World_Coordinates]\n  x0 = 500100\n  y0 = 6200100\n  x1 = 500300\n  y1 = 6200200\n EndSect // World_Coordinates\nEndSect // MIKE_0_Graphical_Images\n")]
+        [InlineData(MUModelOption.WaterDistribution, "photo.pgw", "10\n0\n0\n-10\n500105\n6200195\n")]
+        public void AnImageLayerOfTheSymbologyIsPlacedByItsWorldFile(MUModelOption model, string worldFile, string text)
+        {
+            _host.Reopen(model);
+            var folder = TempFolder();
+            using (var bitmap = new System.Drawing.Bitmap(20, 10))
+                bitmap.Save(Path.Combine(folder, "photo.png"), System.Drawing.Imaging.ImageFormat.Png);
+            File.WriteAllText(Path.Combine(folder, worldFile), text);
+            Symbology("Photo", new ProjectImageLayerData { LayerCatogary = LayerCatogary.CSImageTile, FileName = Path.Combine(folder, "photo.png") });
+            var box = _host.Ui(() => ((LayerOverlay)Presenter.CustomOverlaysManager.GetTargetOverlay("Photo")).Layers[0].GetBoundingBox());
+            RemoveLayer("Photo");
+            _host.Reopen();
+            Assert.Equal(new[] { 500100d, 6200200, 500300, 6200100 },
+                new[] { box.UpperLeftPoint.X, box.UpperLeftPoint.Y, box.LowerRightPoint.X, box.LowerRightPoint.Y });
+        }
+
+        [Theory]
+        [InlineData(MUModelOption.CSharp, "grid.asc", true)]
+        [InlineData(MUModelOption.CSharp, "grid.dfs2", false)]
+        [InlineData(MUModelOption.CSharp, "photo.png", true)]
+        [InlineData(MUModelOption.CSharp, "missing.png", false)]
+        [InlineData(MUModelOption.WaterDistribution, "photo.png", true)]
+        public void RasterLayersOfTheSymbologyBecomeOverlaysWhenTheirFileIsRead(MUModelOption model, string fileName, bool added)
+        {
+            _host.Reopen(model);
+            var file = Path.Combine(TempFolder(), fileName);
+            ProjectSymbologyData node;
+            if (fileName.EndsWith(".png"))
+            {
+                if (fileName == "photo.png")
+                {
+                    using (var bitmap = new System.Drawing.Bitmap(4, 4))
+                        bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                    node = new ProjectThinkGeoRasterData { FileName = file };
+                }
+                else
+                    node = new ProjectImageLayerData { FileName = file };
+            }
+            else
+            {
+                File.WriteAllText(file, "ncols 3\nnrows 2\nxllcorner 500100\nyllcorner 6200100\ncellsize 50\nNODATA_value -9999\n1 2 3\n4 5 -9999\n");
+                node = new ProjectMzChartRasterData { FileName = file, MzChartRasterType = fileName.EndsWith(".asc") ? CustomMzChartRasterType.EsriGridFile : CustomMzChartRasterType.Dfs2File };
+            }
+
+            Symbology("Raster", node);
+            var shown = _host.Ui(() => _host.Map.Overlays.Contains(Presenter.CustomOverlaysManager.GetTargetOverlay("Raster")));
+            var rasters = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewLayers>().GetRasterLayerNames());
+            RemoveLayer("Raster");
+            _host.Reopen();
+            Assert.Equal(added, shown);
+            Assert.Equal(fileName == "grid.asc", rasters.Contains("Raster"));
         }
 
         [Theory]

@@ -1211,6 +1211,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                     case LayerCatogary.CSShapFile:
                     case LayerCatogary.CSImageTile:
                     case LayerCatogary.MapInfoFile:
+                    case LayerCatogary.mzChartRasterLayer:
+                    case LayerCatogary.thinkgeoColorRasterLayer:
                         {
                             // A custom layer not yet known is created. An existing one only has
                             // its symbology updated.

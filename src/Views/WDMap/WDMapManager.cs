@@ -874,6 +874,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
                 case LayerCatogary.CsWater:
                 case LayerCatogary.CsFile:
                 case LayerCatogary.CsDFS:
+                case LayerCatogary.ImageLayer:
+                case LayerCatogary.thinkgeoColorRasterLayer:
                     {
                         Overlay overlayByPos = _mapPresenter.CustomOverlaysManager.GetTargetOverlay(csLayerName);
                         if (overlayByPos == null)

@@ -4,12 +4,12 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.MapView.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using LANNOLOR.Welrilio.Navigator.Interface.Services;
 using LANNOLOR.Welrilio.ProjectNodeData.Interface;
 using LANNOLOR.Welrilio.SharedComponents;
 using LANNOLOR.Welrilio.Tools.Interface.Services;
@@ -144,6 +144,24 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
+        public void TheWorldShapefileBackgroundIsDrawnInTheProjectProjection()
+        {
+            var setup = (SetupDataAccessor)_host.Shell.RootWorkItem.Services.Get<ISetupDataAccessor>();
+            setup.MapProjection = "PROJCS[\"ETRS_1989_UTM_Zone_32N\",GEOGCS[\"GCS_ETRS_1989\",DATUM[\"D_ETRS_1989\",SPHEROID[\"GRS_1980\",6378137.0,298.257222101]],PRIMEM[\"Greenwich\",0.0],UNIT[\"Degree\",0.0174532925199433]],PROJECTION[\"Transverse_Mercator\"],PARAMETER[\"False_Easting\",500000.0],PARAMETER[\"False_Northing\",0.0],PARAMETER[\"Central_Meridian\",9.0],PARAMETER[\"Scale_Factor\",0.9996],PARAMETER[\"Latitude_Of_Origin\",0.0],UNIT[\"Meter\",1.0]]";
+            _host.Reopen();
+            var background = Presenter.BackgroundMapManager;
+            var world = background.ShapeFileLayer;
+            Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.Shapefile, ShapeFileColorRamp = true, MapVisible = true });
+            Assert.True(_host.Ui(() => world.IsVisible && background.BackgroundMapOverlay.IsVisible && world.ZoomLevelSet.ZoomLevel01.CustomStyles[1].IsActive));
+            Assert.True(_host.Ui(() => world.InternalFeatures.Single(f => f.ColumnValues["CNTRY_NAME"] == "Denmark").GetShape().Contains(new PointShape(500500, 6200500))));
+            Assert.Contains(world, _host.Ui(() => Presenter.AdornmentsManager.MiniMapAdornmentLayer.Layers));
+            Symbology("BackgroundMap", new ProjectBackgroundMapData { MapType = BackgroundMapType.Shapefile, MapVisible = false });
+            Assert.False(_host.Ui(() => world.IsVisible || background.BackgroundMapOverlay.IsVisible));
+            setup.MapProjection = string.Empty;
+            _host.Reopen();
+        }
+
+        [Fact]
         public void AShapefileLayerOfTheSymbologyIsDrawnSelectableHiddenAndRemoved()
         {
             var file = Path.Combine(TempFolder(), "parcels.shp");
@@ -236,6 +254,23 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
+        public void DeletingManyLinksOfALargeNetworkRebuildsTheOverview()
+        {
+            _host.Reopen();
+            AddLinks(10100);
+            var layer = Presenter.CsMapManager.LinkOverViewLayer;
+            Assert.Equal(8, _host.Ui(() => layer.InternalFeatures.Count));
+            _host.Events.Clear();
+            var links = _host.Shell.DataTables["msm_Link"];
+            _host.Ui(() => links.MultiDeleteByCommand(Enumerable.Range(1, 40).Select(i => "Extra_" + i).ToList(), null, false, false));
+            Assert.False(_host.WaitUntil(() => _host.Events.Count("StatusUpdate") > 0, 1000));
+            _host.Ui(() => links.MultiDeleteByCommand(Enumerable.Range(41, 60).Select(i => "Extra_" + i).ToList(), null, false, false));
+            Assert.True(_host.WaitUntil(() => layer.InternalFeatures.Count == 10008));
+            Assert.Equal(2, _host.Events.Count("StatusUpdate"));
+            _host.Reopen();
+        }
+
+        [Fact]
         public void RefreshBoundaryVisualizationDrawsTheBoundariesOfTheModel()
         {
             _host.Reopen();
@@ -247,6 +282,19 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(2, Count("boundaryInflowToLinkLayer"));
             Assert.Equal(1, Count("boundaryOutletWLLayer"));
             Assert.True(Count("boundaryLoadPointDischarge") > 0);
+        }
+
+        [Fact]
+        public void ABoundaryOnAMissingItemDrawsNothingAfterTheRefresh()
+        {
+            _host.Reopen();
+            var boundaries = Presenter.CsMapManager.BoundaryVisulization;
+            ContextMenu("Refresh boundary visualization");
+            _host.Ui(() => _host.Shell.DataTables["msm_BBoundary"].SetValueByCommand("Inflow_1", "NodeID", "Node_99"));
+            ContextMenu("Refresh boundary visualization");
+            Assert.Equal(0, _host.Ui(() => boundaries.GetTargetLayer("boundaryInflowToNodeLayer").InternalFeatures.Count));
+            Assert.Equal(1, _host.Ui(() => boundaries.GetTargetLayer("boundaryOutletWLLayer").InternalFeatures.Count));
+            _host.Reopen();
         }
 
         [Fact]
@@ -271,6 +319,62 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
             Assert.Equal(home.GetCenterPoint().X, _host.Ui(() => _host.Map.CurrentExtent.GetCenterPoint().X), 3);
             Assert.Equal(home.Width, _host.Ui(() => _host.Map.CurrentExtent.Width), 3);
+        }
+
+        [Fact]
+        public void TheBookmarkServicePansToAnExtentAndIgnoresAnUnknownBookmark()
+        {
+            var manager = _host.Shell.RootWorkItem.Services.Get<IMapBookmarkManager>();
+            _host.Click("Full Extent");
+            var home = _host.Ui(() => _host.Map.CurrentExtent);
+            _host.Ui(() => manager.ZoomTo("No such bookmark"));
+            Assert.Equal(home.Width, _host.Ui(() => _host.Map.CurrentExtent.Width), 6);
+            _host.Ui(() => manager.PanTo(new Rectangle(new Point2D(501000, 6201000), new Point2D(501100, 6201100))));
+            var extent = _host.Ui(() => manager.GetExtent());
+            Assert.Equal(501050, (extent.LowerLeft.X + extent.UpperRight.X) / 2, 3);
+            Assert.Equal(home.Width, extent.UpperRight.X - extent.LowerLeft.X, 3);
+            _host.Click("Full Extent");
+        }
+
+        [Theory]
+        [InlineData(MUModelOption.CSharp, "msm_Link", "msm_Node")]
+        [InlineData(MUModelOption.WaterDistribution, "mw_Pipe", "mw_Junction")]
+        public void ZoomedFarOutTheOverviewReplacesTheDetailedLayersAndZoomedInTheyComeBack(MUModelOption model, string linkTable, string nodeTable)
+        {
+            _host.Reopen(model);
+            AddLinks(150, linkTable);
+            var overview = model == MUModelOption.CSharp ? Presenter.CsMapManager.LinkOverViewOverlay : Presenter.WdMapManager.PipeOverViewOverlay;
+            bool Drawn(string table) => ActiveModel.GetDbTableOverlay(table).IsVisible && ActiveModel.GetDbTargetLayer(table).IsVisible;
+            bool OverviewDrawn() => overview.IsVisible && overview.Layers[0].IsVisible;
+            _host.Click("Full Extent");
+            Assert.True(_host.Ui(() => Drawn(linkTable) && Drawn(nodeTable) && !OverviewDrawn()));
+            for (int i = 0; i < 20; i++)
+                _host.Click("Out");
+            Assert.True(_host.Ui(() => !Drawn(linkTable) && !Drawn(nodeTable) && OverviewDrawn()));
+            Assert.True(model != MUModelOption.CSharp || Presenter.MapOverviewMode);
+            _host.Click("Full Extent");
+            Assert.True(_host.Ui(() => Drawn(linkTable) && Drawn(nodeTable) && !OverviewDrawn() && !Presenter.MapOverviewMode));
+            _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewLayers>().ZoomTo(new Rectangle(new Point2D(510000, 6210000), new Point2D(510100, 6210100))));
+            Assert.True(_host.Ui(() => !Drawn(linkTable) && !Drawn(nodeTable) && !OverviewDrawn()));
+            _host.Reopen();
+        }
+
+        /// <summary>Adds short links to the open database and opens it again, as after an import.</summary>
+        private void AddLinks(int count, string table = "msm_Link")
+        {
+            var file = _host.Shell.DataSource.FileName;
+            _host.Ui(() =>
+            {
+                using (var command = ((IDbConnection)_host.Shell.DataSource.DbConnection).CreateCommand())
+                {
+                    command.CommandText = "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < " + count + ") " +
+                        "INSERT INTO " + table + " (MUID, Geometry) SELECT 'Extra_' || i, GeomFromText('LINESTRING(' || (500100 + i % 400) || ' ' || (6200050 + i / 400) || ', ' || (500101 + i % 400) || ' ' || (6200060 + i / 400) || ')') FROM n";
+                    command.ExecuteNonQuery();
+                }
+            });
+            var initialized = _host.Events.Count("MapInitialized");
+            _host.Ui(() => _host.Shell.OpenDatabase(file));
+            Assert.True(_host.WaitUntil(() => _host.Events.Count("MapInitialized") > initialized));
         }
 
         [Fact]

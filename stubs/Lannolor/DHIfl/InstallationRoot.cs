@@ -1,9 +1,9 @@
 // Stand-in for the maker's installation registry library (LANNOLOR.DHIfl): the installation folder is the
-// app setting "InstallationRoot" when the program's config file has one, else the program's own folder.
+// app setting "InstallationRoot" when the program's config file has one, else the folder of the program's libraries.
 namespace LANNOLOR.DHIfl
 {
-    using System;
     using System.Configuration;
+    using System.IO;
 
     /// <summary>Where the program is installed.</summary>
     public static class LANNOLORConfigFiles
@@ -12,7 +12,7 @@ namespace LANNOLOR.DHIfl
         public static string GetInstallationRoot()
         {
             var root = ConfigurationManager.AppSettings["InstallationRoot"];
-            return string.IsNullOrEmpty(root) ? AppDomain.CurrentDomain.BaseDirectory : root;
+            return string.IsNullOrEmpty(root) ? Path.GetDirectoryName(typeof(LANNOLORConfigFiles).Assembly.Location) : root;
         }
     }
 

@@ -20,9 +20,9 @@ namespace LANNOLOR.Welrilio.MapView.Interface.Constants
         {
             switch (nodeKeyName)
             {
-                case "msm_Catchment":
+                case "CatchmentsLayer":
                     return FeatureStyleType.Catchment;
-                case "msm_LoadPoint":
+                case "LoadPointsLayer":
                     return FeatureStyleType.PollutionSource;
                 default:
                     return FeatureStyleType.None;

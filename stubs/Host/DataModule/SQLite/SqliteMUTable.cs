@@ -252,8 +252,9 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
             Run(() =>
             {
                 var changed = Source.Execute("UPDATE " + TableName + " SET " + field + " = @v1 WHERE MUID = @m", Parameters(value).With("@m", muid)) > 0;
+                // A new MUID is reported as a rename, "newMuid;oldMuid".
                 if (changed)
-                    _container.Record(TableName, DbAction.Update, muid);
+                    _container.Record(TableName, field == "MUID" ? DbAction.RenameMUIDOnly : DbAction.Update, field == "MUID" ? value + ";" + muid : muid);
                 return changed;
             });
 

@@ -155,10 +155,36 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             SelectElsewhere("msm_Node", "Node_1", "Node_2");
             Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
             Assert.Equal(2, _host.Ui(() => ((MultipointShape)MapToolSelectorBase.MapSelectionLayer.InternalFeatures["msm_Node"].GetShape()).Points.Count));
+            var others = new Dictionary<string, List<string>> { { "msm_Node", new List<string> { "Node_3" } }, { "m_Selection", new List<string> { "Selection_1" } } };
+            Fire("DbViewOperationNotification", this, new DbViewOpEventArgs(DbViewOperation.Add, others));
+            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
+            Fire("DbViewOperationNotification", this, new DbViewOpEventArgs(DbViewOperation.SelectionChanged, others));
+            Assert.Equal(new[] { "Node_3" }, Selected("msm_Node"));
+            Assert.Empty(Selected("m_Selection"));
             SelectElsewhere("msm_Node");
             Assert.Empty(Selected("msm_Node"));
             Assert.False(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures.Contains("msm_Node")));
         }
+        [Fact]
+        public void EveryRunOfEqualActionsInOneTransactionReachesTheMap()
+        {
+            _host.Reopen();
+            var nodes = _host.Ui(() => ActiveModel.NetNodeTotalCount);
+            SelectElsewhere("msm_Node", "Node_1", "Node_7", "Node_9");
+            _host.Ui(() =>
+            {
+                var data = _host.Shell.DataTables;
+                string muid = null;
+                data.BeginTransaction();
+                Table("msm_Node").DeleteByCommand("Node_1");
+                Table("msm_Node").InsertByCommand(ref muid, new List<Point2D> { new Point2D(500700, 6200300) });
+                Table("msm_Node").DeleteByCommand("Node_7");
+                data.EndTransaction();
+            });
+            Assert.Equal(nodes - 1, _host.Ui(() => ActiveModel.NetNodeTotalCount));
+            Assert.Equal(new[] { "Node_9" }, Selected("msm_Node"));
+        }
+
         [Fact]
         public void RenamesAndRefreshesMadeElsewhereKeepTheSelection()
         {
@@ -196,6 +222,17 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var order = new List<KeyValuePair<string, List<string>>> { new KeyValuePair<string, List<string>>("LinksLayer", null), new KeyValuePair<string, List<string>>("NodesLayer", null) };
             Fire("topic://SymbologyViewModule/SymbologyLayerOrderChangedEvent", this, new DataEventArgs<List<KeyValuePair<string, List<string>>>>(order));
             Assert.True(OverlayIndex("msm_Link") > OverlayIndex("msm_Node"));
+            _host.Reopen();
+        }
+
+        [Theory]
+        [InlineData("CatchmentsLayer", true)]
+        [InlineData("LoadPointsLayer", true)]
+        [InlineData("NodesLayer", false)]
+        public void OnlyCatchmentAndLoadPointLayersHaveLegendEntries(string layer, bool entry)
+        {
+            FireSymbology("topic://Symbology/SymbologySettingModified", Symbology(layer, new SymbologyPointFeatureStyle()));
+            Assert.Equal(entry, _host.Ui(() => Presenter.AdornmentsManager.LegendLayer.LegendItems.Contains(layer)));
             _host.Reopen();
         }
 

@@ -44,10 +44,9 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private Views.MapView View => (Views.MapView)Presenter.View;
 
-        private void Fire(string topic, object sender, EventArgs args)
-        {
+        /// <summary>Fires the topic as the host module that owns it does.</summary>
+        private void Fire(string topic, object sender, EventArgs args) =>
             _host.Ui(() => _host.Shell.RootWorkItem.EventTopics[topic].Fire(sender, args, null, PublicationScope.Global));
-        }
 
         private Control TopSmartPart => _host.Ui(() => View.Parent.Controls[0]);
 
@@ -59,10 +58,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             return _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => All(t.Items)).Where(i => i.Text == caption).ToList());
         }
 
-        private void ShowOtherView(Control other)
-        {
-            _host.Ui(() => _host.Shell.RootWorkItem.Workspaces["ShellMdiContentWorkspace"].Show(other));
-        }
+        private void ShowOtherView(Control other) => _host.Ui(() => _host.Shell.RootWorkItem.Workspaces["ShellMdiContentWorkspace"].Show(other));
 
         [Fact]
         public void TheMapItemsAndTheMapViewActiveTopicShowTheMainMap()
@@ -93,6 +89,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Map");
             Assert.Equal(1, _host.Events.Count("MapViewActivated"));
         }
+
         private string[] LayerMuids(string table) =>
             _host.Ui(() => ActiveModel.GetDbTargetLayer(table).FeatureSource.GetAllFeatures(ReturningColumnsType.NoColumns).Select(f => f.Id).OrderBy(m => m).ToArray());
 
@@ -165,6 +162,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Empty(Selected("msm_Node"));
             Assert.False(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures.Contains("msm_Node")));
         }
+
         [Fact]
         public void EveryRunOfEqualActionsInOneTransactionReachesTheMap()
         {
@@ -236,18 +234,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Reopen();
         }
 
+        /// <summary>An image layer placed over the sample network.</summary>
         private class ImageSymbology : ProjectSymbologyData, IImageLayerSymbology
         {
             public string FileName { get; set; }
-
             public bool UseWorldFile => false;
-
             public double LowerLeftX => 500100;
-
             public double LowerLeftY => 6200100;
-
             public double UpperRightX => 500600;
-
             public double UpperRightY => 6200400;
         }
 
@@ -315,13 +309,9 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private class Item : IValidationItem
         {
             public string MUID { get; set; }
-
             public double Chainage { get; set; }
-
             public ValidationItemType Type { get; set; }
-
             public string LocationTable { get; set; }
-
             public string Text { get; set; }
         }
 
@@ -404,6 +394,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Fire("InMemMapObjOperation", boundaries, new InMemObjectOpEventArgs(InMemObjOperation.SelectThis, new object[0]));
             Assert.Empty(selected);
             _host.Ui(() => boundaries.RemoveBoundary("Weir_2D"));
+            _host.Reopen();
         }
     }
 }

@@ -209,24 +209,16 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Reopen(model);
             var file = Path.Combine(TempFolder(), fileName);
-            ProjectSymbologyData node;
-            if (fileName.EndsWith(".png"))
+            if (fileName == "photo.png")
             {
-                if (fileName == "photo.png")
-                {
-                    using (var bitmap = new System.Drawing.Bitmap(4, 4))
-                        bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
-                    node = new ProjectThinkGeoRasterData { FileName = file };
-                }
-                else
-                    node = new ProjectImageLayerData { FileName = file };
+                using (var bitmap = new System.Drawing.Bitmap(4, 4))
+                    bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
             }
-            else
-            {
+            else if (fileName.StartsWith("grid"))
                 File.WriteAllText(file, "ncols 3\nnrows 2\nxllcorner 500100\nyllcorner 6200100\ncellsize 50\nNODATA_value -9999\n1 2 3\n4 5 -9999\n");
-                node = new ProjectMzChartRasterData { FileName = file, MzChartRasterType = fileName.EndsWith(".asc") ? CustomMzChartRasterType.EsriGridFile : CustomMzChartRasterType.Dfs2File };
-            }
-
+            var node = fileName == "photo.png" ? new ProjectThinkGeoRasterData { FileName = file }
+                : fileName == "missing.png" ? new ProjectImageLayerData { FileName = file }
+                : (ProjectSymbologyData)new ProjectMzChartRasterData { FileName = file, MzChartRasterType = fileName.EndsWith(".asc") ? CustomMzChartRasterType.EsriGridFile : CustomMzChartRasterType.Dfs2File };
             Symbology("Raster", node);
             var shown = _host.Ui(() => _host.Map.Overlays.Contains(Presenter.CustomOverlaysManager.GetTargetOverlay("Raster")));
             var rasters = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewLayers>().GetRasterLayerNames());

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Forms;
 using CABDevExpress.UIElements;
 using DevExpress.XtraBars.Ribbon;
+using GeoAPI.Geometries;
 using LANNOLOR.Welrilio.CSEditors.Interface.Services;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
@@ -21,6 +22,7 @@ using Microsoft.Practices.CompositeUI;
 using Microsoft.Practices.CompositeUI.EventBroker;
 using Microsoft.Practices.CompositeUI.UIElements;
 using Microsoft.Practices.CompositeUI.WinForms;
+using NetTopologySuite.IO;
 
 namespace MapViewHost
 {
@@ -132,8 +134,28 @@ namespace MapViewHost
             }
 
             DataSource.OpenDatabase();
+            LoadFloodingData();
             RootWorkItem.EventTopics["DataBaseChanged"].Fire(this, args, null, PublicationScope.Global);
             Flooding.RaiseFloodingDataReady();
+        }
+
+        /// <summary>
+        /// Loads the project's 2D flooding data as the flooding module does: a grid definition and a mesh
+        /// definition (two arcs enclosing the sewer network and a local area marker) over the sample area.
+        /// </summary>
+        private void LoadFloodingData()
+        {
+            Flooding.Reset();
+            var grid = Flooding.GridDefinition;
+            grid.Easting = 500050;
+            grid.Northing = 6200050;
+            grid.UpperRightEasting = 500650;
+            grid.UpperRightNorthing = 6200450;
+            var reader = new WKTReader();
+            var mesh = Flooding.MeshDefinition;
+            mesh.Arcs.AddArc("Arc_1", GeometryWrap.Wrap(reader.Read("LINESTRING(500050 6200050, 500050 6200450, 500650 6200450)")), 0);
+            mesh.Arcs.AddArc("Arc_2", GeometryWrap.Wrap(reader.Read("LINESTRING(500650 6200450, 500650 6200050, 500050 6200050)")), 0);
+            mesh.PolygonIdentifiers.AddIdentifier("Area_1", (IPoint)GeometryWrap.Wrap(reader.Read("POINT(500350 6200250)")));
         }
 
         /// <summary>

@@ -143,14 +143,16 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 {"MeshBoundary2DOverlay", MeshBoundary2DOverlay}
             };
 
-            // The default draw order covers boundaries and grid/mesh lines only. Extent, arcs and
-            // local areas must be added by a later ReorderLayers call.
+            // The default draw order: boundaries, grid/mesh lines, then the definition items on top.
             _overlaysDisplayOrder = new List<string>()
             {
                 "GridBoundary2DOverlay", 
                 "MeshBoundary2DOverlay", 
                 "GridOverlay",
-                "MeshOverlay"
+                "MeshOverlay",
+                "GridExtentOverlay",
+                "MeshArcsOverlay",
+                "MeshLocalAreasOverlay"
             };
 
         }
@@ -845,9 +847,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             // ProjectSimulationModule.
             if (!simuSetupData.Enable2DOverland) return;
 
-            // Only overlays named in _overlaysDisplayOrder are added, in list order. Until
-            // ReorderLayers is called, the extent, arcs and local-area overlays are never added
-            // here.
+            // Only overlays named in _overlaysDisplayOrder are added, in list order.
             foreach (var csLayerName in _overlaysDisplayOrder)
             {
                 var layerOverlay = _floodingMapOverlays[csLayerName];

@@ -944,24 +944,21 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         {
             var checkItem = (BarCheckItem)e.Item;
             var floodingManager = _mapPresenter.CsMapManager.FloodingMapManager;
-            // The three definition overlays share one visibility flag; overlays are reattached to
-            // the map before the redraw so the change shows.
+            // The three definition overlays share one visibility flag; the map's overlays are rebuilt
+            // before the redraw so the change shows.
             floodingManager.GridExtentOverlay.IsVisible = checkItem.Checked;
             floodingManager.MeshArcsOverlay.IsVisible = checkItem.Checked;
             floodingManager.MeshLocalAreasOverlay.IsVisible = checkItem.Checked;
-            ActiveModel.ResetOverlaysToMap();
-            MapToolBase.MapRefresh(floodingManager.GridExtentOverlay, floodingManager.MeshArcsOverlay, floodingManager.MeshLocalAreasOverlay);
+            _mapPresenter.View.ResetOverlaysRefresh(new Overlay[] { floodingManager.GridExtentOverlay, floodingManager.MeshArcsOverlay, floodingManager.MeshLocalAreasOverlay });
         }
 
         private void OnShowMesh_CheckedChanged(object sender, ItemClickEventArgs e)
         {
             var checkItem = (BarCheckItem)e.Item;
-            // Grid and mesh overlays toggle together; ResetOverlaysToMap runs before the refresh.
+            // Grid and mesh overlays toggle together; the map's overlays are rebuilt before the refresh.
             _mapPresenter.CsMapManager.FloodingMapManager.GridOverlay.IsVisible = checkItem.Checked;
             _mapPresenter.CsMapManager.FloodingMapManager.MeshOverlay.IsVisible = checkItem.Checked;
-            ActiveModel.ResetOverlaysToMap();
-
-            MapToolBase.MapRefresh(_mapPresenter.CsMapManager.FloodingMapManager.MeshOverlay, _mapPresenter.CsMapManager.FloodingMapManager.GridOverlay);
+            _mapPresenter.View.ResetOverlaysRefresh(new Overlay[] { _mapPresenter.CsMapManager.FloodingMapManager.MeshOverlay, _mapPresenter.CsMapManager.FloodingMapManager.GridOverlay });
         }
         
         /// <summary>
@@ -1176,6 +1173,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             this._snapTolarenceTypeItem.Enabled = enable;
             this._enableSnappingItem.Enabled = enable;
             this._selectionTypeItem.Enabled = enable;
+            this._showMeshItem.Enabled = enable;
+            this._showDefinitionItem.Enabled = enable;
+            this._showTopoDataItem.Enabled = enable;
 
             // Only keys in toolUiItems that have no registered tool are touched here, so their
             // controls follow the model state directly; controls owned by a registered tool are

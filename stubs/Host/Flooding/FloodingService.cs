@@ -17,7 +17,7 @@ namespace LANNOLOR.Welrilio.Flooding
     public class FloodingService : IFloodingService, IFloodingManager
     {
         private const string MapViewLayers = "LANNOLOR.Welrilio.MapView.Interface.Services.IMapViewLayers";
-        private readonly FloodingData _data;
+        private FloodingData _data;
 
         /// <param name="workItem">The host's root work item, where the map registers its layer service.</param>
         public FloodingService(WorkItem workItem = null)
@@ -51,6 +51,9 @@ namespace LANNOLOR.Welrilio.Flooding
         public IMeshGenerator MeshGenerator { get; } = new MeshGenerator();
 
         internal FloodingUndoManager UndoManager { get; } = new FloodingUndoManager();
+
+        /// <summary>Starts on empty flooding data, as when another project is loaded (before the database is opened).</summary>
+        public void Reset() => _data = new FloodingData(UndoManager);
 
         /// <summary>Tells the subscribers that the flooding data is loaded (call after the database is open).</summary>
         public void RaiseFloodingDataReady()

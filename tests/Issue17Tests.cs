@@ -34,6 +34,28 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
         }
 
+        /// <summary>Clicks the ribbon button with the hint (captions such as "Select" are on several pages).</summary>
+        private void ClickHint(string hint)
+        {
+            _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == hint && i.Available).PerformClick());
+        }
+
+        /// <summary>Chooses the item with the text in the ribbon combo box that offers it.</summary>
+        private void Choose(string text)
+        {
+            _host.Ui(() =>
+            {
+                var box = Controls(_host.Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
+                box.SelectedItem = box.Items.Cast<object>().Single(i => i.ToString() == text);
+            });
+        }
+
+        /// <summary>Sets the 2D domain type as the flooding module does (1-3 grids, 4 flexible mesh).</summary>
+        private void SetDomainType(int type)
+        {
+            _host.Ui(() => _host.Shell.Flooding.Data.Domain2DType = type);
+        }
+
         private static IEnumerable<Control> Controls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
@@ -91,6 +113,116 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Near(new[] { 500061.6, 6200175.6, 500638.9, 6200375.2, 15.87 }, grid.Easting, grid.Northing, grid.UpperRightEasting, grid.UpperRightNorthing, grid.ProjNYCRotation);
             var corner = _host.Ui(() => ((PolygonShape)Flooding.GridExtentLayer.InternalFeatures.Single().GetShape()).OuterRing.Vertices[1]);
             Near(new[] { grid.Easting, grid.Northing }, corner.X, corner.Y);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J66MeshDefinitionArcsAndLocalAreasAreSelectedAddedEditedAndDeleted()
+        {
+            _host.Reopen();
+            SetDomainType(4);
+            var mesh = _host.Shell.Flooding.MeshDefinition;
+            _host.Events.Clear();
+            Assert.True(_host.Ui(() => _host.Map.Overlays.Contains("MeshArcsOverlay") && _host.Map.Overlays.Contains("MeshLocalAreasOverlay")));
+            Choose("Arcs");
+            ClickHint("Select mesh definition items");
+            _host.MouseClick(500050, 6200300);
+            Assert.Same(mesh.Arcs["Arc_1"], ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
+
+            ClickHint("Add mesh definition items");
+            _host.MouseClick(500350, 6200050);
+            _host.MouseDoubleClick(500350, 6200450);
+            var arc = mesh.Arcs.Values.Single(a => a.Id != "Arc_1" && a.Id != "Arc_2");
+            Near(new[] { 500350.0, 6200050, 500350, 6200450 }, arc.First.X, arc.First.Y, arc.Last.X, arc.Last.Y);
+            Assert.True(_host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Contains(arc.Id)));
+
+            ClickHint("Edit definition items");
+            _host.MouseClick(500350, 6200250);
+            _host.MouseDrag(500350, 6200450, 500400, 6200450);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Near(new[] { 500400.0, 6200450 }, mesh.Arcs[arc.Id].Last.X, mesh.Arcs[arc.Id].Last.Y);
+
+            ClickHint("Delete mesh definition items");
+            _host.MouseClick(500000, 6200000);
+            _host.MouseClick(500375, 6200250);
+            Assert.Null(mesh.Arcs[arc.Id]);
+            Assert.False(_host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Contains(arc.Id)));
+            Assert.Equal(2, mesh.Arcs.Values.Count());
+
+            Choose("Mark local area");
+            ClickHint("Add mesh definition items");
+            _host.MouseClick(500200, 6200200);
+            var area = mesh.PolygonIdentifiers.Values.Single(a => a.Id != "Area_1");
+            Near(new[] { 500200.0, 6200200 }, area.X, area.Y);
+            Assert.Contains(InMemOps(), o => o.Operation == InMemObjOperation.Add && ((object[])o.InMemObjects)[0] == area);
+
+            ClickHint("Edit definition items");
+            _host.MouseClick(500200, 6200200);
+            _host.MouseDrag(500200, 6200200, 500250, 6200300);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Near(new[] { 500250.0, 6200300 }, area.X, area.Y);
+
+            ClickHint("Delete mesh definition items");
+            _host.MouseClick(500250, 6200300);
+            Assert.False(mesh.PolygonIdentifiers.ContainsKey(area.Id));
+            Assert.Equal(1, _host.Ui(() => Flooding.MeshLocalAreasLayer.InternalFeatures.Count));
+            SetDomainType(1);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J67GeneratingTheDomainDrawsTheGridOrTheMeshOfTheFloodingGenerator()
+        {
+            _host.Reopen();
+            _host.Click("Generate domain");
+            Assert.Equal(61 + 41, _host.Ui(() => Flooding.GridLayer.InternalFeatures.Count));
+
+            SetDomainType(4);
+            _host.Click("Generate domain");
+            Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
+            var mesh = _host.Shell.Flooding.MdfContainer.MeshTopoData;
+            Assert.Equal(mesh.MeshElemFaces.Count, _host.Ui(() => Flooding.MeshLayer.InternalFeatures.Count));
+            Assert.True(_host.Ui(() => _host.Map.Overlays.Contains("MeshOverlay")));
+            SetDomainType(1);
+        }
+
+        [Fact]
+        public void J68SelectingADomainNodePublishesTheMeshNode()
+        {
+            _host.Reopen();
+            SetDomainType(4);
+            _host.Click("Generate domain");
+            Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
+            var node = _host.Shell.Flooding.MdfContainer.MeshTopoData.Nodes.Values.First(n => n.X > 500200 && n.Y > 6200200);
+            _host.Events.Clear();
+            _host.Click("Select domain node");
+            _host.MouseClick(node.X, node.Y);
+            Assert.Same(node, ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
+            Assert.Equal(1, _host.Ui(() => Flooding.DomainDefinitionSelectionLayer.InternalFeatures.Count));
+            SetDomainType(1);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void AMeshGeneratedFromArcsEnclosingNothingClearsTheMeshAndItsNodes()
+        {
+            _host.Reopen();
+            SetDomainType(4);
+            _host.Click("Generate domain");
+            Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
+            var node = _host.Shell.Flooding.MdfContainer.MeshTopoData.Nodes.Values.First(n => n.X > 500200 && n.Y > 6200200);
+            Choose("Arcs");
+            ClickHint("Delete mesh definition items");
+            _host.MouseClick(500650, 6200250);
+            Assert.Null(_host.Shell.Flooding.MeshDefinition.Arcs["Arc_2"]);
+            _host.Click("Generate domain");
+            Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count == 0));
+            Assert.Null(_host.Shell.Flooding.MdfContainer.MeshTopoData);
+            _host.Events.Clear();
+            _host.Click("Select domain node");
+            _host.MouseClick(node.X, node.Y);
+            Assert.Equal(0, InMemOps().Length);
+            SetDomainType(1);
             _host.Click("Pan Map");
         }
     }

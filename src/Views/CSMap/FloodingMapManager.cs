@@ -266,6 +266,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
         public void ResetMeshLayer(IMeshTopoData meshData, bool refreshMap = true)
         {
             MeshLayer.InternalFeatures.Clear();
+            MeshNodeLayer.InternalFeatures.Clear();
             if (meshData != null && !meshData.IsEmpty)
             {
                 // Add mesh nodes first.
@@ -273,8 +274,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 {
                     //Add features
                     var feature = new Feature(new PointShape(meshNode.X, meshNode.Y));
-                    // Nodes go into MeshNodeLayer, which is hidden and belongs to no overlay. This
-                    // method clears only MeshLayer, so nodes accumulate across repeated resets.
+                    // Nodes go into MeshNodeLayer, which is hidden and belongs to no overlay.
                     MeshNodeLayer.InternalFeatures.Add(feature);
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
+using LANNOLOR.Flooding.Interface.DataModule;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using LANNOLOR.Welrilio.MapView.Views.CSMap;
@@ -48,6 +49,12 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 var box = Controls(_host.Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
                 box.SelectedItem = box.Items.Cast<object>().Single(i => i.ToString() == text);
             });
+        }
+
+        /// <summary>The items of the ribbon combo box that offers the item with the text.</summary>
+        private string[] ComboItems(string text)
+        {
+            return _host.Ui(() => Controls(_host.Shell).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()).ToArray()).Single(i => i.Contains(text)));
         }
 
         /// <summary>Sets the 2D domain type as the flooding module does (1-3 grids, 4 flexible mesh).</summary>
@@ -196,6 +203,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var node = _host.Shell.Flooding.MdfContainer.MeshTopoData.Nodes.Values.First(n => n.X > 500200 && n.Y > 6200200);
             _host.Events.Clear();
             _host.Click("Select domain node");
+            _host.MouseClick(499900, 6200600);
+            Assert.Empty(InMemOps());
             _host.MouseClick(node.X, node.Y);
             Assert.Same(node, ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
             Assert.Equal(1, _host.Ui(() => Flooding.DomainDefinitionSelectionLayer.InternalFeatures.Count));
@@ -217,12 +226,191 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Null(_host.Shell.Flooding.MeshDefinition.Arcs["Arc_2"]);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count == 0));
-            Assert.Null(_host.Shell.Flooding.MdfContainer.MeshTopoData);
+            Assert.True(_host.Shell.Flooding.MdfContainer.MeshTopoData.IsEmpty);
             _host.Events.Clear();
             _host.Click("Select domain node");
             _host.MouseClick(node.X, node.Y);
             Assert.Equal(0, InMemOps().Length);
             SetDomainType(1);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J69GridBoundariesAreAddedSelectedEditedAndDeleted()
+        {
+            _host.Reopen();
+            _host.Click("Generate domain");
+            var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
+            _host.Events.Clear();
+            Choose("Discharge");
+            ClickHint("Add boundary");
+            _host.MouseDrag(500300, 6200150, 500300, 6200250);
+            var line = boundaries.Single().Value;
+            Assert.Equal(Boundary2DType.SourceDischarge, line.BndType);
+            Near(new[] { 500300.0, 6200150, 500300, 6200250 }, line.FromX, line.FromY, line.ToX, line.ToY);
+            Choose("Point source");
+            _host.MouseClick(500500, 6200350);
+            var point = boundaries.Single(b => b.Value.BndType == Boundary2DType.PointSource).Value;
+            Near(new[] { 500500.0, 6200350 }, point.SourceX, point.SourceY);
+            Choose("Distributed source");
+            _host.MouseClick(500100, 6200300);
+            _host.MouseClick(500200, 6200300);
+            _host.MouseDoubleClick(500200, 6200400);
+            var polygon = boundaries.Single(b => b.Value.BndType == Boundary2DType.DistributedSource).Value;
+            Choose("Q/H relation");
+            _host.MouseDrag(500400, 6200150, 500400, 6200250);
+            Assert.Equal(3, boundaries.Count());
+            Assert.Equal(new[] { line.Id, point.Id, polygon.Id }.OrderBy(i => i), _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Select(f => f.Id).OrderBy(i => i).ToArray()));
+            Assert.Equal(3, InMemOps().Count(o => o.Operation == InMemObjOperation.Add));
+
+            ClickHint("Select boundary");
+            _host.MouseClick(500300, 6200200);
+            Assert.Same(line, ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
+
+            ClickHint("Edit boundary");
+            _host.MouseClick(500300, 6200200);
+            _host.MouseDrag(500300, 6200250, 500350, 6200300);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Near(new[] { 500300.0, 6200150, 500350, 6200300 }, line.FromX, line.FromY, line.ToX, line.ToY);
+            _host.MouseClick(500500, 6200350);
+            _host.MouseDrag(500500, 6200350, 500550, 6200300);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Near(new[] { 500550.0, 6200300 }, point.SourceX, point.SourceY);
+
+            ClickHint("Delete boundary");
+            _host.MouseClick(500550, 6200300);
+            Assert.Null(boundaries[point.Id]);
+            Assert.False(_host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Contains(point.Id)));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J70TheMapFollowsChangesMadeInTheFloodingData()
+        {
+            _host.Reopen();
+            var flooding = _host.Shell.Flooding;
+            Assert.Contains("M2DDischarge", ((Navigator.Interface.Services.SetupDataAccessor)_host.Shell.RootWorkItem.Services.Get<Navigator.Interface.Services.ISetupDataAccessor>()).VisibleNodes);
+            var center = _host.Ui(() => _host.Map.CurrentExtent.GetCenterPoint());
+            var boundary = flooding.M21Container.Boundaries.CreateItemObj("Bnd_1");
+            Near(new[] { center.X, center.Y, center.X, center.Y + 20 }, boundary.FromX, boundary.FromY, boundary.ToX, boundary.ToY);
+            _host.Ui(() =>
+            {
+                flooding.GridDefinition.UpperRightEasting = 500550;
+                flooding.MeshDefinition.Arcs.RemoveArc("Arc_2");
+                var area = flooding.MeshDefinition.PolygonIdentifiers["Area_1"];
+                area.X = 500300;
+                area.PushTransactionEndNotification("XY");
+            });
+            Assert.Equal(500550, _host.Ui(() => Flooding.GridExtentLayer.InternalFeatures.Single().GetBoundingBox().UpperRightPoint.X));
+            Assert.Equal(new[] { "Arc_1" }, _host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Select(f => f.Id).ToArray()));
+            Assert.Equal(500300, _host.Ui(() => ((PointShape)Flooding.MeshLocalAreasLayer.InternalFeatures.Single().GetShape()).X));
+
+            Choose("Discharge");
+            ClickHint("Add boundary");
+            _host.MouseDrag(500300, 6200150, 500300, 6200250);
+            var line = flooding.M21Container.Boundaries.Single().Value;
+            _host.Click("Pan Map");
+            _host.Ui(() =>
+            {
+                line.ToX = 500400;
+                line.PushTransactionEndNotification("GeomUpdated");
+            });
+            Assert.Equal(500400, _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures[line.Id].GetBoundingBox().UpperRightPoint.X));
+        }
+
+        [Fact]
+        public void FlexibleMeshBoundariesLieOnTheMeshPeripheryAndTheTypeComboOffersClosed()
+        {
+            _host.Reopen();
+            Assert.DoesNotContain("Closed", ComboItems("Discharge"));
+            SetDomainType(4);
+            Assert.Contains("Closed", ComboItems("Discharge"));
+            _host.Click("Generate domain");
+            Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
+            var ring = _host.Shell.Flooding.MdfContainer.MeshTopoData.MeshDomainPeripheryNodes[0];
+            var boundaries = _host.Shell.Flooding.M21FMContainer.Boundaries;
+            Choose("Discharge");
+            ClickHint("Add boundary");
+            _host.MouseDrag(ring[2].X, ring[2].Y, ring[5].X, ring[5].Y);
+            var line = boundaries.Single().Value;
+            Assert.Equal(ring.Skip(2).Take(4), line.Location);
+            Choose("Point source");
+            _host.MouseClick(500300, 6200300);
+            var point = boundaries.Single(b => b.Value.BndType == Boundary2DType.PointSource).Value;
+            Near(new[] { 500300.0, 6200300 }, point.SourceX, point.SourceY);
+            Choose("Distributed source");
+            _host.MouseClick(500100, 6200300);
+            _host.MouseClick(500200, 6200300);
+            _host.MouseDoubleClick(500200, 6200400);
+            var polygon = boundaries.Single(b => b.Value.BndType == Boundary2DType.DistributedSource).Value;
+            Assert.True(_host.Ui(() => Flooding.MeshBoundary2DLayer.InternalFeatures.Contains(polygon.Id)));
+
+            ClickHint("Edit boundary");
+            _host.MouseClick(500150, 6200300);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            _host.MouseClick(ring[3].X, ring[3].Y);
+            _host.MouseDrag(ring[5].X, ring[5].Y, ring[7].X, ring[7].Y);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Assert.Equal(ring.Skip(2).Take(6), line.Location);
+            _host.MouseClick(500300, 6200300);
+            _host.MouseDrag(500300, 6200300, 500350, 6200250);
+            _host.MouseClick(500000, 6200000, MouseButtons.Right);
+            Near(new[] { 500350.0, 6200250 }, point.SourceX, point.SourceY);
+
+            ClickHint("Delete boundary");
+            _host.MouseClick(ring[4].X, ring[4].Y);
+            _host.MouseClick(500150, 6200300);
+            Assert.Equal(new[] { point.Id }, boundaries.Select(b => b.Key).ToArray());
+            Assert.Equal(new[] { point.Id }, _host.Ui(() => Flooding.MeshBoundary2DLayer.InternalFeatures.Select(f => f.Id).ToArray()));
+            SetDomainType(1);
+            _host.Click("Pan Map");
+        }
+
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(3, true)]
+        [InlineData(4, false)]
+        public void TheDomainTypeEnablesEitherTheGridOrTheMeshDefinitionTools(int domainType, bool grid)
+        {
+            _host.Reopen();
+            SetDomainType(domainType);
+            var enabled = _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+                .Where(i => i.Available && i.Enabled).Select(i => i.ToolTipText).ToList());
+            Assert.Equal(grid, enabled.Contains("Draw grid extent"));
+            Assert.Equal(grid, enabled.Contains("Edit grid extent"));
+            Assert.Equal(!grid, enabled.Contains("Add mesh definition items"));
+            Assert.Equal(!grid, enabled.Contains("Mesh definition item type"));
+            SetDomainType(1);
+        }
+
+        [Fact]
+        public void AnInvalidGridDefinitionLeavesNoExtentAndDisablesGeneration()
+        {
+            _host.Reopen();
+            _host.Ui(() => _host.Shell.Flooding.GridDefinition.UpperRightEasting = 500000);
+            Assert.Equal(0, _host.Ui(() => Flooding.GridExtentLayer.InternalFeatures.Count));
+            Assert.False(_host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Generate domain").Enabled));
+        }
+
+        [Fact]
+        public void AGridPointBoundaryMovedInTheFloodingDataIsRedrawnAndCanBeDeleted()
+        {
+            _host.Reopen();
+            var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
+            Choose("Point source");
+            ClickHint("Add boundary");
+            _host.MouseClick(500500, 6200350);
+            var point = boundaries.Single().Value;
+            _host.Ui(() =>
+            {
+                point.SourceX = 500550;
+                point.PushTransactionEndNotification("SourceX");
+            });
+            Assert.Equal(500550, _host.Ui(() => ((PointShape)Flooding.GridBoundary2DLayer.InternalFeatures[point.Id].GetShape()).X));
+            ClickHint("Delete boundary");
+            _host.MouseClick(500550, 6200350);
+            Assert.Empty(boundaries);
+            Assert.Equal(0, _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Count));
             _host.Click("Pan Map");
         }
     }

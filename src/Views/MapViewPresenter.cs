@@ -1034,8 +1034,8 @@ namespace LANNOLOR.Welrilio.MapView.Views
                         return;
                     case FloodingDataChangedAction.Delete:
                         // A delete redraws the boundary only when it is part of a replace or clean
-                        // of a coordinate field or the geometry flag; other field deletes are
-                        // ignored.
+                        // of a coordinate field or the geometry flag (the inner action is passed on,
+                        // as for local polygons); other field deletes are ignored.
                         if ((e.AffectedInstanceInfo.Details.Action == FloodingDataChangedAction.Replace || e.AffectedInstanceInfo.Details.Action == FloodingDataChangedAction.Clean) &&
                             (e.AffectedInstanceInfo.Details.Name == "FromX" ||
                             e.AffectedInstanceInfo.Details.Name == "FromY" ||
@@ -1045,7 +1045,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
                             e.AffectedInstanceInfo.Details.Name == "SourceY" ||
                             e.AffectedInstanceInfo.Details.Name == "GeomUpdated"))
                         {
-                            this._csMapManager.FloodingMapManager.UpdateM21Boundary(e.Action, (IM21Boundary)e.AffectedInstanceInfo.Instance);
+                            this._csMapManager.FloodingMapManager.UpdateM21Boundary(e.AffectedInstanceInfo.Details.Action, (IM21Boundary)e.AffectedInstanceInfo.Instance);
                             return;
                         }   
 
@@ -1080,7 +1080,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
                         {
                             // Same rule as the grid boundaries, keyed on the location and source
                             // fields instead.
-                            this._csMapManager.FloodingMapManager.UpdateM21FMBoundary(e.Action, (IM21FMBoundary)e.AffectedInstanceInfo.Instance);
+                            this._csMapManager.FloodingMapManager.UpdateM21FMBoundary(e.AffectedInstanceInfo.Details.Action, (IM21FMBoundary)e.AffectedInstanceInfo.Instance);
                             return;
                         }
 

@@ -663,10 +663,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
         }
 
         /// <summary>
-        /// Weir, pump, hydraulic-connection, side-weir and side-pipe boundaries become a two-point
-        /// line from (FromX, FromY) to (ToX, ToY). A point boundary uses SourceX/SourceY, and that
-        /// point shape gets no Id. Polygon boundaries collect their vertices but build no shape, so
-        /// they are never added to the layer.
+        /// Weir, pump, hydraulic-connection, side-weir, side-pipe, discharge and water-level boundaries
+        /// become a two-point line from (FromX, FromY) to (ToX, ToY). A point boundary uses
+        /// SourceX/SourceY. Polygon boundaries collect their vertices but build no shape, so they are
+        /// never added to the layer.
         /// </summary>
         private void AddBoundaryToLayer(IM21Boundary boundary)
         {
@@ -679,12 +679,14 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 case Boundary2DType.Hydraulic_Connection:
                 case Boundary2DType.Sideweir:
                 case Boundary2DType.Sidepipe:
+                case Boundary2DType.Discharge:
+                case Boundary2DType.WaterLevel:
                     vertexList.Add(new Vertex(boundary.FromX,boundary.FromY));
                     vertexList.Add(new Vertex(boundary.ToX, boundary.ToY));
                     shape = new LineShape(vertexList) { Id = boundary.Id };
                     break;
                 case Boundary2DType.Point:
-                    shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY));
+                    shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY)) { Id = boundary.Id };
                     break;
                 case Boundary2DType.Polygon:
                     for (var i = 0; i < boundary.LocationList.Count; i++)
@@ -717,6 +719,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 case Boundary2DType.Sideweir:
                 case Boundary2DType.Sidepipe:
                 case Boundary2DType.Trunk_Sewer:
+                case Boundary2DType.Discharge:
+                case Boundary2DType.WaterLevel:
                     if (boundary.Location == null) return;
                     for (int i = 0; i < boundary.Location.Length; i++)
                     {

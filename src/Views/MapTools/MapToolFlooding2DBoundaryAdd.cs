@@ -193,9 +193,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         fmBnd.SourceY = pointShape.Y;
                         break;
                     case Boundary2DType.InflowPolygon://polygon bnds
-                        // Inflow polygons on the mesh create no boundary record, so fmBnd stays
-                        // null and only the shape is drawn.
+                        // As on the grid, an inflow polygon gets a boundary record with its type only.
                         trackShape = e.TrackShape as PolygonShape;
+                        fmBnd = MapToolBase.floodingService.M21FMContainer.Boundaries.CreateItemObj(e.TrackShape.Id);
+                        fmBnd.BndType = MapToolFloodingBoundaryType.BoundaryType;
                         break;
                 }
                 MapToolBase.floodingService.FloodingUndoManager.EndDisableUndoRecord();
@@ -204,8 +205,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 {
                     MapToolBase.floodingService.M21FMContainer.Boundaries.AddBoundary(fmBnd);
                 }
-                // Fires even when fmBnd is null, as for inflow polygons or lines without mesh
-                // nodes.
+                // Fires even when fmBnd is null, as for lines without mesh nodes.
                 FireInMemObjOperation(InMemObjOperation.Add, fmBnd);
             }
             else

@@ -83,6 +83,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 				break;
 			// Point sources are dragged as a whole and have no vertices to reshape.
 			case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.QH_Radiation:
+			case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.Source:
 				MapToolBase.MapCtrl.EditOverlay.CanReshape = false;
 				MapToolBase.MapCtrl.EditOverlay.CanDrag = true;
 				break;
@@ -308,6 +309,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 						break;
 					}
 					case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.QH_Radiation:
+					case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.Source:
 					{
 						ThinkGeo.MapSuite.Core.PointShape pointShape = (ThinkGeo.MapSuite.Core.PointShape)shape;
                         // Each coordinate change is grouped in one undo transaction, so undo
@@ -349,6 +351,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 						break;
 					}
 					case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.QH_Radiation:
+					case LANNOLOR.Flooding.Interface.DataModule.Boundary2DType.Source:
 					{
 						ThinkGeo.MapSuite.Core.PointShape pointShape2 = (ThinkGeo.MapSuite.Core.PointShape)shape;
                         using (MapToolBase.floodingService.FloodingUndoManager.CreateTransaction(null))

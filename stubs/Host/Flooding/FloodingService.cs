@@ -125,6 +125,8 @@ namespace LANNOLOR.Welrilio.Flooding
         private int _domain2DType = LANNOLOR.Welrilio.Infrastructure.Interface.Enum.Domain2DType.Rectangular;
         private readonly M21BoundaryList _boundaries;
         private readonly M21FMBoundaryList _fmBoundaries;
+        private IGridTopoData _gridTopoData = new GridTopoData();
+        private IMeshTopoData _meshTopoData = new MeshTopoData(new Coordinate[0][]);
 
         internal FloodingData(FloodingUndoManager undo)
         {
@@ -157,11 +159,13 @@ namespace LANNOLOR.Welrilio.Flooding
 
         public IGridDefinition GridDefinition { get; }
 
-        public IGridTopoData GridTopoData { get; set; }
+        /// <summary>The generated grid; empty (never null) when there is none.</summary>
+        public IGridTopoData GridTopoData { get => _gridTopoData; set => _gridTopoData = value ?? new GridTopoData(); }
 
         public IMeshDefinition MeshDefinition { get; }
 
-        public IMeshTopoData MeshTopoData { get; set; }
+        /// <summary>The generated mesh; empty (never null) when there is none.</summary>
+        public IMeshTopoData MeshTopoData { get => _meshTopoData; set => _meshTopoData = value ?? new MeshTopoData(new Coordinate[0][]); }
 
         IM21BoundaryList IM21Container.Boundaries => _boundaries;
 
@@ -273,7 +277,16 @@ namespace LANNOLOR.Welrilio.Flooding
         public IList<Coordinate> ArcPoints => Arcs.Values.SelectMany(a => new[] { a.First }.Concat(a.Verticies).Concat(new[] { a.Last })).ToList();
 
         internal void Raise(object sender, FloodingDataChangedAction action, string name, object instance) =>
-            MeshDefinitionChanged?.Invoke(sender, new FloodingDataChangedEventArgs(action, name, instance));
+            Raise(sender, new FloodingDataChangedEventArgs(action, name, instance));
+
+        internal void Raise(object sender, FloodingDataChangedEventArgs e) => MeshDefinitionChanged?.Invoke(sender, e);
+
+        /// <summary>
+        /// A pushed change of an item's property, as its list reports it: a Delete (of the old value) whose details
+        /// say Replace and the property name.
+        /// </summary>
+        internal static FloodingDataChangedEventArgs ItemChanged(string name, object item) =>
+            new FloodingDataChangedEventArgs(FloodingDataChangedAction.Delete, name, item) { AffectedInstanceInfo = { Details = { Action = FloodingDataChangedAction.Replace } } };
     }
 
     public class Arc : IArc
@@ -382,7 +395,7 @@ namespace LANNOLOR.Welrilio.Flooding
         }
 
         internal void Changed(PolygonIdentifier item, string name) =>
-            _undo.Notify(() => _owner.Raise(this, FloodingDataChangedAction.Modify, name, item));
+            _undo.Notify(() => _owner.Raise(this, MeshDefinition.ItemChanged(name, item)));
     }
 
     public class M21Boundary : IM21Boundary
@@ -471,8 +484,8 @@ namespace LANNOLOR.Welrilio.Flooding
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        /// <summary>A pushed change of a boundary: reported as an update at the end of the transaction.</summary>
-        internal void Changed(object boundary, string name) => _undo.Notify(() => Raise(FloodingDataChangedAction.Update, name, boundary));
+        /// <summary>A pushed change of a boundary, reported at the end of the transaction.</summary>
+        internal void Changed(object boundary, string name) => _undo.Notify(() => BoundaryDataChanged?.Invoke(this, MeshDefinition.ItemChanged(name, boundary)));
 
         private void Raise(FloodingDataChangedAction action, string name, object instance) =>
             BoundaryDataChanged?.Invoke(this, new FloodingDataChangedEventArgs(action, name, instance));

@@ -64,6 +64,10 @@ namespace LANNOLOR.Flooding.Interface.DataModule
         Trunk_Sewer = 19,
     }
 
+    /// <summary>
+    /// Kinds of change. The callers name a changed item Update (arcs, boundaries), Modify (local areas) or, in the
+    /// details of a pushed change, Replace: those are aliases, as are Clean and Clear (a value cleared).
+    /// </summary>
     public enum FloodingDataChangedAction
     {
         Loaded,
@@ -71,11 +75,11 @@ namespace LANNOLOR.Flooding.Interface.DataModule
         Insert,
         Delete,
         Update,
-        Replace,
+        Replace = Update,
+        Modify = Update,
         Clean,
-        Clear,
+        Clear = Clean,
         Reset,
-        Modify,
         InsertNewMemoryObj,
         DeleteMemoryObj,
     }

@@ -68,6 +68,16 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private FloodingMapManager Flooding => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager;
 
+        /// <summary>Asserts the values equal the expected ones within the few metres a map pixel spans.</summary>
+        private static void Near(double[] expected, params double[] actual)
+        {
+            Assert.True(expected.Zip(actual, (e, a) => Math.Abs(e - a)).All(d => d < 3), "expected " + string.Join(" ", expected) + ", got " + string.Join(" ", actual));
+        }
+
+        /// <summary>The in-memory object operations the module published since the last clear.</summary>
+        private InMemObjectOpEventArgs[] InMemOps() =>
+            _host.Events.Fired.Where(p => p.Key == "InMemMapObjOperation").Select(p => (InMemObjectOpEventArgs)p.Value).ToArray();
+
         [Fact]
         public void J64TheDisplayTogglesShowAndHideTheDomainAndItsDefinitionItems()
         {
@@ -81,16 +91,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(_host.Ui(() => Flooding.GridOverlay.IsVisible && Flooding.GridExtentOverlay.IsVisible && Flooding.MeshArcsOverlay.IsVisible));
             Assert.Equal(new[] { "GridBoundary2DOverlay", "GridExtentOverlay", "GridOverlay" }, _host.Ui(() => _host.Map.Overlays.GetKeys().Where(k => k.StartsWith("Grid")).OrderBy(k => k).ToArray()));
         }
-
-        /// <summary>Asserts the values equal the expected ones within the few metres a map pixel spans.</summary>
-        private static void Near(double[] expected, params double[] actual)
-        {
-            Assert.True(expected.Zip(actual, (e, a) => Math.Abs(e - a)).All(d => d < 3), "expected " + string.Join(" ", expected) + ", got " + string.Join(" ", actual));
-        }
-
-        /// <summary>The in-memory object operations the module published since the last clear.</summary>
-        private InMemObjectOpEventArgs[] InMemOps() =>
-            _host.Events.Fired.Where(p => p.Key == "InMemMapObjOperation").Select(p => (InMemObjectOpEventArgs)p.Value).ToArray();
 
         [Fact]
         public void J65TheGridExtentIsSelectedDrawnAndEditedOnTheMap()
@@ -191,6 +191,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(mesh.MeshElemFaces.Count, _host.Ui(() => Flooding.MeshLayer.InternalFeatures.Count));
             Assert.True(_host.Ui(() => _host.Map.Overlays.Contains("MeshOverlay")));
             SetDomainType(1);
+            _host.Click("Pan Map");
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace LANNOLOR.Welrilio.Flooding
 
         internal FloodingUndoManager UndoManager { get; } = new FloodingUndoManager();
 
-        /// <summary>Starts on empty flooding data, as when another project is loaded (before the database is opened).</summary>
+        /// <summary>Starts on empty flooding data, as when another project is loaded (before the modules hear of the new database).</summary>
         public void Reset() => _data = new FloodingData(UndoManager);
 
         /// <summary>Tells the subscribers that the flooding data is loaded (call after the database is open).</summary>

@@ -116,6 +116,7 @@ namespace MapViewHost
             services.Add<IBookmarkToolService>(new BookmarkToolService(RootWorkItem));
 
             RootWorkItem.Items.AddNew<LANNOLOR.Welrilio.MapView.Module>().Load();
+            LoadFloodingData();
             OpenDatabase(null);
             ModelChoice.SelectedIndex = model == MUModelOption.WaterDistribution ? 1 : 0;
         }
@@ -134,16 +135,16 @@ namespace MapViewHost
             }
 
             DataSource.OpenDatabase();
-            LoadFloodingData();
             RootWorkItem.EventTopics["DataBaseChanged"].Fire(this, args, null, PublicationScope.Global);
             Flooding.RaiseFloodingDataReady();
         }
 
         /// <summary>
-        /// Loads the project's 2D flooding data as the flooding module does: a grid definition and a mesh
-        /// definition (two arcs enclosing the sewer network and a local area marker) over the sample area.
+        /// Loads the project's 2D flooding data afresh as the flooding module does: a grid definition and a mesh
+        /// definition (two arcs enclosing the sewer network and a local area marker) over the sample area. The map
+        /// takes the new data when it next hears that the database changed.
         /// </summary>
-        private void LoadFloodingData()
+        public void LoadFloodingData()
         {
             Flooding.Reset();
             var grid = Flooding.GridDefinition;

@@ -13,7 +13,7 @@ using Xunit;
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
     [Collection("Host")]
-    public class Issue17Tests
+    public class Issue17Tests : IDisposable
     {
         private readonly HostFixture _host;
 
@@ -22,6 +22,16 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host = host;
             // The pointer of the X display is moved off the map, so its moves do not mix with those of the tests.
             _host.Ui(() => Cursor.Position = new System.Drawing.Point(0, 0));
+        }
+
+        /// <summary>Leaves the host on the sample's flooding data.</summary>
+        public void Dispose() => Fresh();
+
+        /// <summary>Opens a fresh copy of the sample database with the sample's flooding data, as when a project is opened.</summary>
+        private void Fresh()
+        {
+            _host.Ui(() => _host.Shell.LoadFloodingData());
+            _host.Reopen();
         }
 
         /// <summary>Clicks the ribbon check box with the caption, as the user does.</summary>
@@ -81,7 +91,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J64TheDisplayTogglesShowAndHideTheDomainAndItsDefinitionItems()
         {
-            _host.Reopen();
+            Fresh();
             Toggle("Show mesh");
             Assert.False(_host.Ui(() => Flooding.GridOverlay.IsVisible || Flooding.MeshOverlay.IsVisible));
             Toggle("Show definition items");
@@ -95,7 +105,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J65TheGridExtentIsSelectedDrawnAndEditedOnTheMap()
         {
-            _host.Reopen();
+            Fresh();
             var grid = _host.Shell.Flooding.GridDefinition;
             _host.Events.Clear();
             _host.Click("Select grid extent");
@@ -126,7 +136,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J66MeshDefinitionArcsAndLocalAreasAreSelectedAddedEditedAndDeleted()
         {
-            _host.Reopen();
+            Fresh();
             SetDomainType(4);
             var mesh = _host.Shell.Flooding.MeshDefinition;
             _host.Events.Clear();
@@ -180,7 +190,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J67GeneratingTheDomainDrawsTheGridOrTheMeshOfTheFloodingGenerator()
         {
-            _host.Reopen();
+            Fresh();
             _host.Click("Generate domain");
             Assert.Equal(61 + 41, _host.Ui(() => Flooding.GridLayer.InternalFeatures.Count));
 
@@ -197,7 +207,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J68SelectingADomainNodePublishesTheMeshNode()
         {
-            _host.Reopen();
+            Fresh();
             SetDomainType(4);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
@@ -216,7 +226,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void AMeshGeneratedFromArcsEnclosingNothingClearsTheMeshAndItsNodes()
         {
-            _host.Reopen();
+            Fresh();
             SetDomainType(4);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
@@ -239,7 +249,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J69GridBoundariesAreAddedSelectedEditedAndDeleted()
         {
-            _host.Reopen();
+            Fresh();
             _host.Click("Generate domain");
             var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
             _host.Events.Clear();
@@ -288,7 +298,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J70TheMapFollowsChangesMadeInTheFloodingData()
         {
-            _host.Reopen();
+            Fresh();
             var flooding = _host.Shell.Flooding;
             Assert.Contains("M2DDischarge", ((Navigator.Interface.Services.SetupDataAccessor)_host.Shell.RootWorkItem.Services.Get<Navigator.Interface.Services.ISetupDataAccessor>()).VisibleNodes);
             var center = _host.Ui(() => _host.Map.CurrentExtent.GetCenterPoint());
@@ -322,7 +332,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void FlexibleMeshBoundariesLieOnTheMeshPeripheryAndTheTypeComboOffersClosed()
         {
-            _host.Reopen();
+            Fresh();
             Assert.DoesNotContain("Closed", ComboItems("Discharge"));
             SetDomainType(4);
             Assert.Contains("Closed", ComboItems("Discharge"));
@@ -373,7 +383,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData(4, false)]
         public void TheDomainTypeEnablesEitherTheGridOrTheMeshDefinitionTools(int domainType, bool grid)
         {
-            _host.Reopen();
+            Fresh();
             SetDomainType(domainType);
             var enabled = _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Where(i => i.Available && i.Enabled).Select(i => i.ToolTipText).ToList());
@@ -387,7 +397,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void AnInvalidGridDefinitionLeavesNoExtentAndDisablesGeneration()
         {
-            _host.Reopen();
+            Fresh();
             _host.Ui(() => _host.Shell.Flooding.GridDefinition.UpperRightEasting = 500000);
             Assert.Equal(0, _host.Ui(() => Flooding.GridExtentLayer.InternalFeatures.Count));
             Assert.False(_host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Generate domain").Enabled));
@@ -396,7 +406,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void AGridPointBoundaryMovedInTheFloodingDataIsRedrawnAndCanBeDeleted()
         {
-            _host.Reopen();
+            Fresh();
             var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
             Choose("Point source");
             ClickHint("Add boundary");

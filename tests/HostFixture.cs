@@ -33,6 +33,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Shell = new Shell();
                 Shell.Load += (s, e) =>
                 {
+                    // The display's own pointer stays off the map, so only the tests' mouse acts on it.
+                    Cursor.Position = new System.Drawing.Point(0, 0);
                     Events = new EventRecorder();
                     Shell.RootWorkItem.Items.Add(Events);
                     Shell.Start(SampleSql, MUModelOption.CSharp);
@@ -106,7 +108,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             {
                 var items = Controls(Shell).OfType<ToolStrip>().SelectMany(t => Items(t.Items)).Where(i => i.Text == caption && i.Available).ToList();
                 Assert.True(items.Count > 0, "no item " + caption);
-                (items.FirstOrDefault(i => i.Enabled) ?? items[0]).PerformClick();
+                var item = items.FirstOrDefault(i => i.Enabled) ?? items[0];
+                if ((item as ToolStripControlHost)?.Control is CheckBox check)
+                    check.Checked = !check.Checked;
+                else
+                    item.PerformClick();
             });
         }
 

@@ -143,14 +143,16 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 {"MeshBoundary2DOverlay", MeshBoundary2DOverlay}
             };
 
-            // The default draw order covers boundaries and grid/mesh lines only. Extent, arcs and
-            // local areas must be added by a later ReorderLayers call.
+            // The default draw order: boundaries, grid/mesh lines, then the definition items on top.
             _overlaysDisplayOrder = new List<string>()
             {
                 "GridBoundary2DOverlay", 
                 "MeshBoundary2DOverlay", 
                 "GridOverlay",
-                "MeshOverlay"
+                "MeshOverlay",
+                "GridExtentOverlay",
+                "MeshArcsOverlay",
+                "MeshLocalAreasOverlay"
             };
 
         }
@@ -264,6 +266,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
         public void ResetMeshLayer(IMeshTopoData meshData, bool refreshMap = true)
         {
             MeshLayer.InternalFeatures.Clear();
+            MeshNodeLayer.InternalFeatures.Clear();
             if (meshData != null && !meshData.IsEmpty)
             {
                 // Add mesh nodes first.
@@ -271,8 +274,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 {
                     //Add features
                     var feature = new Feature(new PointShape(meshNode.X, meshNode.Y));
-                    // Nodes go into MeshNodeLayer, which is hidden and belongs to no overlay. This
-                    // method clears only MeshLayer, so nodes accumulate across repeated resets.
+                    // Nodes go into MeshNodeLayer, which is hidden and belongs to no overlay.
                     MeshNodeLayer.InternalFeatures.Add(feature);
                 }
 
@@ -661,10 +663,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
         }
 
         /// <summary>
-        /// Weir, pump, hydraulic-connection, side-weir and side-pipe boundaries become a two-point
-        /// line from (FromX, FromY) to (ToX, ToY). A point boundary uses SourceX/SourceY, and that
-        /// point shape gets no Id. Polygon boundaries collect their vertices but build no shape, so
-        /// they are never added to the layer.
+        /// Weir, pump, hydraulic-connection, side-weir, side-pipe, discharge and water-level boundaries
+        /// become a two-point line from (FromX, FromY) to (ToX, ToY). A point boundary uses
+        /// SourceX/SourceY. Polygon boundaries collect their vertices but build no shape, so they are
+        /// never added to the layer.
         /// </summary>
         private void AddBoundaryToLayer(IM21Boundary boundary)
         {
@@ -677,12 +679,14 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 case Boundary2DType.Hydraulic_Connection:
                 case Boundary2DType.Sideweir:
                 case Boundary2DType.Sidepipe:
+                case Boundary2DType.Discharge:
+                case Boundary2DType.WaterLevel:
                     vertexList.Add(new Vertex(boundary.FromX,boundary.FromY));
                     vertexList.Add(new Vertex(boundary.ToX, boundary.ToY));
                     shape = new LineShape(vertexList) { Id = boundary.Id };
                     break;
                 case Boundary2DType.Point:
-                    shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY));
+                    shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY)) { Id = boundary.Id };
                     break;
                 case Boundary2DType.Polygon:
                     for (var i = 0; i < boundary.LocationList.Count; i++)
@@ -715,6 +719,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 case Boundary2DType.Sideweir:
                 case Boundary2DType.Sidepipe:
                 case Boundary2DType.Trunk_Sewer:
+                case Boundary2DType.Discharge:
+                case Boundary2DType.WaterLevel:
                     if (boundary.Location == null) return;
                     for (int i = 0; i < boundary.Location.Length; i++)
                     {
@@ -845,9 +851,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             // ProjectSimulationModule.
             if (!simuSetupData.Enable2DOverland) return;
 
-            // Only overlays named in _overlaysDisplayOrder are added, in list order. Until
-            // ReorderLayers is called, the extent, arcs and local-area overlays are never added
-            // here.
+            // Only overlays named in _overlaysDisplayOrder are added, in list order.
             foreach (var csLayerName in _overlaysDisplayOrder)
             {
                 var layerOverlay = _floodingMapOverlays[csLayerName];

@@ -379,8 +379,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
                     // closed once the features are read, so the shared connection is not used off
                     // the UI thread.
                     IDataSource syncDataSource = _mapPresenter.DataSource.ReadOnlyClone();
-                    // Unlike CreateOverViewLayer, no table list is passed here.
-                    syncDataSource.CreateOverview(5000);
+                    syncDataSource.CreateOverview(5000, new[] { "mw_Pipe" });
                     statusInfoEventArgs = new StatusInfoEventArgs(Resources.RecreatingOverviewDone, false,
                                                                   TraceEventType.Information);
                     _mapPresenter.WorkItem.EventTopics["StatusUpdate"].Fire(this, statusInfoEventArgs, null, PublicationScope.Global);
@@ -875,6 +874,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
                 case LayerCatogary.CsWater:
                 case LayerCatogary.CsFile:
                 case LayerCatogary.CsDFS:
+                case LayerCatogary.ImageLayer:
+                case LayerCatogary.thinkgeoColorRasterLayer:
                     {
                         Overlay overlayByPos = _mapPresenter.CustomOverlaysManager.GetTargetOverlay(csLayerName);
                         if (overlayByPos == null)

@@ -26,8 +26,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public Issue12Tests(HostFixture host)
         {
             _host = host;
-            // Keeps the X pointer off the map, so that no real mouse move clears what the tools snapped to.
-            _host.Ui(() => Cursor.Position = new System.Drawing.Point(1279, 899));
         }
 
         /// <summary>Whether the selection layer, drawn as the map draws it, colours the map point.</summary>
@@ -464,6 +462,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(zoomed.Width < full.Width / 10);
             Assert.Equal(500100, zoomed.GetCenterPoint().X, 3);
             _host.Click("Full Extent");
+            full = _host.Ui(() => _host.Map.CurrentExtent);
             _host.Click("Pan to Selection");
             var panned = _host.Ui(() => _host.Map.CurrentExtent);
             Assert.Equal(full.Width, panned.Width, 3);

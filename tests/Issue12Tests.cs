@@ -11,8 +11,8 @@ using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
-using ThinkGeo.MapSuite.Core;
 using Microsoft.Practices.CompositeUI.EventBroker;
+using ThinkGeo.MapSuite.Core;
 using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
@@ -63,83 +63,20 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private void Method(int index)
         {
             _host.Ui(() => Controls(_host.Shell).OfType<ComboBoxEdit>()
-                
                 .First(c => c.Properties.Items.Cast<object>().Any(i => i.ToString() == Properties.Resources.SelectionTypeNew)).SelectedIndex = index);
         }
 
-        private void Key(string method, Keys key)
+        /// <summary>A click on the map with Ctrl held.</summary>
+        private void CtrlClick(double x, double y)
         {
-            _host.Ui(() => typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(_host.Map, new object[] { new KeyEventArgs(key) }));
+            _host.Ui(() => Call(typeof(Control), _host.Map, "OnKeyDown", new KeyEventArgs(Keys.ControlKey)));
+            _host.MouseClick(x, y);
+            _host.Ui(() => Call(typeof(Control), _host.Map, "OnKeyUp", new KeyEventArgs(Keys.ControlKey)));
         }
 
         private static IEnumerable<Control> Controls(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
-        }
-
-        [Fact]
-        public void J21_ClickSelectsInEachMethod()
-        {
-            _host.Reopen();
-            _host.Click("Select by click");
-            _host.MouseClick(500100, 6200400);
-            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
-            _host.MouseClick(500200, 6200380);
-            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
-            Method(1);
-            _host.MouseClick(500300, 6200350);
-            Assert.Equal(new[] { "Node_2", "Node_3" }, Selected("msm_Node"));
-            Method(2);
-            _host.MouseClick(500300, 6200350);
-            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
-            Method(3);
-            _host.MouseClick(500200, 6200380);
-            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
-            Method(0);
-            Key("OnKeyDown", Keys.ControlKey);
-            _host.MouseClick(500100, 6200400);
-            Key("OnKeyUp", Keys.ControlKey);
-            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
-            _host.Click("Pan Map");
-        }
-
-        [Fact]
-        public void J21_RectangleAndPolygonSelect()
-        {
-            _host.Reopen();
-            _host.Click("Select by Rectangle");
-            _host.MouseDrag(500090, 6200390, 500110, 6200410);
-            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
-            Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
-            Assert.True(Highlighted(500150, 6200390));
-            Assert.False(Highlighted(500250, 6200378));
-            _host.MouseDrag(500700, 6200500, 500800, 6200600);
-            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
-            Method(1);
-            _host.Click("Select by Polygon");
-            _host.MouseClick(500290, 6200340);
-            _host.MouseClick(500310, 6200340);
-            _host.MouseDoubleClick(500300, 6200360);
-            Assert.Equal(new[] { "Node_1", "Node_3" }, Selected("msm_Node"));
-            Assert.Equal(new[] { "Node_1", "Node_3" }, LastPublished()["msm_Node"].OrderBy(m => m));
-            Method(0);
-            _host.Click("Pan Map");
-        }
-
-        [Fact]
-        public void ReleasingCtrlKeepsTheMethodOfTheCombo()
-        {
-            _host.Reopen();
-            _host.Click("Select by click");
-            _host.MouseClick(500100, 6200400);
-            Method(1);
-            Key("OnKeyDown", Keys.ControlKey);
-            Key("OnKeyUp", Keys.ControlKey);
-            _host.MouseClick(500200, 6200380);
-            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
-            Method(0);
-            _host.Click("Pan Map");
         }
 
         private string[] All(string table)
@@ -151,76 +88,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             return _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Where(i => i.Text == caption).All(i => i.Enabled));
-        }
-
-        private void SelectNodes(params string[] muids)
-        {
-            _host.Ui(() => MapToolSelectorBase.ShowSelection("msm_Node", muids.ToList()));
-        }
-
-        [Fact]
-        public void J22_ClearSelectionEmptiesEveryTable()
-        {
-            _host.Reopen();
-            _host.Click("Select by Rectangle");
-            _host.MouseDrag(500090, 6200390, 500110, 6200410);
-            _host.Click("Clear selection");
-            Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
-            Assert.Empty(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures));
-            var published = LastPublished();
-            Assert.Contains("msm_Node", published.Keys);
-            Assert.Contains("msm_Link", published.Keys);
-            Assert.All(published.Values, Assert.Empty);
-            _host.Click("Pan Map");
-        }
-
-        [Fact]
-        public void J23_InvertSelection()
-        {
-            _host.Reopen();
-            SelectNodes("Node_1", "Node_2");
-            _host.Click("Invert selection");
-            Assert.Equal(All("msm_Node").Except(new[] { "Node_1", "Node_2" }), Selected("msm_Node"));
-            Assert.Empty(Selected("msm_Link"));
-            _host.Click("Clear selection");
-            _host.Click("Invert selection");
-            Assert.Equal(All("msm_Link"), Selected("msm_Link"));
-            Assert.Equal(All("msm_Catchment"), LastPublished()["msm_Catchment"].OrderBy(m => m));
-        }
-
-        [Fact]
-        public void J24_SelectAllSelectsEveryMapTable()
-        {
-            _host.Reopen();
-            _host.Click("Select All");
-            foreach (var table in new[] { "msm_Node", "msm_Link", "msm_Catchment", "msm_LoadPoint", "m_Station" })
-            {
-                Assert.Equal(All(table), Selected(table));
-                Assert.Equal(All(table), LastPublished()[table].OrderBy(m => m));
-            }
-        }
-
-        [Fact]
-        public void J30_SelectionToolsFollowTheSelection()
-        {
-            _host.Reopen();
-            var items = new[] { "Clear selection", "Zoom to Selection", "Pan to Selection", "Delete selection" };
-            Assert.All(items, c => Assert.False(Enabled(c), c));
-            _host.Click("Select by click");
-            _host.MouseClick(500100, 6200400);
-            Assert.All(items, c => Assert.True(Enabled(c), c));
-            Assert.False(Enabled("Flip selected links"));
-            _host.Click("Select by Rectangle");
-            _host.MouseDrag(500090, 6200390, 500110, 6200410);
-            Assert.True(Enabled("Flip selected links"));
-            _host.Click("Clear selection");
-            Assert.All(items, c => Assert.False(Enabled(c), c));
-            // A selection made outside the map, as the host's editors publish it.
-            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["DbViewOperationNotification"].Fire(_host.Shell,
-                new DbViewOpEventArgs(DbViewOperation.SelectionChanged, new Dictionary<string, List<string>> { { "msm_Link", new List<string> { "Link_2" } } }), null, PublicationScope.Global));
-            Assert.All(items, c => Assert.True(Enabled(c), c));
-            Assert.True(Enabled("Flip selected links"));
-            _host.Click("Pan Map");
         }
 
         /// <summary>
@@ -253,9 +120,115 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             return (T)Controls(parent).First(c => c.Name == name);
         }
 
-        private static void DoubleClick(Control control)
+        /// <summary>Calls a protected On... method, as the control does on user input.</summary>
+        private static void Call(Type type, object target, string method, object args)
         {
-            typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(target, new[] { args });
+        }
+
+        [Fact]
+        public void J21_ClickSelectsInEachMethod()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            _host.MouseClick(500200, 6200380);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(1);
+            _host.MouseClick(500300, 6200350);
+            Assert.Equal(new[] { "Node_2", "Node_3" }, Selected("msm_Node"));
+            Method(2);
+            _host.MouseClick(500300, 6200350);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(3);
+            _host.MouseClick(500200, 6200380);
+            Assert.Equal(new[] { "Node_2" }, Selected("msm_Node"));
+            Method(0);
+            CtrlClick(500100, 6200400);
+            Assert.Equal(new[] { "Node_1", "Node_2" }, Selected("msm_Node"));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J21_RectangleAndPolygonSelect()
+        {
+            _host.Reopen();
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            Assert.Equal(new[] { "Link_1" }, Selected("msm_Link"));
+            Assert.True(Highlighted(500150, 6200390));
+            Assert.False(Highlighted(500250, 6200378));
+            _host.MouseDrag(500700, 6200500, 500800, 6200600);
+            Assert.Equal(new[] { "Node_1" }, Selected("msm_Node"));
+            Method(1);
+            _host.Click("Select by Polygon");
+            _host.MouseClick(500290, 6200340);
+            _host.MouseClick(500310, 6200340);
+            _host.MouseDoubleClick(500300, 6200360);
+            Assert.Equal(new[] { "Node_1", "Node_3" }, Selected("msm_Node"));
+            Assert.Equal(new[] { "Node_1", "Node_3" }, LastPublished()["msm_Node"].OrderBy(m => m));
+            Method(0);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void ReleasingCtrlGivesBackTheMethodOfTheCombo()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Method(1);
+            CtrlClick(500200, 6200380);
+            _host.MouseClick(500300, 6200350);
+            Assert.Equal(new[] { "Node_1", "Node_2", "Node_3" }, Selected("msm_Node"));
+            Method(0);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J22_ClearSelectionEmptiesEveryTable()
+        {
+            _host.Reopen();
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            _host.Click("Clear selection");
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures));
+            var published = LastPublished();
+            Assert.Contains("msm_Node", published.Keys);
+            Assert.Contains("msm_Link", published.Keys);
+            Assert.All(published.Values, Assert.Empty);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J23_InvertSelection()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            CtrlClick(500200, 6200380);
+            _host.Click("Invert selection");
+            Assert.Equal(All("msm_Node").Except(new[] { "Node_1", "Node_2" }), Selected("msm_Node"));
+            Assert.Empty(Selected("msm_Link"));
+            _host.Click("Clear selection");
+            _host.Click("Invert selection");
+            Assert.Equal(All("msm_Link"), Selected("msm_Link"));
+            Assert.Equal(All("msm_Catchment"), LastPublished()["msm_Catchment"].OrderBy(m => m));
+        }
+
+        [Fact]
+        public void J24_SelectAllSelectsEveryMapTable()
+        {
+            _host.Reopen();
+            _host.Click("Select All");
+            foreach (var table in new[] { "msm_Node", "msm_Link", "msm_Catchment", "msm_LoadPoint", "m_Station" })
+            {
+                Assert.Equal(All(table), Selected(table));
+                Assert.Equal(All(table), LastPublished()[table].OrderBy(m => m));
+            }
         }
 
         [Fact]
@@ -286,10 +259,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Part<Button>(dialog, "uniqueValuesButton").PerformClick();
                 var values = Part<ListBox>(dialog, "uniqueValuesListBox");
                 Assert.Equal(new[] { "1 - Manhole", "2 - Basin", "3 - Outlet", "5 - Soakaway" }, values.Items.Cast<string>());
-                DoubleClick(fields);
+                Call(typeof(Control), fields, "OnDoubleClick", EventArgs.Empty);
                 Part<Button>(dialog, "equalButton").PerformClick();
                 values.SelectedIndex = 1;
-                DoubleClick(values);
+                Call(typeof(Control), values, "OnDoubleClick", EventArgs.Empty);
                 Assert.Equal("TypeNo = 2", query.Text);
                 Part<Button>(dialog, "applyButton").PerformClick();
             });
@@ -320,11 +293,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
             Assert.Equal(new[] { "Pipe_8", "Pipe_9" }, Selected("mw_Pipe"));
             _host.Reopen();
-        }
-
-        private static void Call(Type type, object target, string method, object args)
-        {
-            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(target, new[] { args });
         }
 
         [Fact]
@@ -379,9 +347,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Reopen();
             _host.Click("Select by click");
             _host.MouseClick(500100, 6200400);
-            Key("OnKeyDown", Keys.ControlKey);
-            _host.MouseClick(500220, 6200240);
-            Key("OnKeyUp", Keys.ControlKey);
+            CtrlClick(500220, 6200240);
             _host.Click("Select catchments connected to selected nodes/links");
             Assert.Equal(new[] { "Catchment_1", "Catchment_2" }, Selected("msm_Catchment"));
             Assert.Equal(new[] { "Catchment_1", "Catchment_2" }, LastPublished()["msm_Catchment"].OrderBy(m => m));
@@ -448,6 +414,29 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Assert.Equal(chosen, styles.DefaultAreaStyle.FillSolidBrush.Color);
                 Assert.Equal(chosen, styles.DefaultPointStyle.CustomPointStyles[0].SymbolSolidBrush.Color);
             });
+        }
+
+        [Fact]
+        public void J30_SelectionToolsFollowTheSelection()
+        {
+            _host.Reopen();
+            var items = new[] { "Clear selection", "Zoom to Selection", "Pan to Selection", "Delete selection" };
+            Assert.All(items, c => Assert.False(Enabled(c), c));
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Assert.All(items, c => Assert.True(Enabled(c), c));
+            Assert.False(Enabled("Flip selected links"));
+            _host.Click("Select by Rectangle");
+            _host.MouseDrag(500090, 6200390, 500110, 6200410);
+            Assert.True(Enabled("Flip selected links"));
+            _host.Click("Clear selection");
+            Assert.All(items, c => Assert.False(Enabled(c), c));
+            // A selection made outside the map, as the host's editors publish it.
+            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["DbViewOperationNotification"].Fire(_host.Shell,
+                new DbViewOpEventArgs(DbViewOperation.SelectionChanged, new Dictionary<string, List<string>> { { "msm_Link", new List<string> { "Link_2" } } }), null, PublicationScope.Global));
+            Assert.All(items, c => Assert.True(Enabled(c), c));
+            Assert.True(Enabled("Flip selected links"));
+            _host.Click("Pan Map");
         }
 
         [Fact]

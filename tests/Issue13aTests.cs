@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using LANNOLOR.Welrilio.DataModule.Interface.EventArgs;
+using LANNOLOR.Welrilio.MapView.Views.MapTools;
+using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using ThinkGeo.MapSuite.Core;
+using Xunit;
+
+namespace LANNOLOR.Welrilio.MapView.Tests
+{
+    /// <summary>Equal when rounded to metres (a click lands on a whole pixel).</summary>
+    internal class RoundedComparer : IEqualityComparer<double>
+    {
+        public bool Equals(double a, double b) => Math.Abs(a - b) < 1;
+
+        public int GetHashCode(double a) => 0;
+    }
+
+    /// <summary>Editing the collection-system network (issue 13, J31-J38).</summary>
+    [Collection("Host")]
+    public class Issue13aTests : IDisposable
+    {
+        private readonly HostFixture _host;
+
+        public Issue13aTests(HostFixture host)
+        {
+            _host = host;
+            _host.Reopen();
+            // Editing waits for the validation the map starts on a new database.
+            Assert.True(_host.WaitUntil(() => !_host.Shell.DataTables.IsReadOnly));
+            _host.Events.Clear();
+        }
+
+        public void Dispose()
+        {
+            _host.Click("Pan Map");
+        }
+
+        /// <summary>Picks the layer in the "Layer to edit" combo, as the user does.</summary>
+        private void ChooseLayer(string displayName)
+        {
+            _host.Ui(() =>
+            {
+                var combo = All(_host.Shell).OfType<ComboBox>().First(c => c.Items.Cast<object>().Any(i => i.ToString() == displayName));
+                combo.SelectedItem = combo.Items.Cast<object>().First(i => i.ToString() == displayName);
+            });
+        }
+
+        /// <summary>
+        /// Answers the next modal dialog the UI thread shows (a message box) with the result, from
+        /// a timer on the UI thread; the dialog's caption is recorded.
+        /// </summary>
+        private List<string> Answer(DialogResult result, Action<Form> fill = null)
+        {
+            var captions = new List<string>();
+            _host.Ui(() =>
+            {
+                var timer = new Timer { Interval = 50 };
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (dialog == null)
+                        return;
+                    timer.Dispose();
+                    captions.Add(dialog.Text);
+                    fill?.Invoke(dialog);
+                    dialog.DialogResult = result;
+                };
+                timer.Start();
+            });
+            return captions;
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
+
+        private List<string> Muids(string table) => _host.Ui(() => _host.Shell.DataTables[table].GetMUIDs());
+
+        private string Value(string table, string muid, string field) => _host.Ui(() => _host.Shell.DataTables[table].GetString(muid, field));
+
+        private string[] LayerMuids(string table) =>
+            _host.Ui(() => ActiveModel.GetDbTargetLayer(table).FeatureSource.GetAllFeatures(ReturningColumnsType.NoColumns).Select(f => f.Id).OrderBy(m => m).ToArray());
+
+        private BaseShape LayerShape(string table, string muid) => _host.Ui(() => ActiveModel.GetDbTargetLayer(table).GetFeature(muid)?.GetShape());
+
+        /// <summary>The tables the data module reported as changed in "DbTableSynchronizing".</summary>
+        private List<string> Synchronized()
+        {
+            lock (_host.Events.Fired)
+                return _host.Events.Fired.Where(p => p.Key == "DbTableSynchronizing").SelectMany(p => ((DbCmdEventArgs)p.Value).TableActionMuids.Keys).ToList();
+        }
+
+        private void AssertLayerFollows(string table)
+        {
+            Assert.Contains(table, Synchronized());
+            Assert.Equal(Muids(table).OrderBy(m => m), LayerMuids(table));
+        }
+
+        [Fact]
+        public void J31_ChoosingTheLayerToEditTargetsTheEditingTools()
+        {
+            Assert.False(_host.Ui(() => _host.Shell.Controls.Count > 0 && ToolItem("Delete").Enabled));
+            ChooseLayer("Links");
+            Assert.True(_host.Ui(() => ToolItem("Delete").Enabled));
+            Assert.True(_host.Ui(() => ToolItem("Drawing").Enabled));
+            // The connection tools fit only their own tables.
+            Assert.False(_host.Ui(() => ToolItem("Connect load point").Enabled));
+            ChooseLayer("Load points");
+            Assert.True(_host.Ui(() => ToolItem("Connect load point").Enabled));
+        }
+
+        private ToolStripItem ToolItem(string caption) =>
+            All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption && i.Available);
+
+        [Fact]
+        public void J33_DeleteRemovesTheClickedFeature()
+        {
+            ChooseLayer("Nodes");
+            _host.Click("Delete");
+            _host.MouseClick(500150, 6200100);
+            Assert.DoesNotContain("Node_10", Muids("msm_Node"));
+            AssertLayerFollows("msm_Node");
+            // A click far from every node deletes nothing.
+            var count = Muids("msm_Node").Count;
+            _host.MouseClick(500900, 6200900);
+            Assert.Equal(count, Muids("msm_Node").Count);
+        }
+
+        /// <summary>The vertices of the feature as the map layer shows it, rounded to cm.</summary>
+        private double[][] Xy(string table, string muid)
+        {
+            var shape = LayerShape(table, muid);
+            return shape == null ? null : new NetTopologySuite.IO.WKBReader().Read(shape.GetWellKnownBinary()).Coordinates
+                .Select(c => new[] { Math.Round(c.X, 2), Math.Round(c.Y, 2) }).ToArray();
+        }
+
+        private string NewMuid(string table, IEnumerable<string> before) => Muids(table).Except(before).Single();
+
+        [Fact]
+        public void J32_ANodeDrawnMidLinkSplitsTheLinkWhenTheUserAgrees()
+        {
+            ChooseLayer("Nodes");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            var question = Answer(DialogResult.Yes);
+            _host.MouseClick(500150, 6200391);
+            Assert.Equal(new[] { "Question" }, question);
+            var node = NewMuid("msm_Node", nodes);
+            var link = NewMuid("msm_Link", links);
+            var at = Xy("msm_Node", node)[0];
+            Assert.InRange(at[0], 500148, 500152);
+            Assert.Equal(6200400 - (at[0] - 500100) / 5, at[1], 1);
+            Assert.Equal(node, Value("msm_Link", "Link_1", "_ToNodeID"));
+            Assert.Equal(new[] { new[] { 500100.0, 6200400 }, at }, Xy("msm_Link", "Link_1"));
+            Assert.Equal(new[] { node, "Node_2" }, new[] { Value("msm_Link", link, "_FromNodeID"), Value("msm_Link", link, "_ToNodeID") });
+            Assert.Equal(new[] { at, new[] { 500200.0, 6200380 } }, Xy("msm_Link", link));
+            AssertLayerFollows("msm_Node");
+            AssertLayerFollows("msm_Link");
+        }
+
+        [Fact]
+        public void J32_ANodeDrawnMidLinkIsOnlyInsertedWhenTheUserDeclinesTheSplit()
+        {
+            ChooseLayer("Nodes");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            Answer(DialogResult.No);
+            _host.MouseClick(500150, 6200391);
+            NewMuid("msm_Node", nodes);
+            Assert.Equal(links, Muids("msm_Link"));
+            Assert.Equal("Node_2", Value("msm_Link", "Link_1", "_ToNodeID"));
+            // Away from every link the node is inserted without a question.
+            nodes = Muids("msm_Node");
+            _host.MouseClick(500800, 6200700);
+            Assert.Equal(new[] { 500800.0, 6200700 }, Xy("msm_Node", NewMuid("msm_Node", nodes)).Single(), new RoundedComparer());
+            AssertLayerFollows("msm_Node");
+        }
+
+        [Fact]
+        public void J32_ANodeDrawnOnAFreeLinkEndBecomesThatEnd()
+        {
+            _host.Ui(() => _host.Shell.DataTables["msm_Node"].DeleteByCommand("Node_1"));
+            ChooseLayer("Nodes");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            _host.MouseClick(500101, 6200401);
+            var node = NewMuid("msm_Node", nodes);
+            Assert.Equal(new[] { new[] { 500100.0, 6200400 } }, Xy("msm_Node", node));
+            Assert.Equal(node, Value("msm_Link", "Link_1", "_FromNodeID"));
+            AssertLayerFollows("msm_Node");
+        }
+
+        /// <summary>Draws a line: a click on each vertex, a double click on the last.</summary>
+        private void DrawLine(params double[] xy)
+        {
+            for (var i = 0; i < xy.Length - 2; i += 2)
+                _host.MouseClick(xy[i], xy[i + 1]);
+            _host.MouseMove(xy[xy.Length - 2], xy[xy.Length - 1]);
+            _host.MouseDoubleClick(xy[xy.Length - 2], xy[xy.Length - 1]);
+        }
+
+        [Theory]
+        [InlineData("Links", "msm_Link")]
+        [InlineData("Weirs", "msm_Weir")]
+        [InlineData("Pumps", "msm_Pump")]
+        [InlineData("Valves", "msm_Valve")]
+        [InlineData("Orifices", "msm_Orifice")]
+        [InlineData("Curb inlets", "msm_CurbInlet")]
+        public void J32_ALinkLikeElementIsDrawnBetweenTheNodesItSnapsTo(string layer, string table)
+        {
+            ChooseLayer(layer);
+            _host.Click("Drawing");
+            var before = Muids(table);
+            DrawLine(500152, 6200102, 500300, 6200120, 500448, 6200148);
+            var muid = NewMuid(table, before);
+            Assert.Equal(new[] { "Node_10", "Node_9" }, new[] { Value(table, muid, "_FromNodeID"), Value(table, muid, "_ToNodeID") });
+            var xy = Xy(table, muid);
+            Assert.Equal(new[] { 500150.0, 6200100 }, xy.First());
+            Assert.Equal(new[] { 500450.0, 6200150 }, xy.Last());
+            Assert.Equal(3, xy.Length);
+            AssertLayerFollows(table);
+        }
+    }
+}

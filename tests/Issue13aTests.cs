@@ -231,5 +231,176 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(3, xy.Length);
             AssertLayerFollows(table);
         }
+
+        [Fact]
+        public void J32_ALinkStartingMidLinkSplitsThatLinkAtANewNode()
+        {
+            ChooseLayer("Links");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            var question = Answer(DialogResult.Yes);
+            DrawLine(500150, 6200391, 500152, 6200102);
+            Assert.Equal(new[] { "Question" }, question);
+            var node = NewMuid("msm_Node", nodes);
+            var added = Muids("msm_Link").Except(links).ToList();
+            Assert.Equal(2, added.Count);
+            var drawn = added.Single(l => Value("msm_Link", l, "_ToNodeID") == "Node_10");
+            var rest = added.Single(l => l != drawn);
+            Assert.Equal(node, Value("msm_Link", drawn, "_FromNodeID"));
+            Assert.Equal(new[] { node, "Node_2" }, new[] { Value("msm_Link", rest, "_FromNodeID"), Value("msm_Link", rest, "_ToNodeID") });
+            Assert.Equal(node, Value("msm_Link", "Link_1", "_ToNodeID"));
+            Assert.Equal(Xy("msm_Node", node)[0], Xy("msm_Link", drawn)[0]);
+            Assert.Equal(Xy("msm_Node", node)[0], Xy("msm_Link", "Link_1").Last());
+            AssertLayerFollows("msm_Link");
+        }
+
+        [Fact]
+        public void J32_ALinkStartingOnAFreeLinkEndMakesANodeThereForBoth()
+        {
+            _host.Ui(() => _host.Shell.DataTables["msm_Node"].DeleteByCommand("Node_1"));
+            ChooseLayer("Links");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            DrawLine(500101, 6200401, 500152, 6200102);
+            var node = NewMuid("msm_Node", nodes);
+            var drawn = NewMuid("msm_Link", links);
+            Assert.Equal(new[] { new[] { 500100.0, 6200400 } }, Xy("msm_Node", node));
+            Assert.Equal(node, Value("msm_Link", "Link_1", "_FromNodeID"));
+            Assert.Equal(new[] { node, "Node_10" }, new[] { Value("msm_Link", drawn, "_FromNodeID"), Value("msm_Link", drawn, "_ToNodeID") });
+            AssertLayerFollows("msm_Node");
+        }
+
+        [Fact]
+        public void J32_ALinkStartingAndEndingOnTheSameLinkIsRefused()
+        {
+            ChooseLayer("Links");
+            _host.Click("Drawing");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            var error = Answer(DialogResult.OK);
+            DrawLine(500230, 6200377.5, 500280, 6200362.5);
+            Assert.Equal(new[] { "Error" }, error);
+            Assert.Equal(nodes, Muids("msm_Node"));
+            Assert.Equal(links, Muids("msm_Link"));
+        }
+
+        [Fact]
+        public void J32_ACatchmentIsDrawnAsAPolygon()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Drawing");
+            var before = Muids("msm_Catchment");
+            DrawLine(500600, 6200500, 500700, 6200500, 500700, 6200600, 500600, 6200600);
+            var muid = NewMuid("msm_Catchment", before);
+            var xy = Xy("msm_Catchment", muid);
+            Assert.Equal(5, xy.Length);
+            Assert.Equal(xy.First(), xy.Last());
+            Assert.Equal(new[] { 500700.0, 6200600 }, xy[2], new RoundedComparer());
+            AssertLayerFollows("msm_Catchment");
+        }
+
+        [Theory]
+        [InlineData("Load points", "msm_LoadPoint")]
+        [InlineData("Stations", "m_Station")]
+        public void J32_ALoadPointOrStationIsDrawnWhereClicked(string layer, string table)
+        {
+            ChooseLayer(layer);
+            _host.Click("Drawing");
+            var before = Muids(table);
+            _host.MouseClick(500700, 6200300);
+            Assert.Equal(new[] { 500700.0, 6200300 }, Xy(table, NewMuid(table, before)).Single(), new RoundedComparer());
+            AssertLayerFollows(table);
+        }
+
+        private void Key(string method, Keys key)
+        {
+            _host.Ui(() => typeof(Control).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(KeyEventArgs) }, null)
+                .Invoke(_host.Map, new object[] { new KeyEventArgs(key) }));
+        }
+
+        [Fact]
+        public void J32_HoldingCtrlDrawsLinksOneAfterAnother()
+        {
+            ChooseLayer("Links");
+            _host.Click("Drawing");
+            var links = Muids("msm_Link");
+            Key("OnKeyDown", Keys.ControlKey);
+            DrawLine(500152, 6200102, 500448, 6200148);
+            var first = NewMuid("msm_Link", links);
+            _host.MouseMove(500598, 6200198);
+            _host.MouseDoubleClick(500598, 6200198);
+            Key("OnKeyUp", Keys.ControlKey);
+            var second = NewMuid("msm_Link", links.Concat(new[] { first }));
+            Assert.Equal(new[] { "Node_10", "Node_9" }, new[] { Value("msm_Link", first, "_FromNodeID"), Value("msm_Link", first, "_ToNodeID") });
+            Assert.Equal(new[] { "Node_9", "Node_6" }, new[] { Value("msm_Link", second, "_FromNodeID"), Value("msm_Link", second, "_ToNodeID") });
+        }
+
+        /// <summary>Picks the feature with the Edit tool, drags a point of it and commits with a right click.</summary>
+        private void EditShape(string layer, double pickX, double pickY, double fromX, double fromY, double toX, double toY)
+        {
+            ChooseLayer(layer);
+            _host.Click("Edit");
+            _host.MouseClick(pickX, pickY);
+            _host.MouseDrag(fromX, fromY, toX, toY);
+            _host.MouseClick(toX + 300, toY + 300, MouseButtons.Right);
+        }
+
+        [Fact]
+        public void J34_MovingANodeDragsItsLinksAlong()
+        {
+            EditShape("Nodes", 500200, 6200250, 500200, 6200250, 500180, 6200230);
+            var at = new[] { 500180.0, 6200230 };
+            Assert.Equal(at, Xy("msm_Node", "Node_7").Single(), new RoundedComparer());
+            Assert.Equal(at, Xy("msm_Link", "Link_4").First(), new RoundedComparer());
+            Assert.Equal(at, Xy("msm_Orifice", "Orifice_1").First(), new RoundedComparer());
+            Assert.Equal(at, Xy("msm_CurbInlet", "CurbInlet_1").Last(), new RoundedComparer());
+            AssertLayerFollows("msm_Node");
+            Assert.Contains("msm_CurbInlet", Synchronized());
+        }
+
+        [Fact]
+        public void J34_MovingALinkVertexReshapesTheLink()
+        {
+            EditShape("Links", 500230, 6200377.5, 500260, 6200375, 500260, 6200400);
+            var xy = Xy("msm_Link", "Link_2");
+            Assert.Equal(new[] { 500200.0, 6200380 }, xy[0]);
+            Assert.Equal(new[] { 500260.0, 6200400 }, xy[1], new RoundedComparer());
+            Assert.Equal(new[] { 500300.0, 6200350 }, xy[2]);
+            Assert.Contains("msm_Link", Synchronized());
+        }
+
+        [Fact]
+        public void J34_MovingACatchmentCornerReshapesTheCatchment()
+        {
+            EditShape("Catchments", 500190, 6200270, 500260, 6200360, 500240, 6200340);
+            var xy = Xy("msm_Catchment", "Catchment_2");
+            Assert.Contains(xy, c => Math.Abs(c[0] - 500240) < 1 && Math.Abs(c[1] - 6200340) < 1);
+            Assert.DoesNotContain(new[] { 500260.0, 6200360 }, xy);
+            Assert.Contains("msm_Catchment", Synchronized());
+        }
+
+        [Fact]
+        public void J34_ANodeDroppedMidLinkSplitsTheLinkWhenTheUserAgrees()
+        {
+            var links = Muids("msm_Link");
+            var question = Answer(DialogResult.Yes);
+            EditShape("Nodes", 500150, 6200100, 500150, 6200100, 500250, 6200226);
+            Assert.Equal(new[] { "Question" }, question);
+            Assert.Equal("Node_10", Value("msm_Link", "Link_4", "_ToNodeID"));
+            var rest = NewMuid("msm_Link", links);
+            Assert.Equal(new[] { "Node_10", "Node_8" }, new[] { Value("msm_Link", rest, "_FromNodeID"), Value("msm_Link", rest, "_ToNodeID") });
+            Assert.Equal(Xy("msm_Node", "Node_10").Single(), Xy("msm_Link", "Link_4").Last());
+            Assert.Equal(Xy("msm_Node", "Node_10").Single(), Xy("msm_Link", rest).First());
+        }
+
+        [Fact]
+        public void J34_ALinkEndDraggedOntoANodeIsReconnectedToIt()
+        {
+            EditShape("Links", 500250, 6200225, 500300, 6200200, 500447, 6200152);
+            Assert.Equal(new[] { "Node_7", "Node_9" }, new[] { Value("msm_Link", "Link_4", "_FromNodeID"), Value("msm_Link", "Link_4", "_ToNodeID") });
+            Assert.Equal(new[] { 500450.0, 6200150 }, Xy("msm_Link", "Link_4").Last());
+        }
     }
 }

@@ -402,5 +402,49 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_7", "Node_9" }, new[] { Value("msm_Link", "Link_4", "_FromNodeID"), Value("msm_Link", "Link_4", "_ToNodeID") });
             Assert.Equal(new[] { 500450.0, 6200150 }, Xy("msm_Link", "Link_4").Last());
         }
+
+        [Fact]
+        public void J35_SplittingALinkPutsANodeBetweenItsTwoParts()
+        {
+            ChooseLayer("Links");
+            _host.Click("Split");
+            var nodes = Muids("msm_Node");
+            var links = Muids("msm_Link");
+            _host.MouseClick(500150, 6200391);
+            var node = NewMuid("msm_Node", nodes);
+            var rest = NewMuid("msm_Link", links);
+            Assert.Equal(node, Value("msm_Link", "Link_1", "_ToNodeID"));
+            Assert.Equal(new[] { node, "Node_2" }, new[] { Value("msm_Link", rest, "_FromNodeID"), Value("msm_Link", rest, "_ToNodeID") });
+            Assert.Equal(Xy("msm_Node", node).Single(), Xy("msm_Link", "Link_1").Last());
+            Assert.Equal(Xy("msm_Node", node).Single(), Xy("msm_Link", rest).First());
+            AssertLayerFollows("msm_Link");
+            // A click away from every link splits nothing.
+            links = Muids("msm_Link");
+            _host.MouseClick(500800, 6200700);
+            Assert.Equal(links, Muids("msm_Link"));
+        }
+
+        private double Area(string catchment) =>
+            new NetTopologySuite.IO.WKBReader().Read(LayerShape("msm_Catchment", catchment).GetWellKnownBinary()).Area;
+
+        [Fact]
+        public void J35_SplittingACatchmentSharesItsAreaPersonsAndConnections()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Split");
+            var before = Muids("msm_Catchment");
+            var connections = Muids("msm_CatchCon");
+            DrawLine(500100, 6200400, 500100, 6200540);
+            Assert.DoesNotContain("Catchment_1", Muids("msm_Catchment"));
+            var pieces = Muids("msm_Catchment").Except(before).ToList();
+            Assert.Equal(2, pieces.Count);
+            // Catchment_1 is 14000 m2 by its geometry and its Area, so each piece's Area is its own.
+            Assert.All(pieces, p => Assert.Equal(Area(p), double.Parse(Value("msm_Catchment", p, "Area")), 3));
+            Assert.All(pieces, p => Assert.Equal((int)(120 * Area(p) / 14000), int.Parse(Value("msm_Catchment", p, "Persons"))));
+            var copies = Muids("msm_CatchCon").Except(connections).ToList();
+            Assert.Equal(pieces.OrderBy(p => p), copies.Select(c => Value("msm_CatchCon", c, "CatchID")).OrderBy(p => p));
+            Assert.All(copies, c => Assert.Equal("Node_1", Value("msm_CatchCon", c, "NodeID")));
+            AssertLayerFollows("msm_Catchment");
+        }
     }
 }

@@ -424,8 +424,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(links, Muids("msm_Link"));
         }
 
-        private double Area(string catchment) =>
-            new NetTopologySuite.IO.WKBReader().Read(LayerShape("msm_Catchment", catchment).GetWellKnownBinary()).Area;
+        private NetTopologySuite.Geometries.Geometry Geometry(string catchment) =>
+            new NetTopologySuite.IO.WKBReader().Read(LayerShape("msm_Catchment", catchment).GetWellKnownBinary());
+
+        private double Area(string catchment) => Geometry(catchment).Area;
 
         [Fact]
         public void J35_SplittingACatchmentSharesItsAreaPersonsAndConnections()
@@ -445,6 +447,54 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(pieces.OrderBy(p => p), copies.Select(c => Value("msm_CatchCon", c, "CatchID")).OrderBy(p => p));
             Assert.All(copies, c => Assert.Equal("Node_1", Value("msm_CatchCon", c, "NodeID")));
             AssertLayerFollows("msm_Catchment");
+        }
+
+        [Fact]
+        public void J36_AnAppendedCatchmentFillsOnlyTheGapBesideTheOthers()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Append catchment");
+            var before = Muids("msm_Catchment");
+            DrawLine(500200, 6200200, 500300, 6200200, 500300, 6200300, 500200, 6200300);
+            Assert.Equal(before, Muids("msm_Catchment"));
+            _host.MouseClick(500500, 6200500, MouseButtons.Right);
+            var muid = NewMuid("msm_Catchment", before);
+            // The 100 x 100 m trace (to a pixel) minus its 60 x 30 m overlap with Catchment_2.
+            Assert.InRange(Area(muid), 7800, 8600);
+            Assert.Equal(0, Geometry(muid).Intersection(Geometry("Catchment_2")).Area, 3);
+            AssertLayerFollows("msm_Catchment");
+        }
+
+        [Fact]
+        public void J36_ATraceThatACatchmentCutsInTwoIsRefused()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Append catchment");
+            var before = Muids("msm_Catchment");
+            var message = Answer(DialogResult.OK);
+            DrawLine(500100, 6200300, 500300, 6200300, 500300, 6200330, 500100, 6200330);
+            Assert.Single(message);
+            _host.MouseClick(500500, 6200500, MouseButtons.Right);
+            Assert.Equal(before, Muids("msm_Catchment"));
+        }
+
+        [Fact]
+        public void J36_ATraceLeftWhenTheToolIsSwitchedOffIsNotAppendedLater()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Append catchment");
+            _host.Click("Pan Map");
+            _host.Click("Append catchment");
+            var before = Muids("msm_Catchment");
+            DrawLine(500600, 6200500, 500700, 6200500, 500700, 6200600);
+            _host.Click("Pan Map");
+            _host.MouseClick(500500, 6200500, MouseButtons.Right);
+            Assert.Equal(before, Muids("msm_Catchment"));
+            // Activated twice, the tool still appends a trace once.
+            _host.Click("Append catchment");
+            DrawLine(500600, 6200500, 500700, 6200500, 500700, 6200600);
+            _host.MouseClick(500500, 6200500, MouseButtons.Right);
+            Assert.Single(Muids("msm_Catchment").Except(before));
         }
     }
 }

@@ -49,10 +49,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         /// <summary>
-        /// Answers the next modal dialog the UI thread shows (a message box) with the result, from
-        /// a timer on the UI thread; the dialog's caption is recorded.
+        /// Answers the next modal dialog the UI thread shows (a message box or form), from a timer
+        /// on the UI thread; the dialog's caption is recorded.
         /// </summary>
-        private List<string> Answer(DialogResult result, Action<Form> fill = null)
+        private List<string> Answer(Func<Form, DialogResult> answer)
         {
             var captions = new List<string>();
             _host.Ui(() =>
@@ -60,18 +60,19 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 var timer = new Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
                     if (dialog == null)
                         return;
                     timer.Dispose();
                     captions.Add(dialog.Text);
-                    fill?.Invoke(dialog);
-                    dialog.DialogResult = result;
+                    dialog.DialogResult = answer(dialog);
                 };
                 timer.Start();
             });
             return captions;
         }
+
+        private List<string> Answer(DialogResult result) => Answer(f => result);
 
         private static IEnumerable<Control> All(Control parent)
         {
@@ -424,10 +425,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(links, Muids("msm_Link"));
         }
 
-        private NetTopologySuite.Geometries.Geometry Geometry(string catchment) =>
-            new NetTopologySuite.IO.WKBReader().Read(LayerShape("msm_Catchment", catchment).GetWellKnownBinary());
+        private NetTopologySuite.Geometries.Geometry Geometry(string table, string muid) =>
+            new NetTopologySuite.IO.WKBReader().Read(LayerShape(table, muid).GetWellKnownBinary());
 
-        private double Area(string catchment) => Geometry(catchment).Area;
+        private double Area(string catchment) => Geometry("msm_Catchment", catchment).Area;
 
         [Fact]
         public void J35_SplittingACatchmentSharesItsAreaPersonsAndConnections()
@@ -461,7 +462,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var muid = NewMuid("msm_Catchment", before);
             // The 100 x 100 m trace (to a pixel) minus its 60 x 30 m overlap with Catchment_2.
             Assert.InRange(Area(muid), 7800, 8600);
-            Assert.Equal(0, Geometry(muid).Intersection(Geometry("Catchment_2")).Area, 3);
+            Assert.Equal(0, Geometry("msm_Catchment", muid).Intersection(Geometry("msm_Catchment", "Catchment_2")).Area, 3);
             AssertLayerFollows("msm_Catchment");
         }
 
@@ -495,6 +496,92 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             DrawLine(500600, 6200500, 500700, 6200500, 500700, 6200600);
             _host.MouseClick(500500, 6200500, MouseButtons.Right);
             Assert.Single(Muids("msm_Catchment").Except(before));
+        }
+
+        /// <summary>Clicks a load point or station, then moves to and clicks its new location.</summary>
+        private void Connect(double fromX, double fromY, double toX, double toY)
+        {
+            _host.MouseClick(fromX, fromY);
+            _host.MouseMove(toX, toY);
+            _host.MouseClick(toX, toY);
+        }
+
+        [Fact]
+        public void J37_ALoadPointIsConnectedToANode()
+        {
+            ChooseLayer("Load points");
+            _host.Click("Connect load point");
+            Connect(500550, 6200300, 500501, 6200251);
+            Assert.Equal(new[] { "1", "Node_5" }, new[] { Value("msm_LoadPoint", "LoadPoint_3", "LoadConnectionTypeNo"), Value("msm_LoadPoint", "LoadPoint_3", "NodeId") });
+            Assert.Contains("LoadPoint_3", LayerMuids("msm_LoadPointConnection"));
+            Assert.Contains("msm_LoadPointConnection", Synchronized());
+        }
+
+        /// <summary>Fills the chainage boxes of the load point connection form as the user types them, then clicks OK.</summary>
+        private List<string> Chainages(string start, string end)
+        {
+            return Answer(form =>
+            {
+                var boxes = All(form).OfType<TextBox>().ToDictionary(b => b.Name);
+                var ok = All(form).OfType<Button>().Single(b => b.Text == "OK");
+                boxes["textBoxStartChainage"].Focus();
+                if (start != null)
+                    boxes["textBoxStartChainage"].Text = start;
+                boxes["textBoxEndChainage"].Focus();
+                boxes["textBoxEndChainage"].Text = end;
+                // The click on OK happens only when the focus may leave the box (its value
+                // validated); else the user gives up with Cancel.
+                ok.Focus();
+                return ok.Focused ? DialogResult.OK : DialogResult.Cancel;
+            });
+        }
+
+        [Fact]
+        public void J37_ALoadPointIsConnectedToAPipeAtTheChainagesOfTheForm()
+        {
+            ChooseLayer("Load points");
+            _host.Click("Connect load point");
+            var form = Chainages(null, "80");
+            Connect(500550, 6200300, 500350, 6200325);
+            Assert.Equal(new[] { "LoadPointConnectionForm" }, form);
+            Assert.Equal(new[] { "2", "Link_3", "80" }, new[] { "LoadConnectionTypeNo", "LinkId", "EndChainage" }.Select(f => Value("msm_LoadPoint", "LoadPoint_3", f)));
+            // The form proposes the distance along the pipe to the clicked point (about 55.9 m).
+            Assert.Equal(55.9, double.Parse(Value("msm_LoadPoint", "LoadPoint_3", "StartChainage")), 0);
+        }
+
+        [Theory]
+        [InlineData("abc", "80")]
+        [InlineData("20", "abc")]
+        public void J37_ChainagesThatAreNoNumbersAreNotWritten(string start, string end)
+        {
+            ChooseLayer("Load points");
+            _host.Click("Connect load point");
+            Chainages(start, end);
+            Connect(500550, 6200300, 500350, 6200325);
+            Assert.Equal("", Value("msm_LoadPoint", "LoadPoint_3", "LinkId"));
+        }
+
+        [Theory]
+        [InlineData(500501, 6200251, "1", "Node_5", "msm_Node")]
+        [InlineData(500350, 6200325, "2", "Link_3", "msm_Link")]
+        [InlineData(500550, 6200225, "3", "Pump_1", "msm_Pump")]
+        [InlineData(500450, 6200275, "4", "Weir_1", "msm_Weir")]
+        [InlineData(500200, 6200315, "5", "Orifice_1", "msm_Orifice")]
+        [InlineData(500525, 6200175, "6", "Valve_1", "msm_Valve")]
+        public void J38_AStationIsConnectedToTheElementClicked(double x, double y, string type, string location, string table)
+        {
+            ChooseLayer("Stations");
+            _host.Click("Connect station");
+            // A click on empty space neither picks a station nor ends the connection.
+            _host.MouseClick(500800, 6200700);
+            Connect(500420, 6200330, 500800, 6200700);
+            _host.MouseMove(x, y);
+            _host.MouseClick(x, y);
+            Assert.Equal(new[] { type, location }, new[] { Value("m_Station", "Station_1", "LocationType"), Value("m_Station", "Station_1", "LocationID") });
+            // The map draws the station's connection line to its new location.
+            var line = Geometry("m_StationCon", "Station_1");
+            Assert.Equal(0, Geometry(table, location).Distance(line.Factory.CreatePoint(line.Coordinates.Last())), 3);
+            Assert.Contains("m_StationCon", Synchronized());
         }
     }
 }

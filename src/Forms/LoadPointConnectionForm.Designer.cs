@@ -75,6 +75,7 @@ namespace LANNOLOR.Welrilio.MapView.Forms
             this.textBoxEndChainage.Name = "textBoxEndChainage";
             this.textBoxEndChainage.Size = new System.Drawing.Size(90, 20);
             this.textBoxEndChainage.TabIndex = 3;
+            this.textBoxEndChainage.Validating += new System.ComponentModel.CancelEventHandler(this.textBoxChainage_Validating);
             // 
             // textBoxStartChainage
             // 

@@ -64,9 +64,9 @@ namespace LANNOLOR.Welrilio.MapView.Forms
         private void textBoxChainage_Validating(object sender, CancelEventArgs e)
         {
             double ratio;
-            // Keeps focus in the start box until its text parses as a double; the parsed number
+            // Keeps focus in the chainage box until its text parses as a double; the parsed number
             // itself is discarded.
-            e.Cancel = !double.TryParse(textBoxStartChainage.Text, out ratio);
+            e.Cancel = !double.TryParse(((TextBox)sender).Text, out ratio);
         }
 
         private void btnOK_Click(object sender, EventArgs e)

@@ -3,21 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.DataModule.Interface.EventArgs;
-using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
 using ThinkGeo.MapSuite.Core;
 using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Equal when rounded to metres (a click lands on a whole pixel).</summary>
-    internal class RoundedComparer : IEqualityComparer<double>
-    {
-        public bool Equals(double a, double b) => Math.Abs(a - b) < 1;
-
-        public int GetHashCode(double a) => 0;
-    }
-
     /// <summary>Editing the collection-system network (issue 13, J31-J38).</summary>
     [Collection("Host")]
     public class Issue13aTests : IDisposable
@@ -36,6 +27,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public void Dispose()
         {
             _host.Click("Pan Map");
+        }
+
+        /// <summary>Equal within a metre (a click lands on a whole pixel).</summary>
+        private class RoundedComparer : IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) => Math.Abs(a - b) < 1;
+
+            public int GetHashCode(double a) => 0;
         }
 
         /// <summary>Picks the layer in the "Layer to edit" combo, as the user does.</summary>
@@ -109,7 +108,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J31_ChoosingTheLayerToEditTargetsTheEditingTools()
         {
-            Assert.False(_host.Ui(() => _host.Shell.Controls.Count > 0 && ToolItem("Delete").Enabled));
+            Assert.False(_host.Ui(() => ToolItem("Delete").Enabled));
             ChooseLayer("Links");
             Assert.True(_host.Ui(() => ToolItem("Delete").Enabled));
             Assert.True(_host.Ui(() => ToolItem("Drawing").Enabled));
@@ -119,21 +118,41 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(_host.Ui(() => ToolItem("Connect load point").Enabled));
         }
 
+        [Fact]
+        public void J31_TheActiveToolFollowsTheLayerChosenToEdit()
+        {
+            ChooseLayer("Nodes");
+            _host.Click("Drawing");
+            ChooseLayer("Load points");
+            var before = Muids("msm_LoadPoint");
+            _host.MouseClick(500700, 6200300);
+            Assert.Single(Muids("msm_LoadPoint").Except(before));
+            // A tool that does not fit the new layer is switched off and disabled.
+            _host.Click("Connect load point");
+            ChooseLayer("Nodes");
+            Assert.False(_host.Ui(() => ToolItem("Connect load point").Enabled || ((ToolStripButton)ToolItem("Connect load point")).Checked));
+        }
+
         private ToolStripItem ToolItem(string caption) =>
             All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption && i.Available);
 
-        [Fact]
-        public void J33_DeleteRemovesTheClickedFeature()
+        [Theory]
+        [InlineData("Nodes", "msm_Node", "Node_10", 500150, 6200100)]
+        [InlineData("Links", "msm_Link", "Link_1", 500150, 6200391)]
+        [InlineData("Catchments", "msm_Catchment", "Catchment_1", 500100, 6200421)]
+        [InlineData("Load points", "msm_LoadPoint", "LoadPoint_1", 500320, 6200330)]
+        public void J33_DeleteRemovesTheClickedFeature(string layer, string table, string muid, double x, double y)
         {
-            ChooseLayer("Nodes");
+            ChooseLayer(layer);
             _host.Click("Delete");
-            _host.MouseClick(500150, 6200100);
-            Assert.DoesNotContain("Node_10", Muids("msm_Node"));
-            AssertLayerFollows("msm_Node");
-            // A click far from every node deletes nothing.
-            var count = Muids("msm_Node").Count;
+            // A click far from every feature deletes nothing.
+            var count = Muids(table).Count;
             _host.MouseClick(500900, 6200900);
-            Assert.Equal(count, Muids("msm_Node").Count);
+            Assert.Equal(count, Muids(table).Count);
+            _host.MouseClick(x, y);
+            Assert.Equal(count - 1, Muids(table).Count);
+            Assert.DoesNotContain(muid, Muids(table));
+            AssertLayerFollows(table);
         }
 
         /// <summary>The vertices of the feature as the map layer shows it, rounded to cm.</summary>
@@ -404,20 +423,27 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { 500450.0, 6200150 }, Xy("msm_Link", "Link_4").Last());
         }
 
-        [Fact]
-        public void J35_SplittingALinkPutsANodeBetweenItsTwoParts()
+        [Theory]
+        [InlineData("Link_1", 500150, 6200391, "Node_2", 1)]
+        [InlineData("Link_2", 500260, 6200375, "Node_3", 0)]
+        public void J35_SplittingALinkPutsANodeBetweenItsTwoParts(string link, double x, double y, string toNode, int addedVertices)
         {
             ChooseLayer("Links");
             _host.Click("Split");
             var nodes = Muids("msm_Node");
             var links = Muids("msm_Link");
-            _host.MouseClick(500150, 6200391);
+            var vertices = Xy("msm_Link", link).Select(c => c[0] + " " + c[1]).ToList();
+            _host.MouseClick(x, y);
             var node = NewMuid("msm_Node", nodes);
             var rest = NewMuid("msm_Link", links);
-            Assert.Equal(node, Value("msm_Link", "Link_1", "_ToNodeID"));
-            Assert.Equal(new[] { node, "Node_2" }, new[] { Value("msm_Link", rest, "_FromNodeID"), Value("msm_Link", rest, "_ToNodeID") });
-            Assert.Equal(Xy("msm_Node", node).Single(), Xy("msm_Link", "Link_1").Last());
+            Assert.Equal(node, Value("msm_Link", link, "_ToNodeID"));
+            Assert.Equal(new[] { node, toNode }, new[] { Value("msm_Link", rest, "_FromNodeID"), Value("msm_Link", rest, "_ToNodeID") });
+            Assert.Equal(Xy("msm_Node", node).Single(), Xy("msm_Link", link).Last());
             Assert.Equal(Xy("msm_Node", node).Single(), Xy("msm_Link", rest).First());
+            // The two parts keep the link's vertices, split on a segment or at a vertex.
+            var parts = Xy("msm_Link", link).Concat(Xy("msm_Link", rest).Skip(1)).Select(c => c[0] + " " + c[1]).ToList();
+            Assert.Equal(vertices.Count + addedVertices, parts.Count);
+            Assert.Equal(vertices, parts.Intersect(vertices));
             AssertLayerFollows("msm_Link");
             // A click away from every link splits nothing.
             links = Muids("msm_Link");

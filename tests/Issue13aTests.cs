@@ -357,6 +357,23 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_9", "Node_6" }, new[] { Value("msm_Link", second, "_FromNodeID"), Value("msm_Link", second, "_ToNodeID") });
         }
 
+        [Fact]
+        public void J32_EscapeDropsTheLinkBeingDrawn()
+        {
+            ChooseLayer("Links");
+            _host.Click("Drawing");
+            var links = Muids("msm_Link");
+            _host.MouseClick(500152, 6200102);
+            _host.MouseMove(500300, 6200120);
+            _host.MouseClick(500300, 6200120);
+            Key("OnKeyDown", Keys.Escape);
+            Key("OnKeyUp", Keys.Escape);
+            Assert.Equal(links, Muids("msm_Link"));
+            // The next drawing starts afresh.
+            DrawLine(500600, 6200500, 500700, 6200500);
+            Assert.Equal(2, Xy("msm_Link", NewMuid("msm_Link", links)).Length);
+        }
+
         /// <summary>Picks the feature with the Edit tool, drags a point of it and commits with a right click.</summary>
         private void EditShape(string layer, double pickX, double pickY, double fromX, double fromY, double toX, double toY)
         {

@@ -29,7 +29,7 @@ namespace LANNOLOR.Welrilio.DataModule.Interface.Services
 
         void CloseDBConnection(object connection);
 
-        /// <summary>Fills the overview table from the link tables (default: the link tables that exist).</summary>
+        /// <summary>Fills the overview table from the link tables (default: the CS link table, msm_Link).</summary>
         void CreateOverview(int resolution, string[] tables = null);
 
         /// <summary>Number of active rows, optionally matching a where predicate.</summary>
@@ -144,8 +144,8 @@ namespace LANNOLOR.Welrilio.DataModule.Interface.Services
 
         List<string> GetMUIDsWhere(string whereSql, string orderBy = null, bool activeOnly = true);
 
-        /// <summary>"field IN ('a','b')", or an empty string for no values.</summary>
-        string BuildWhereInContent(string field, IEnumerable<string> values, bool parenthesize);
+        /// <summary>"field IN ('a','b')" ("field NOT IN (...)" with notIn), or an empty string for no values.</summary>
+        string BuildWhereInContent(string field, IEnumerable<string> values, bool notIn);
 
         string GetString(string muid, string field);
 

@@ -55,7 +55,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         /// <summary>
         /// Opens a fresh copy of the sample database in the given model, as the shell does when
-        /// another database is opened, and waits until the map is initialized again.
+        /// another database is opened, and waits until the map is initialized again and its
+        /// validation no longer holds the tables read-only.
         /// </summary>
         public void Reopen(MUModelOption model = MUModelOption.CSharp)
         {
@@ -66,6 +67,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Shell.OpenDatabase(SampleSql);
             });
             Assert.True(WaitUntil(() => Events.Count("MapInitialized") > count), "the map was not initialized again");
+            // Editing waits for the validation the map starts on a new database.
+            Assert.True(WaitUntil(() => !Shell.DataTables.IsReadOnly), "the tables stayed read-only");
         }
 
         public T Ui<T>(Func<T> func)

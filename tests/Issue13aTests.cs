@@ -19,8 +19,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host = host;
             _host.Reopen();
-            // Editing waits for the validation the map starts on a new database.
-            Assert.True(_host.WaitUntil(() => !_host.Shell.DataTables.IsReadOnly));
             _host.Events.Clear();
         }
 

@@ -26,11 +26,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host = host;
         }
 
-        /// <summary>A fresh sample database, once its background validation no longer holds the tables read-only.</summary>
+        /// <summary>A fresh sample database, with no events recorded yet.</summary>
         private void Reopen(MUModelOption model = MUModelOption.CSharp)
         {
             _host.Reopen(model);
-            Assert.True(_host.WaitUntil(() => !_host.Shell.DataTables.IsReadOnly));
             _host.Events.Clear();
         }
 

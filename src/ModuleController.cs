@@ -148,8 +148,9 @@ namespace LANNOLOR.Welrilio.MapView
             if (listener == null)
                 return;
 
-            // Only selection changes are passed on; every other operation is dropped.
-            if (e.Operation != DbViewOperation.SelectionChanged)
+            // Only selection changes (also those set through IMapViewAccessor, SkipLinkUI) are
+            // passed on; every other operation is dropped.
+            if (e.Operation != DbViewOperation.SelectionChanged && e.Operation != DbViewOperation.SkipLinkUI)
                 return;
 
             foreach (var tableMuids in e.TableMuids)

@@ -47,7 +47,8 @@ namespace LANNOLOR.Welrilio.MapView.Services
         {
             get
             {
-                return MapUtils.GetRectangle(_mapPresenter.CsMapManager.UpdateWholeDbExtent(false));
+                return MapUtils.GetRectangle(ActiveModel.Model == DataModule.Interface.DataType.MUModelOption.WaterDistribution
+                    ? _mapPresenter.WdMapManager.UpdateWholeDbExtent(false) : _mapPresenter.CsMapManager.UpdateWholeDbExtent(false));
             }
         }
 

@@ -46,6 +46,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         protected static Func<string, Views.FeatureLayers.SqlFeatureLayerEx> GetDbTargetLayer;
         protected static MapToolBase CurrentTool;
         protected static TrackMode OldTrackMode;
+        protected static MapPanMode OldPanMode;
         protected static Cursor OldCursor;
         protected static Cursor Pan;
 
@@ -281,8 +282,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         }
 
         /// <summary>
-        /// Holding Shift pans temporarily. The track mode and cursor are saved so KeyUp can restore
-        /// them, and KeyDown is unhooked so key auto-repeat does not overwrite the saved values.
+        /// Holding Shift pans temporarily. The track mode, pan mode and cursor are saved so KeyUp can
+        /// restore them, and KeyDown is unhooked so key auto-repeat does not overwrite the saved values.
         /// </summary>
         protected virtual void MapHook_KeyDown(object sender, KeyEventArgs e)
         {
@@ -292,6 +293,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 MapCtrl.TrackOverlay.TrackMode = TrackMode.None;
                 OldCursor = MapCtrl.Cursor;
                 MapCtrl.Cursor = Pan;
+                OldPanMode = MapCtrl.ExtentOverlay.PanMode;
                 MapCtrl.ExtentOverlay.PanMode = MapPanMode.Grabbing;
                 MapCtrl.KeyDown -= MapHook_KeyDown;
             }
@@ -308,7 +310,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             if (e.KeyCode == Keys.ShiftKey)
             {
                 SetToolCursor(false);
-                MapCtrl.ExtentOverlay.PanMode = MapPanMode.Grab;
+                MapCtrl.ExtentOverlay.PanMode = OldPanMode;
                 MapCtrl.TrackOverlay.TrackMode = OldTrackMode;
                 MapCtrl.Cursor = OldCursor;
                 // This re-hooks KeyDown. If the tool was disabled while Shift was held, this adds

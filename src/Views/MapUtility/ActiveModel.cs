@@ -262,7 +262,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapUtility
                     case MUModelOption.CSharp:
                         return MapPresenter.CsMapManager.WholeDbExtent;
                     case MUModelOption.WaterDistribution:
-                        return MapPresenter.CsMapManager.WholeDbExtent;
+                        return MapPresenter.WdMapManager.WholeDbExtent;
                     default:
                         return null;
                 }

@@ -181,6 +181,8 @@ namespace ThinkGeo.MapSuite.Core
         public MultipolygonShape Buffer(double distance, GeographyUnit shapeUnit, DistanceUnit distanceUnit)
         {
             Geometry g = ToGeometry();
+            if (g.IsEmpty)
+                return new MultipolygonShape();
             double d = Units.ToShapeUnits(distance, distanceUnit, shapeUnit, g.EnvelopeInternal.Centre.Y);
             return MultipolygonShape.FromAreaGeometry(g.Buffer(d));
         }

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using LANNOLOR.Welrilio.DbEditorCommon.Forms;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
+using Microsoft.Practices.CompositeUI.Utility;
+using ThinkGeo.MapSuite.Core;
+using Xunit;
+
+namespace LANNOLOR.Welrilio.MapView.Tests
+{
+    /// <summary>Navigation and lookup: the Navigate group, the view toolbar and the quick lookup bar.</summary>
+    [Collection("Host")]
+    public class Issue11Tests
+    {
+        private readonly HostFixture _host;
+
+        public Issue11Tests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        private RectangleShape Extent()
+        {
+            var e = _host.Map.CurrentExtent;
+            return new RectangleShape(e.UpperLeftPoint.X, e.UpperLeftPoint.Y, e.LowerRightPoint.X, e.LowerRightPoint.Y);
+        }
+
+        private void Key(string method, Keys key)
+        {
+            _host.Ui(() => typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(_host.Map, new object[] { new KeyEventArgs(key) }));
+        }
+
+        private T Last<T>(string topic) where T : EventArgs
+        {
+            lock (_host.Events.Fired)
+                return (T)_host.Events.Fired.Last(p => p.Key == topic).Value;
+        }
+
+        private bool Enabled(string caption)
+        {
+            return _host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+                .Any(i => i.Text == caption && i.Available && i.Enabled));
+        }
+
+        /// <summary>The in-place editor of the bar edit item with the caption.</summary>
+        private Control Editor(string caption)
+        {
+            return All(_host.Shell).First(c => c.Controls.Count > 1 && c.Controls[0] is Label && c.Controls[0].Text == caption).Controls[1];
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
+
+        private static void Near(double expected, double actual, double tolerance = 1)
+        {
+            Assert.InRange(actual, expected - tolerance, expected + tolerance);
+        }
+
+        [Fact]
+        public void J13_PanIsTheDefaultToolAndADragMovesTheMap()
+        {
+            _host.Reopen();
+            var before = Extent();
+            _host.MouseDrag(500300, 6200300, 500400, 6200250);
+            var after = Extent();
+            Near(before.LowerLeftPoint.X - 100, after.LowerLeftPoint.X);
+            Near(before.LowerLeftPoint.Y + 50, after.LowerLeftPoint.Y);
+            Near(before.Width, after.Width);
+        }
+
+        [Fact]
+        public void J13_ShiftDragPansInAnotherTool()
+        {
+            _host.Reopen();
+            _host.Click("Zoom In");
+            var before = Extent();
+            Key("OnKeyDown", Keys.ShiftKey | Keys.Shift);
+            _host.MouseDrag(500300, 6200300, 500350, 6200300);
+            Key("OnKeyUp", Keys.ShiftKey);
+            var after = Extent();
+            Near(before.Width, after.Width);
+            Near(before.LowerLeftPoint.X - 50, after.LowerLeftPoint.X);
+            _host.MouseDrag(500200, 6200200, 500400, 6200400);
+            Assert.True(Extent().Width < after.Width / 2, "after Shift is released the tool zooms again");
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J14_ZoomInDragsARubberBandAndZoomsToIt()
+        {
+            _host.Reopen();
+            _host.Click("Zoom In");
+            _host.MouseDrag(500200, 6200200, 500400, 6200400);
+            var e = Extent();
+            Assert.True(e.Contains(new RectangleShape(500200, 6200400, 500400, 6200200)));
+            Assert.True(Math.Min(e.Width, e.Height) < 201, "the box fills the map one way");
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J15_J16_ZoomOutThenPreviousAndNextView()
+        {
+            _host.Reopen();
+            var first = Extent();
+            _host.Click("Out");
+            var second = Extent();
+            Near(first.Width * 1.3, second.Width);
+            Near(first.GetCenterPoint().X, second.GetCenterPoint().X);
+            _host.Click("Prev. View");
+            Near(first.Width, Extent().Width);
+            _host.Click("Next View");
+            Near(second.Width, Extent().Width);
+            _host.Click("Next View");
+            Near(second.Width, Extent().Width);
+        }
+
+        [Fact]
+        public void J17_FullExtentShowsTheWholeNetwork()
+        {
+            _host.Reopen();
+            _host.Click("Zoom In");
+            _host.MouseDrag(500200, 6200200, 500250, 6200250);
+            _host.Click("Pan Map");
+            _host.Click("Full Extent");
+            var e = Extent();
+            foreach (var table in new[] { "msm_Node", "msm_Catchment", "m_Station" })
+            {
+                var box = _host.Ui(() => BaseShape.CreateShapeFromWellKnownData(_host.Shell.DataSource.GetBoundingBox(table)).GetBoundingBox());
+                Assert.True(e.Contains(box), table);
+            }
+        }
+        [Fact]
+        public void J18_ZoomAndPanToTheSelection()
+        {
+            _host.Reopen();
+            Assert.False(Enabled("Zoom to Selection"));
+            _host.Click("Select by click");
+            _host.MouseClick(500350, 6200325);
+            _host.Click("Pan Map");
+            Assert.True(Enabled("Zoom to Selection"));
+            _host.Click("Zoom to Selection");
+            var e = Extent();
+            Assert.True(e.Contains(new RectangleShape(500300, 6200350, 500400, 6200300)));
+            Assert.True(e.Width < 200, "the map zooms in to the selected link");
+            _host.MouseDrag(500300, 6200300, 500500, 6200300);
+            _host.Click("Pan to Selection");
+            Near(500350, Extent().GetCenterPoint().X);
+            Near(e.Width, Extent().Width);
+        }
+
+        [Fact]
+        public void J19_GotoOpensTheRecordEditorOfTheClickedFeature()
+        {
+            _host.Reopen();
+            _host.Events.Clear();
+            _host.Click("Goto");
+            _host.MouseClick(500900, 6200900);
+            Assert.Equal(0, _host.Events.Count("topic://MouseModule/CsEditorViewsActive"));
+            _host.MouseClick(500300, 6200350);
+            var data = Last<DataEventArgs<List<string>>>("topic://MouseModule/CsEditorViewsActive").Data;
+            Assert.Equal(new[] { "msm_Node", "Node_3", "topic://MapViewModule/MapViewActive", "MapView" }, data.Select((d, i) => i == 0 ? d.Split(' ')[0] : d));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J20_IdentifyAddsTheClickedFeatureToTheDataViews()
+        {
+            _host.Reopen();
+            _host.Events.Clear();
+            _host.Click("Identify");
+            _host.MouseClick(500475, 6200200);
+            var e = Last<DbViewOpEventArgs>("DbViewOperationNotification");
+            Assert.Equal(DbViewOperation.Add, e.Operation);
+            Assert.Equal(new[] { "Link_6" }, e.TableMuids["msm_Link"]);
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void J20_QuickLookupZoomsToTheFeatureFoundInTheSearchLayer()
+        {
+            _host.Reopen();
+            var before = Extent();
+            _host.Ui(() =>
+            {
+                var layers = (ComboBoxEdit)Editor("Search layers");
+                layers.SelectedIndex = layers.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Catchments");
+                var lookup = (PopupContainerEdit)Editor("Lookup");
+                lookup.Controls.OfType<Button>().Single().PerformClick();
+                var list = lookup.Properties.PopupControl.Controls.OfType<IDSelectionGrid>().Single().Controls.OfType<ListBox>().Single();
+                list.SelectedItem = "Catchment_2";
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
+                Assert.Equal("Catchment_2", lookup.EditValue);
+            });
+            var e = Extent();
+            Assert.True(e.Contains(new RectangleShape(500120, 6200360, 500260, 6200270)));
+            Assert.True(e.Width < before.Width / 2);
+        }
+    }
+}

@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LANNOLOR.Flooding.Interface.DataModule;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
+using LANNOLOR.Welrilio.Flooding;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.MapView.Interface.Services;
+using LANNOLOR.Welrilio.MapView.Views.MapTools;
+using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using LANNOLOR.Welrilio.SharedComponents;
+using NetTopologySuite.Geometries;
+using ThinkGeo.MapSuite.Core;
+using ThinkGeo.MapSuite.DesktopEdition;
+using Xunit;
+
+namespace LANNOLOR.Welrilio.MapView.Tests
+{
+    /// <summary>The services the module gives other modules, resolved from the root work item as they do.</summary>
+    [Collection("Host")]
+    public class Issue18Tests
+    {
+        private readonly HostFixture _host;
+
+        public Issue18Tests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        private T Accessor<T>(Func<IMapViewAccessor, T> call) => _host.Ui(() => call(_host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>()));
+
+        private void Accessor(Action<IMapViewAccessor> call) => _host.Ui(() => call(_host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>()));
+
+        private T Layers<T>(Func<IMapViewLayers, T> call) => _host.Ui(() => call(_host.Shell.RootWorkItem.Services.Get<IMapViewLayers>()));
+
+        private void Layers(Action<IMapViewLayers> call) => _host.Ui(() => call(_host.Shell.RootWorkItem.Services.Get<IMapViewLayers>()));
+
+        private InMemoryFeatureLayer OverlayLayer(string overlay, string layer) =>
+            _host.Ui(() => (InMemoryFeatureLayer)((LayerOverlay)_host.Map.Overlays[overlay]).Layers[layer]);
+
+        private string[] Ids(InMemoryFeatureLayer layer) => _host.Ui(() => layer.InternalFeatures.Select(f => f.Id).OrderBy(i => i).ToArray());
+
+        private string[] Keys(InMemoryFeatureLayer layer) => _host.Ui(() => layer.InternalFeatures.GetKeys().OrderBy(i => i).ToArray());
+
+        private RectangleShape Extent() => _host.Ui(() => _host.Map.CurrentExtent);
+
+        private RectangleShape Box(string table) => _host.Ui(() => BaseShape.CreateShapeFromWellKnownData(_host.Shell.DataSource.GetBoundingBox(table)).GetBoundingBox());
+
+        private static RectangleShape Box(Rectangle r) => new RectangleShape(r.LowerLeft.X, r.UpperRight.Y, r.UpperRight.X, r.LowerLeft.Y);
+
+        /// <summary>The colour the user sees on the map at a world point.</summary>
+        private System.Drawing.Color Pixel(double x, double y) => _host.Ui(() =>
+        {
+            var map = _host.Map;
+            using (var bitmap = new System.Drawing.Bitmap(map.Width, map.Height))
+            {
+                map.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, map.Width, map.Height));
+                var p = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
+                return bitmap.GetPixel((int)p.X, (int)p.Y);
+            }
+        });
+
+        private sealed class Row : IScenarioDifferenceItem, IScenarioDifferenceRow, IMUGeomData
+        {
+            public string TableName { get; set; }
+
+            public string MUID { get; set; }
+
+            public object Data => this;
+
+            public byte[] GeometryWKB { get; set; }
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
+
+        private static void Near(double expected, double actual, double tolerance = 1)
+        {
+            Assert.InRange(actual, expected - tolerance, expected + tolerance);
+        }
+
+        [Fact]
+        public void J71_ExtentsOfTheDataAndOfTheMap()
+        {
+            _host.Reopen();
+            var current = Box(Accessor(a => a.CurrentMapExtent));
+            Near(Extent().Width, current.Width);
+            Near(Extent().GetCenterPoint().Y, current.GetCenterPoint().Y);
+            var data = Box(Accessor(a => a.MapDbDataFullExtent));
+            Assert.True(data.Contains(Box("msm_Node")) && data.Contains(Box("msm_Catchment")));
+            Assert.False(data.Contains(Box("mw_Pipe")));
+            _host.Reopen(MUModelOption.WaterDistribution);
+            data = Box(Accessor(a => a.MapDbDataFullExtent));
+            Assert.True(data.Contains(Box("mw_Pipe")) && data.Contains(Box("mw_Junction")));
+            Assert.False(data.Contains(Box("msm_Catchment")));
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void J71_SetGetAndClearTheSelectionShownOnTheMap()
+        {
+            _host.Reopen();
+            Accessor(a => a.SetSelectionMuids("msm_Node", new List<string> { "Node_1", "Node_2" }));
+            Assert.Equal(new[] { "Node_1", "Node_2" }, Accessor(a => a.GetSelectedMuids("msm_Node")).OrderBy(m => m));
+            Assert.Equal(2, _host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures.Sum(f => ((MultipointShape)f.GetShape()).Points.Count)));
+            Accessor(a => a.SetSelectionMuids(new Dictionary<string, List<string>> { { "msm_Link", new List<string> { "Link_3" } } }));
+            Assert.Equal(new[] { "Link_3" }, Accessor(a => a.GetSelectedMuids("msm_Link")));
+            Accessor(a => a.ClearSelection("msm_Link"));
+            Assert.Empty(Accessor(a => a.GetSelectedMuids("msm_Link")));
+            Accessor(a => a.ClearSelection());
+            Assert.Empty(Accessor(a => a.GetSelectedMuids("msm_Node")));
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures));
+        }
+
+        [Fact]
+        public void J71_HighlightAndRemoveHighlights()
+        {
+            _host.Reopen();
+            var layer = OverlayLayer("HighLightOverlay", "HighLightLayer");
+            Assert.True(Accessor(a => a.Highlight("msm_Node", new List<string> { "Node_1", "Node_2" })));
+            Assert.True(Accessor(a => a.Highlight(new List<KeyValuePair<string, List<string>>> { new KeyValuePair<string, List<string>>("msm_Link", new List<string> { "Link_1" }) })));
+            Assert.Equal(new[] { "msm_LinkLink_1", "msm_NodeNode_1", "msm_NodeNode_2" }, Keys(layer));
+            Accessor(a => a.RemoveHighlight("msm_Node", new List<string> { "Node_1" }));
+            Assert.Equal(new[] { "msm_LinkLink_1", "msm_NodeNode_2" }, Keys(layer));
+            Accessor(a => a.RemoveHighlight("msm_Link"));
+            Assert.Equal(new[] { "msm_NodeNode_2" }, Keys(layer));
+            Accessor(a => a.RemoveHighlight());
+            Assert.Empty(Keys(layer));
+        }
+
+        [Fact]
+        public void J71_HighlightFeaturesOfALayerWithoutDatabase()
+        {
+            _host.Reopen();
+            var parcels = new InMemoryFeatureLayer();
+            parcels.InternalFeatures.Add(new Feature(new RectangleShape(500000, 6200100, 500100, 6200000)) { Id = "P1" });
+            parcels.InternalFeatures.Add(new Feature(new RectangleShape(500100, 6200100, 500200, 6200000)) { Id = "P2" });
+            var custom = _host.Ui(() => ActiveModel.MapPresenter.CustomOverlaysManager.CustomOverlays);
+            _host.Ui(() => custom.Add("Parcels", new LayerOverlay { Layers = { parcels } }));
+            var layer = OverlayLayer("HighLightOverlay", "HighLightLayer");
+            Assert.True(Accessor(a => a.HighlightNonDbFeatures("Parcels", new List<string> { "P2" })));
+            Assert.Equal(new[] { "ParcelsP2" }, Keys(layer));
+            Assert.Equal(new[] { "Parcels" }, Layers(l => l.GetNonDbSelectableLayerNames()));
+            Assert.Equal(2, Layers(l => l.GetNonDbSelectableLayerFeatures("Parcels")).Count);
+            Accessor(a => a.RemoveHighlight());
+            Assert.Empty(Keys(layer));
+            _host.Ui(() => custom.Remove("Parcels"));
+        }
+        [Fact]
+        public void J71_ScenarioDifferenceShownAndRemoved()
+        {
+            _host.Reopen();
+            var layer = OverlayLayer("SceDiffOverlay", "SceDiffLayer");
+            var before = Pixel(500600, 6200500);
+            Accessor(a => a.ShowScenarioDifference(
+                new List<IScenarioDifferenceItem> { new Row { TableName = "msm_Node", MUID = "Node_1" } },
+                new List<IScenarioDifferenceRow> { new Row { TableName = "msm_Link", MUID = "Link_1" } },
+                new List<IScenarioDifferenceRow> { new Row { TableName = "msm_Node", MUID = "Node_11", GeometryWKB = new PointShape(500600, 6200500).GetWellKnownBinary() } }));
+            Assert.Equal(new[] { "Added", "Deleted", "Updated" }, _host.Ui(() => layer.InternalFeatures.Select(f => f.ColumnValues["SceDiff"]).OrderBy(v => v).ToArray()));
+            Assert.NotEqual(before, Pixel(500600, 6200500));
+            Accessor(a => a.RemoveScenarioDifference());
+            Assert.Empty(Keys(layer));
+            Assert.Equal(before, Pixel(500600, 6200500));
+        }
+
+        [Fact]
+        public void J71_TrackPolygonAddedDisplayedAndRemoved()
+        {
+            _host.Reopen();
+            var track = _host.Ui(() => _host.Map.TrackOverlay.TrackShapeLayer);
+            var before = Pixel(500650, 6200550);
+            Accessor(a => a.AddTrackPolygon(new RectangleShape(500600, 6200600, 500700, 6200500).GetWellKnownBinary()));
+            Assert.Equal(before, Pixel(500650, 6200550));
+            Accessor(a => a.RefreshMap(true, true));
+            Assert.NotEqual(before, Pixel(500650, 6200550));
+            Accessor(a => a.DisplayTrackPolygon(new[] { new Point2D(500100, 6200600), new Point2D(500200, 6200600), new Point2D(500150, 6200700) }, false));
+            Assert.Equal(2, _host.Ui(() => track.InternalFeatures.Count));
+            Accessor(a => a.DisplayTrackPolygon(new[] { new Point2D(500100, 6200600), new Point2D(500200, 6200600), new Point2D(500150, 6200700) }));
+            Assert.Equal(1, _host.Ui(() => track.InternalFeatures.Count));
+            Accessor(a => a.RemoveTrackPolygon());
+            Assert.Equal(0, _host.Ui(() => track.InternalFeatures.Count));
+            Assert.Equal(before, Pixel(500650, 6200550));
+        }
+
+        [Theory]
+        [InlineData(false, "500100,6200600;500300,6200600;500300,6200800;500100,6200600")]
+        [InlineData(true, "")]
+        public void J71_DrawPolygonSelectionWaitsForTheUserPolygon(bool cancel, string expected)
+        {
+            _host.Reopen();
+            var accessor = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>());
+            var drawing = _host.Shell.BeginInvoke(new Func<string>(() => accessor.DrawPolygonSelection()));
+            _host.MouseClick(500100, 6200600);
+            _host.MouseClick(500300, 6200600);
+            if (cancel)
+                _host.MouseClick(500300, 6200800, MouseButtons.Right);
+            else
+                _host.MouseDoubleClick(500300, 6200800);
+            var polygon = (string)_host.Shell.EndInvoke(drawing);
+            var rounded = string.Join(";", polygon.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => string.Join(",", p.Split(',').Select(v => Math.Round(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture) / 10) * 10))));
+            Assert.Equal(expected, rounded);
+            Accessor(a => a.RemoveTrackPolygon());
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void J71_DisableAndEnableTheMapTools()
+        {
+            _host.Reopen();
+            Func<bool> toolbarShown = () => _host.Ui(() => All(_host.Shell).OfType<DevExpress.XtraBars.BarDockControl>().SelectMany(d => d.Controls.OfType<ToolStrip>()).Count(t => t.Visible) > 2);
+            Assert.True(toolbarShown());
+            Accessor(a => a.DisableMapTools());
+            Assert.False(toolbarShown());
+            Assert.Null(_host.Ui(() => typeof(MapToolBase).GetField("CurrentTool", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)));
+            Accessor(a => a.EnableMapTools());
+            Assert.True(toolbarShown());
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void J71_CatchmentGapsAndOverlapsDrawnAndToggledOff()
+        {
+            _host.Reopen();
+            var table = _host.Ui(() => _host.Shell.DataTables["msm_Catchment"]);
+            Func<double[], List<Point2D>> ring = xy => Enumerable.Range(0, xy.Length / 2).Select(i => new Point2D(500000 + xy[2 * i], 6200000 + xy[2 * i + 1])).ToList();
+            _host.Ui(() =>
+            {
+                string a = "Gap_A", b = "Gap_B", c = "Lap_C";
+                table.InsertByCommand(ref a, ring(new double[] { 600, 400, 900, 400, 900, 450, 650, 450, 650, 550, 900, 550, 900, 600, 600, 600, 600, 400 }));
+                table.InsertByCommand(ref b, ring(new double[] { 850, 450, 900, 450, 900, 550, 850, 550, 850, 450 }));
+                table.InsertByCommand(ref c, ring(new double[] { 150, 450, 200, 450, 200, 500, 150, 500, 150, 450 }));
+            });
+            var layer = OverlayLayer("HighLightOverlay", "HighLightLayer");
+            Accessor(a => a.DrawCatchmentGaps());
+            Assert.Equal(new[] { "Gap0" }, Keys(layer));
+            var gap = _host.Ui(() => layer.InternalFeatures["Gap0"].GetBoundingBox());
+            Near(500750, gap.GetCenterPoint().X);
+            Near(200, gap.Width, 2);
+            Accessor(a => a.DrawCatchmentOverlaps());
+            var laps = _host.Ui(() => layer.InternalFeatures.Where(f => f.Id.StartsWith("Lap") && ((MultipolygonShape)f.GetShape()).Polygons.Count > 0).Select(f => f.GetBoundingBox()).ToList());
+            Assert.Single(laps);
+            Near(20, laps[0].Width);
+            Near(50, laps[0].Height);
+            Accessor(a => a.DrawCatchmentGaps());
+            Assert.DoesNotContain("Gap0", Keys(layer));
+            Assert.NotEmpty(Keys(layer));
+            Accessor(a => a.DrawCatchmentOverlaps());
+            Assert.Empty(Keys(layer));
+        }
+    }
+}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using LANNOLOR.Welrilio.CSEditors.Interface.Services;
 using LANNOLOR.Welrilio.DbEditorCommon.Forms;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
@@ -188,25 +189,101 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Pan Map");
         }
 
+        /// <summary>Picks the search layer (unless null) and double-clicks the ID in the lookup's list.</summary>
+        private void Lookup(string layer, string id)
+        {
+            _host.Ui(() =>
+            {
+                if (layer != null)
+                {
+                    var layers = (ComboBoxEdit)Editor("Search layers");
+                    layers.SelectedIndex = layers.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == layer);
+                }
+                var lookup = (PopupContainerEdit)Editor("Lookup");
+                lookup.Controls.OfType<Button>().Single().PerformClick();
+                var list = lookup.Properties.PopupControl.Controls.OfType<IDSelectionGrid>().Single().Controls.OfType<ListBox>().Single();
+                list.SelectedItem = id;
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
+            });
+        }
+
+        private object LookupValue() => _host.Ui(() => ((PopupContainerEdit)Editor("Lookup")).EditValue);
+
         [Fact]
         public void J20_QuickLookupZoomsToTheFeatureFoundInTheSearchLayer()
         {
             _host.Reopen();
             var before = Extent();
-            _host.Ui(() =>
-            {
-                var layers = (ComboBoxEdit)Editor("Search layers");
-                layers.SelectedIndex = layers.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Catchments");
-                var lookup = (PopupContainerEdit)Editor("Lookup");
-                lookup.Controls.OfType<Button>().Single().PerformClick();
-                var list = lookup.Properties.PopupControl.Controls.OfType<IDSelectionGrid>().Single().Controls.OfType<ListBox>().Single();
-                list.SelectedItem = "Catchment_2";
-                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
-                Assert.Equal("Catchment_2", lookup.EditValue);
-            });
+            Lookup("Catchments", "Catchment_2");
+            Assert.Equal("Catchment_2", LookupValue());
             var e = Extent();
             Assert.True(e.Contains(new RectangleShape(500120, 6200360, 500260, 6200270)));
             Assert.True(e.Width < before.Width / 2);
+        }
+
+        [Fact]
+        public void LookupDoesNothingBeforeALayerIsChosenAndClearsWhenAnotherIsChosen()
+        {
+            _host.Reopen();
+            var before = Extent();
+            Lookup(null, "Catchment_2");
+            Assert.Null(LookupValue());
+            Near(before.Width, Extent().Width);
+            Lookup("Nodes", "Node_10");
+            Assert.Equal("Node_10", LookupValue());
+            Near(500150, Extent().GetCenterPoint().X);
+            Near(6200100, Extent().GetCenterPoint().Y);
+            Assert.True(_host.Ui(() => _host.Map.CurrentScale) > _host.Ui(() => _host.Map.MinimumScale), "a point is shown at the smallest scale allowed, not at none");
+            _host.Ui(() =>
+            {
+                var layers = (ComboBoxEdit)Editor("Search layers");
+                layers.SelectedIndex = layers.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Links");
+            });
+            Assert.Null(LookupValue());
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        public void GotoPublishesNothingForATableWithoutEditorView(string view)
+        {
+            _host.Reopen();
+            var editors = (CsEditorAccessor)_host.Ui(() => _host.Shell.RootWorkItem.Services.Get<ICsEditorAccessor>());
+            editors.Views["msm_Node"] = view == null ? new string[0] : new[] { view };
+            _host.Events.Clear();
+            _host.Click("Goto");
+            _host.MouseClick(500300, 6200350);
+            editors.Views.Remove("msm_Node");
+            Assert.Equal(0, _host.Events.Count("topic://MouseModule/CsEditorViewsActive"));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
+        public void ClickingTheActiveToolSwitchesItOff()
+        {
+            _host.Reopen();
+            _host.Click("Zoom In");
+            _host.Click("Zoom In");
+            Assert.False(_host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Any(b => b.Text == "Zoom In" && b.Checked)));
+            var before = Extent();
+            _host.MouseDrag(500200, 6200200, 500400, 6200400);
+            Near(before.Width, Extent().Width);
+            Near(before.LowerLeftPoint.X - 200, Extent().LowerLeftPoint.X);
+        }
+
+        [Fact]
+        public void ShiftDoesNotPanWhileCtrlIsHeld()
+        {
+            _host.Reopen();
+            _host.Click("Zoom In");
+            var before = Extent();
+            Key("OnKeyDown", Keys.ControlKey | Keys.Control);
+            Key("OnKeyDown", Keys.ShiftKey | Keys.Shift | Keys.Control);
+            _host.MouseDrag(500200, 6200200, 500400, 6200400);
+            Key("OnKeyUp", Keys.ShiftKey | Keys.Control);
+            Key("OnKeyUp", Keys.ControlKey);
+            Assert.True(Extent().Width < before.Width / 2, "the drag zooms to the box");
+            _host.Click("Pan Map");
         }
     }
 }

@@ -150,6 +150,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(Accessor(a => a.HighlightNonDbFeatures("Parcels", new List<string> { "P2" })));
             Assert.Equal(new[] { "ParcelsP2" }, Keys(layer));
             Assert.Equal(new[] { "Parcels" }, Layers(l => l.GetNonDbSelectableLayerNames()));
+            Assert.Equal(new[] { "Parcels" }, Layers(l => l.GetCustomLayerNames()));
             Assert.Equal(2, Layers(l => l.GetNonDbSelectableLayerFeatures("Parcels")).Count);
             Accessor(a => a.RemoveHighlight());
             Assert.Empty(Keys(layer));
@@ -256,6 +257,142 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.NotEmpty(Keys(layer));
             Accessor(a => a.DrawCatchmentOverlaps());
             Assert.Empty(Keys(layer));
+        }
+        [Fact]
+        public void J72_ZoomAndPanToALayerARectangleTheSelectionAndAFeature()
+        {
+            _host.Reopen();
+            Layers(l => l.ZoomTo("CatchmentsLayer"));
+            var e = Extent();
+            Assert.True(e.Contains(Box("msm_Catchment")) && e.Width < 600);
+            Layers(l => l.PanTo("PumpsLayer"));
+            Near(500550, Extent().GetCenterPoint().X);
+            Near(e.Width, Extent().Width);
+            Layers(l => l.ZoomTo("NoSuchLayer"));
+            Near(500550, Extent().GetCenterPoint().X);
+            Layers(l => l.ZoomTo(new Rectangle(new Point2D(500000, 6200000), new Point2D(500100, 6200100))));
+            Assert.True(Extent().Contains(new RectangleShape(500000, 6200100, 500100, 6200000)) && Extent().Height < 101);
+            Layers(l => l.PanTo(new Rectangle(new Point2D(500400, 6200400), new Point2D(500600, 6200600))));
+            Near(500500, Extent().GetCenterPoint().X);
+            Accessor(a => a.SetSelectionMuids("msm_Link", new List<string> { "Link_3" }));
+            Layers(l => l.ZoomToSelection());
+            Assert.True(Extent().Contains(Box("msm_Link").GetIntersection(new RectangleShape(500300, 6200350, 500400, 6200300))));
+            Near(500350, Extent().GetCenterPoint().X);
+            Layers(l => l.ZoomTo("LinksLayer"));
+            Layers(l => l.PanToSelection());
+            Near(500350, Extent().GetCenterPoint().X);
+            Layers(l => l.ZoomToFeature("msm_Catchment", "Catchment_3"));
+            Assert.True(Extent().Contains(new RectangleShape(500250, 6200480, 500400, 6200390)) && Extent().Width < 400);
+            Layers(l => l.PanToFeature("msm_Node", "Node_10"));
+            Near(500150, Extent().GetCenterPoint().X);
+            Near(6200100, Extent().GetCenterPoint().Y);
+        }
+
+        [Fact]
+        public void J72_LayerNamesTablesAndTheMapBitmap()
+        {
+            _host.Reopen();
+            Assert.Equal("msm_Node", Layers(l => l.GetDbTableNameByLayerName("NodesLayer")));
+            Assert.Null(Layers(l => l.GetDbTableNameByLayerName("NoSuchLayer")));
+            Assert.Empty(Layers(l => l.GetMzLayerNames()));
+            Assert.Empty(Layers(l => l.GetRasterLayerNames()));
+            Assert.Null(Layers(l => l.GetRasterLayerData("NoSuchLayer")));
+            Assert.Empty(Layers(l => l.GetNonDbSelectedFeatures("NoSuchLayer")));
+            Assert.Null(Layers(l => l.GetLayerFilePath("NodesLayer")));
+            Assert.Null(Layers(l => l.GetLayerFilePath(null)));
+            var size = _host.Ui(() => _host.Map.Size);
+            using (var bitmap = (System.Drawing.Bitmap)Layers(l => l.Bitmap))
+            {
+                Assert.Equal(size, bitmap.Size);
+                var node = _host.Ui(() => ExtentHelper.ToScreenCoordinate(_host.Map.CurrentExtent, 500300, 6200350, size.Width, size.Height));
+                Assert.NotEqual(bitmap.GetPixel(5, size.Height / 2), bitmap.GetPixel((int)node.X, (int)node.Y));
+            }
+        }
+
+        [Fact]
+        public void J72_FloodingLayersReset()
+        {
+            _host.Reopen();
+            var flooding = _host.Ui(() => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager);
+            var grid = new GridTopoData();
+            var f = NetTopologySuite.Geometries.GeometryFactory.Default;
+            grid.HorizantalLines.Add((GeoAPI.Geometries.ILineString)GeoAPI.Geometries.GeometryWrap.Wrap(f.CreateLineString(new[] { new Coordinate(500000, 6200600), new Coordinate(500200, 6200600) })));
+            grid.VerticalLines.Add((GeoAPI.Geometries.ILineString)GeoAPI.Geometries.GeometryWrap.Wrap(f.CreateLineString(new[] { new Coordinate(500100, 6200550), new Coordinate(500100, 6200650) })));
+            Layers(l => l.ResetGridLayer(grid));
+            Assert.Equal(2, _host.Ui(() => flooding.GridLayer.InternalFeatures.Count));
+            var mesh = new MeshTopoData(new[] { new[] { new Coordinate(500000, 6200600), new Coordinate(500100, 6200600), new Coordinate(500050, 6200700) } });
+            Layers(l => l.ResetMeshLayer(mesh));
+            Assert.Equal(3, _host.Ui(() => flooding.MeshLayer.InternalFeatures.Count));
+            var boundaries = _host.Ui(() => _host.Shell.Flooding.M21FMContainer.Boundaries);
+            _host.Ui(() =>
+            {
+                var b = boundaries.CreateItemObj("Source_1");
+                b.BndType = Boundary2DType.Point;
+                b.SourceX = 500050;
+                b.SourceY = 6200650;
+                boundaries.AddBoundary(b);
+            });
+            Layers(l => l.ResetMeshBoundaryLayer(boundaries));
+            Assert.Equal(new[] { "Source_1" }, Ids(_host.Ui(() => flooding.MeshBoundary2DLayer)));
+            double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
+            Assert.False(Layers(l => l.GetMeshWrokArea(out x0, out y0, out x1, out y1)));
+            Layers(l => l.ResetGridLayer(null));
+            Layers(l => l.ResetMeshLayer(null));
+            _host.Ui(() => boundaries.RemoveBoundary("Source_1"));
+            Layers(l => l.ResetMeshBoundaryLayer(boundaries));
+            Assert.Equal(0, _host.Ui(() => flooding.GridLayer.InternalFeatures.Count + flooding.MeshLayer.InternalFeatures.Count + flooding.MeshBoundary2DLayer.InternalFeatures.Count));
+        }
+
+        [Fact]
+        public void J72_Dfs2SamplingThroughItsPlainStandIn()
+        {
+            _host.Reopen();
+            var file = Path.GetTempFileName();
+            var layers = _host.Shell.RootWorkItem.Services.Get<IMapViewLayers>();
+            Assert.Throws<FileNotFoundException>(() => layers.ReadFile(file + ".missing.dfs2", 1, 0));
+            Assert.ThrowsAny<Exception>(() => layers.ReadFile(file, 1, 0));
+            Assert.Equal(0, Layers(l => l.GetDx));
+            Assert.Equal(Layers(l => l.GetDeleteValue), Layers(l => l.GetCellValue(500100, 6200100)));
+            Assert.Equal(Layers(l => l.GetDeleteValue), Layers(l => l.GetInterpolatedValue(500100, 6200100)));
+            File.Delete(file);
+        }
+        [Fact]
+        public void SelectionOfATableTheMapDoesNotShowIsIgnoredAndAnEmptyListClearsTheTable()
+        {
+            _host.Reopen();
+            Accessor(a => a.SetSelectionMuids("msm_Node", new List<string> { "Node_1" }));
+            Accessor(a => a.SetSelectionMuids("mw_Junction", new List<string> { "Junction_1" }));
+            Assert.Empty(Accessor(a => a.GetSelectedMuids("mw_Junction")));
+            Assert.Equal(new[] { "Node_1" }, Accessor(a => a.GetSelectedMuids("msm_Node")));
+            Accessor(a => a.SetSelectionMuids("msm_Node", new List<string>()));
+            Assert.Empty(Accessor(a => a.GetSelectedMuids("msm_Node")));
+            Assert.Empty(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures));
+        }
+
+        [Fact]
+        public void HighlightsAreNotRepeatedAndMissingArgumentsAreRefused()
+        {
+            _host.Reopen();
+            var layer = OverlayLayer("HighLightOverlay", "HighLightLayer");
+            Accessor(a => a.Highlight("msm_Node", new List<string> { "Node_1" }));
+            Accessor(a => a.Highlight("msm_Node", new List<string> { "Node_1", "Node_3" }, false));
+            Assert.Equal(new[] { "msm_NodeNode_1", "msm_NodeNode_3" }, Keys(layer));
+            Assert.False(Accessor(a => a.Highlight("msm_Node", null)));
+            Assert.False(Accessor(a => a.HighlightNonDbFeatures("Parcels", null)));
+            Accessor(a => a.RemoveHighlight());
+        }
+
+        [Fact]
+        public void ZoomingToNothingLeavesTheMapAsItIs()
+        {
+            _host.Reopen();
+            var before = Extent();
+            Layers(l => l.ZoomToSelection());
+            Layers(l => l.PanToSelection());
+            Layers(l => l.ZoomToFeature("no_table", "X"));
+            Layers(l => l.ZoomTo((Rectangle)null));
+            Near(before.Width, Extent().Width);
+            Near(before.GetCenterPoint().X, Extent().GetCenterPoint().X);
         }
     }
 }

@@ -49,6 +49,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 .Any(i => i.Text == caption && i.Available && i.Enabled));
         }
 
+        private bool Checked(string caption)
+        {
+            return _host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Any(b => b.Text == caption && b.Checked));
+        }
+
         /// <summary>The in-place editor of the bar edit item with the caption.</summary>
         private Control Editor(string caption)
         {
@@ -74,6 +79,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public void J13_PanIsTheDefaultToolAndADragMovesTheMap()
         {
             _host.Reopen();
+            Assert.True(Checked("Pan Map"));
             var before = Extent();
             _host.MouseDrag(500300, 6200300, 500400, 6200250);
             var after = Extent();
@@ -264,7 +270,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Reopen();
             _host.Click("Zoom In");
             _host.Click("Zoom In");
-            Assert.False(_host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Any(b => b.Text == "Zoom In" && b.Checked)));
+            Assert.False(Checked("Zoom In"));
             var before = Extent();
             _host.MouseDrag(500200, 6200200, 500400, 6200400);
             Near(before.Width, Extent().Width);

@@ -99,6 +99,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(data.Contains(Box("msm_Node")) && data.Contains(Box("msm_Catchment")));
             Assert.False(data.Contains(Box("mw_Pipe")));
             _host.Reopen(MUModelOption.WaterDistribution);
+            Assert.True(Extent().Contains(Box("mw_Tank")), "the WD map starts on the WD data");
             data = Box(Accessor(a => a.MapDbDataFullExtent));
             Assert.True(data.Contains(Box("mw_Pipe")) && data.Contains(Box("mw_Junction")));
             Assert.False(data.Contains(Box("msm_Catchment")));

@@ -47,9 +47,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _uiThread.Start();
             started.Wait();
             Assert.True(WaitUntil(() => Events.Count("MapInitialized") > 0), "the map was not initialized");
-            // The display's own pointer is parked off the map, so its moves never reach the map between
-            // the moves and clicks made here.
-            Ui(() => Cursor.Position = new System.Drawing.Point(0, 0));
         }
 
         public Shell Shell { get; private set; }

@@ -323,7 +323,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
             return command;
         }
 
-        private static string Where(string whereSql, bool activeOnly)
+        internal static string Where(string whereSql, bool activeOnly)
         {
             var conditions = new List<string>();
             if (activeOnly)

@@ -120,7 +120,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
         /// <summary>MUID to the field values in field order (strings, ints and doubles as stored; null for NULL).</summary>
         public Dictionary<string, List<object>> GetMuidAndFieldsWhereOrder(List<string> fields, string whereSql = null, string orderBy = null, bool activeOnly = true)
         {
-            var sql = "SELECT MUID" + string.Concat(fields.Select(f => ", " + f)) + " FROM " + TableName + Where(whereSql, activeOnly) + OrderBy(orderBy);
+            var sql = "SELECT MUID" + string.Concat(fields.Select(f => ", " + f)) + " FROM " + TableName + SqliteDataSource.Where(whereSql, activeOnly) + OrderBy(orderBy);
             var result = new Dictionary<string, List<object>>();
             foreach (var row in Source.Query(sql, null, r => r))
                 result[Convert.ToString(row[0], CultureInfo.InvariantCulture)] = row.Skip(1).Select(v => v is long l ? (object)(int)l : v).ToList();
@@ -143,7 +143,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
 
         public List<string> GetDistinctStringsFilteredOrder(string field, string filterField1, string filterValue1, string filterField2, string filterValue2, string orderBy, bool activeOnly)
         {
-            var sql = "SELECT DISTINCT " + field + " FROM " + TableName + Where(filterField1 + " = @v1 AND " + filterField2 + " = @v2", activeOnly) + OrderBy(orderBy);
+            var sql = "SELECT DISTINCT " + field + " FROM " + TableName + SqliteDataSource.Where(filterField1 + " = @v1 AND " + filterField2 + " = @v2", activeOnly) + OrderBy(orderBy);
             return Source.Query(sql, Parameters(filterValue1, filterValue2), r => Convert.ToString(r[0], CultureInfo.InvariantCulture));
         }
 
@@ -351,16 +351,6 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
             return parameters;
         }
 
-        private static string Where(string whereSql, bool activeOnly)
-        {
-            var conditions = new List<string>();
-            if (activeOnly)
-                conditions.Add("Active = 1");
-            if (!string.IsNullOrWhiteSpace(whereSql))
-                conditions.Add("(" + whereSql + ")");
-            return conditions.Count == 0 ? string.Empty : " WHERE " + string.Join(" AND ", conditions);
-        }
-
         private static string OrderBy(string orderBy) => string.IsNullOrEmpty(orderBy) ? " ORDER BY rowid" : " ORDER BY " + orderBy;
 
         private static string BoxPredicate(Envelope box) =>
@@ -391,7 +381,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
         }
 
         private List<string> GetMUIDsWhere(string whereSql, string orderBy, bool activeOnly, params string[] values) =>
-            Source.Query("SELECT MUID FROM " + TableName + Where(whereSql, activeOnly) + OrderBy(orderBy), Parameters(values), r => Convert.ToString(r[0], CultureInfo.InvariantCulture));
+            Source.Query("SELECT MUID FROM " + TableName + SqliteDataSource.Where(whereSql, activeOnly) + OrderBy(orderBy), Parameters(values), r => Convert.ToString(r[0], CultureInfo.InvariantCulture));
 
         private object GetValue(string muid, string field) =>
             Source.Query("SELECT " + field + " FROM " + TableName + " WHERE MUID = @m", Parameters().With("@m", muid), r => r[0]).FirstOrDefault();
@@ -399,7 +389,7 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
         private Geometry ReadGeometry(string muid) => Wkb.Read(GetValue(muid, Geom) as byte[]);
 
         private List<object> Distinct(string field, bool activeOnly) =>
-            Source.Query("SELECT DISTINCT " + field + " FROM " + TableName + Where(field + " IS NOT NULL", activeOnly) + " ORDER BY " + field, null, r => r[0]);
+            Source.Query("SELECT DISTINCT " + field + " FROM " + TableName + SqliteDataSource.Where(field + " IS NOT NULL", activeOnly) + " ORDER BY " + field, null, r => r[0]);
 
         /// <summary>Active rows of the model's link tables whose field names the node.</summary>
         private List<string> LinksAt(string nodeMuid, string field, IEnumerable<string> linkTables = null) =>

@@ -906,7 +906,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
         {
             ((IViewComm)this.View).ClearViewData();
 
-            this._mapToolManager.ResetMapToolsStatus();
+            this._mapToolManager.ResetMapTools();
 
             ((IViewComm)this.View).RestoreViewData(InvokeReason.ActiveModelChanged);
         }

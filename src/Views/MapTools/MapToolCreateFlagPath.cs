@@ -162,7 +162,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             if (node != null && !_flagLayer.InternalFeatures.Contains(node.Id))
             {
                 var number = _flagLayer.InternalFeatures.Count + 1;
-                Feature newNode = new Feature(node.GetShape(), new Dictionary<string, string> { { IdFlagNumber, number.ToString(CultureInfo.InvariantCulture) } }) { Id = node.Id };
+                Feature newNode = new Feature(node.GetShape(), new Dictionary<string, string> { { IdFlagNumber, number.ToString(CultureInfo.InvariantCulture) } }) { Id = node.Id, Tag = node.Tag };
                 _flagLayer.InternalFeatures.Add(newNode.Id, newNode);
             }
 
@@ -174,8 +174,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         }
 
         /// <summary>
-        /// Only features whose Tag equals the table name are returned; flags created in AddFlag set
-        /// no Tag here, so the result depends on what the layer assigns.
+        /// Only features whose Tag equals the table name are returned; AddFlag tags each flag with
+        /// the table of its node.
         /// </summary>
         internal List<string> GetFlagMuids(string table = "msm_Node")
         {

@@ -532,6 +532,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.Overlays
                     switch (sqlFl.MuTable.TableName)
                     {
                         case "msm_Node":
+                        case "mw_Junction":
+                        case "mw_Tank":
+                        case "mw_Pump":
+                        case "mw_Valve":
                             PointShape pointShapeToSnap = (PointShape)featureToSnap.GetShape();
                             return GetSnapToPointShape(targetPointShape, pointShapeToSnap, editSourcePos, isPixel);
                         case "msm_Link":
@@ -539,6 +543,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.Overlays
                         case "msm_Valve":
                         case "msm_Weir":
                         case "msm_Orifice":
+                        case "mw_Pipe":
                             // These tables are cast straight to LineShape, so a feature of another
                             // shape type in them throws.
                             LineShape lineShapeToSnap = (LineShape)featureToSnap.GetShape();

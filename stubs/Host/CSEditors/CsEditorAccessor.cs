@@ -10,11 +10,11 @@ namespace LANNOLOR.Welrilio.CSEditors.Interface.Services
         string[] GetViewNameFromTable(string tableName);
     }
 
-    /// <summary>Editor view names per table, in memory (none unless the host sets some).</summary>
+    /// <summary>Editor view names per table, in memory; a table not set has one editor view, "&lt;table&gt; editor".</summary>
     public class CsEditorAccessor : ICsEditorAccessor
     {
         public Dictionary<string, string[]> Views { get; } = new Dictionary<string, string[]>();
 
-        public string[] GetViewNameFromTable(string tableName) => Views.TryGetValue(tableName, out var names) ? names : new string[0];
+        public string[] GetViewNameFromTable(string tableName) => Views.TryGetValue(tableName, out var names) ? names : new[] { tableName + " editor" };
     }
 }

@@ -106,8 +106,8 @@ namespace ThinkGeo.MapSuite.DesktopEdition
 
         public TrackMode TrackMode { get; set; }
 
-        /// <summary>True while nothing is being tracked.</summary>
-        public override bool IsEmpty => Vertices.Count == 0;
+        /// <summary>True while nothing is being tracked and no finished shape is kept (TrackEnded handlers still see theirs).</summary>
+        public override bool IsEmpty => Vertices.Count == 0 && TrackShapeLayer.InternalFeatures.Count == 0;
 
         protected Collection<Vertex> Vertices { get; } = new Collection<Vertex>();
 

@@ -27,7 +27,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools.WDTools
 
         protected override MUModelOption[] BelongingModels
         {
-            get { return new[] { MUModelOption.Flooding }; }
+            get { return new[] { MUModelOption.WaterDistribution }; }
         }
 
        #region Override of MapToolBase

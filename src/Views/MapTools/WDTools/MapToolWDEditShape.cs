@@ -24,7 +24,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools.WDTools
 
         protected override MUModelOption[] BelongingModels
         {
-            get { return new[] { MUModelOption.Flooding }; }
+            get { return new[] { MUModelOption.WaterDistribution }; }
         }
 
         /// <summary>

@@ -248,5 +248,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         [EventSubscription("DbTableSynchronizing")]
         public void OnDbTableSynchronizing(object sender, EventArgs e) => Record("DbTableSynchronizing", e);
+
+        [EventSubscription("DataTablesValidationCompleted")]
+        public void OnDataTablesValidationCompleted(object sender, EventArgs e) => Record("DataTablesValidationCompleted", e);
     }
 }

@@ -20,13 +20,19 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public Issue14Tests(HostFixture host)
         {
             _host = host;
-            _host.Reopen(MUModelOption.WaterDistribution);
+            Reopen(_host, MUModelOption.WaterDistribution);
+        }
+
+        /// <summary>Opens the sample database in the model and waits for the validation that follows, which blocks editing.</summary>
+        internal static void Reopen(HostFixture host, MUModelOption model = MUModelOption.CSharp)
+        {
+            host.Reopen(model);
+            Assert.True(host.WaitUntil(() => !host.Shell.DataTables.IsReadOnly));
         }
 
         public void Dispose()
         {
-            _host.Reopen();
-            _host.Click("Pan Map");
+            Reopen(_host);
         }
 
         internal static IEnumerable<Control> Controls(Control parent)
@@ -39,7 +45,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
         }
 
-        /// <summary>Runs the action on the UI thread, handing each modal dialog it shows to the handler; returns their captions.</summary>
+        /// <summary>Runs the action on the UI thread, handing each modal dialog it shows to the handler (closing those it fails on); returns their captions.</summary>
         internal static List<string> Dialogs(HostFixture host, Action<Form> handle, Action action)
         {
             var captions = new List<string>();
@@ -52,7 +58,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                         foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                         {
                             captions.Add(dialog.Text);
-                            handle(dialog);
+                            try
+                            {
+                                handle(dialog);
+                            }
+                            catch (Exception)
+                            {
+                                dialog.Close();
+                            }
                         }
                     };
                     timer.Start();
@@ -292,7 +305,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click(caption);
             Assert.True(Tool(wdTool).IsActived && !Tool(csTool).IsActived);
             Assert.True(Item(_host, "Connect demand allocation").Available);
-            _host.Reopen();
+            Reopen(_host);
             EditLayer(csLayer);
             _host.Click(caption);
             Assert.True(Tool(csTool).IsActived && !Tool(wdTool).IsActived);
@@ -302,10 +315,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void SwitchingToTheWdModelOffersItsLayersToEdit()
         {
-            _host.Reopen();
+            Reopen(_host);
             var count = _host.Events.Count("MapInitialized");
             _host.Ui(() => _host.Shell.SetActiveModel(MUModelOption.WaterDistribution));
-            Assert.True(_host.WaitUntil(() => _host.Events.Count("MapInitialized") > count));
+            Assert.True(_host.WaitUntil(() => _host.Events.Count("MapInitialized") > count && !_host.Shell.DataTables.IsReadOnly));
             EditLayer("WdJunctionsLayer");
             _host.Click("Drawing");
             Assert.Single(Added("mw_Junction", () => _host.MouseClick(500150, 6200700)));

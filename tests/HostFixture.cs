@@ -33,6 +33,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Shell = new Shell();
                 Shell.Load += (s, e) =>
                 {
+                    // The display's own pointer stays off the map, so only the tests' mouse acts on it.
+                    Cursor.Position = new System.Drawing.Point(0, 0);
                     Events = new EventRecorder();
                     Shell.RootWorkItem.Items.Add(Events);
                     Shell.Start(SampleSql, MUModelOption.CSharp);
@@ -53,7 +55,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         /// <summary>
         /// Opens a fresh copy of the sample database in the given model, as the shell does when
-        /// another database is opened, and waits until the map is initialized again.
+        /// another database is opened, and waits until the map is initialized again and its
+        /// validation no longer holds the tables read-only.
         /// </summary>
         public void Reopen(MUModelOption model = MUModelOption.CSharp)
         {
@@ -64,6 +67,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Shell.OpenDatabase(SampleSql);
             });
             Assert.True(WaitUntil(() => Events.Count("MapInitialized") > count), "the map was not initialized again");
+            // Editing waits for the validation the map starts on a new database.
+            Assert.True(WaitUntil(() => !Shell.DataTables.IsReadOnly), "the tables stayed read-only");
         }
 
         public T Ui<T>(Func<T> func)
@@ -106,7 +111,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             {
                 var items = Controls(Shell).OfType<ToolStrip>().SelectMany(t => Items(t.Items)).Where(i => i.Text == caption && i.Available).ToList();
                 Assert.True(items.Count > 0, "no item " + caption);
-                (items.FirstOrDefault(i => i.Enabled) ?? items[0]).PerformClick();
+                var item = items.FirstOrDefault(i => i.Enabled) ?? items[0];
+                if ((item as ToolStripControlHost)?.Control is CheckBox check)
+                    check.Checked = !check.Checked;
+                else
+                    item.PerformClick();
             });
         }
 

@@ -46,6 +46,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         protected static Func<string, Views.FeatureLayers.SqlFeatureLayerEx> GetDbTargetLayer;
         protected static MapToolBase CurrentTool;
         protected static TrackMode OldTrackMode;
+        protected static MapPanMode OldPanMode;
         protected static Cursor OldCursor;
         protected static Cursor Pan;
 
@@ -177,8 +178,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         }
 
         /// <summary>
-        /// Pixel tolerance only changes the track overlay. The edit overlay keeps whatever
-        /// tolerance type it had, and other units change nothing.
+        /// Sets the unit of both snapping overlays; other units change nothing.
         /// </summary>
         public static void SetMapSnappingToleranceType(ToleranceUnit type)
         {
@@ -186,10 +186,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 case ToleranceUnit.Pixel:
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceType = ToleranceCoordinates.Screen;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceType = ToleranceCoordinates.Screen;
                     break;
                 case ToleranceUnit.Meter:
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceType = ToleranceCoordinates.World;
                     ((SnapToLayerTrackInteractiveOverlay)MapCtrl.TrackOverlay).ToleranceUnit = DistanceUnit.Meter;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceType = ToleranceCoordinates.World;
+                    ((SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay).ToleranceUnit = DistanceUnit.Meter;
                     break;
             }
         }
@@ -279,8 +282,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         }
 
         /// <summary>
-        /// Holding Shift pans temporarily. The track mode and cursor are saved so KeyUp can restore
-        /// them, and KeyDown is unhooked so key auto-repeat does not overwrite the saved values.
+        /// Holding Shift pans temporarily. The track mode, pan mode and cursor are saved so KeyUp can
+        /// restore them, and KeyDown is unhooked so key auto-repeat does not overwrite the saved values.
         /// </summary>
         protected virtual void MapHook_KeyDown(object sender, KeyEventArgs e)
         {
@@ -290,6 +293,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 MapCtrl.TrackOverlay.TrackMode = TrackMode.None;
                 OldCursor = MapCtrl.Cursor;
                 MapCtrl.Cursor = Pan;
+                OldPanMode = MapCtrl.ExtentOverlay.PanMode;
                 MapCtrl.ExtentOverlay.PanMode = MapPanMode.Grabbing;
                 MapCtrl.KeyDown -= MapHook_KeyDown;
             }
@@ -306,7 +310,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             if (e.KeyCode == Keys.ShiftKey)
             {
                 SetToolCursor(false);
-                MapCtrl.ExtentOverlay.PanMode = MapPanMode.Grab;
+                MapCtrl.ExtentOverlay.PanMode = OldPanMode;
                 MapCtrl.TrackOverlay.TrackMode = OldTrackMode;
                 MapCtrl.Cursor = OldCursor;
                 // This re-hooks KeyDown. If the tool was disabled while Shift was held, this adds

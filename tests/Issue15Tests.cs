@@ -8,6 +8,8 @@ using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.MapView.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.MapTools;
 using LANNOLOR.Welrilio.MapView.Views.MapUtility;
+using LANNOLOR.Welrilio.SimulationModule.Interface;
+using Microsoft.Practices.CompositeUI.EventBroker;
 using ThinkGeo.MapSuite.Core;
 using ThinkGeo.MapSuite.DesktopEdition;
 using Xunit;
@@ -190,6 +192,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J54_ValidationMarkersShowAndHideWithTheRepairTool()
         {
+            _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["topic://SimulationModule/ShowEngineValidation"].Fire(this,
+                new EventArgs<List<IValidationItem>>(new List<IValidationItem>()), null, PublicationScope.Global));
             RunValidation();
             ShowValidation(true);
             Assert.Empty(Markers());

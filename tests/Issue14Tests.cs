@@ -20,19 +20,12 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public Issue14Tests(HostFixture host)
         {
             _host = host;
-            Reopen(_host, MUModelOption.WaterDistribution);
-        }
-
-        /// <summary>Opens the sample database in the model and waits for the validation that follows, which blocks editing.</summary>
-        internal static void Reopen(HostFixture host, MUModelOption model = MUModelOption.CSharp)
-        {
-            host.Reopen(model);
-            Assert.True(host.WaitUntil(() => !host.Shell.DataTables.IsReadOnly));
+            _host.Reopen(MUModelOption.WaterDistribution);
         }
 
         public void Dispose()
         {
-            Reopen(_host);
+            _host.Reopen();
         }
 
         internal static IEnumerable<Control> Controls(Control parent)
@@ -305,7 +298,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click(caption);
             Assert.True(Tool(wdTool).IsActived && !Tool(csTool).IsActived);
             Assert.True(Item(_host, "Connect demand allocation").Available);
-            Reopen(_host);
+            _host.Reopen();
             EditLayer(csLayer);
             _host.Click(caption);
             Assert.True(Tool(csTool).IsActived && !Tool(wdTool).IsActived);
@@ -315,7 +308,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void SwitchingToTheWdModelOffersItsLayersToEdit()
         {
-            Reopen(_host);
+            _host.Reopen();
             var count = _host.Events.Count("MapInitialized");
             _host.Ui(() => _host.Shell.SetActiveModel(MUModelOption.WaterDistribution));
             Assert.True(_host.WaitUntil(() => _host.Events.Count("MapInitialized") > count && !_host.Shell.DataTables.IsReadOnly));

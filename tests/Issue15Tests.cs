@@ -25,14 +25,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public Issue15Tests(HostFixture host)
         {
             _host = host;
-            Issue14Tests.Reopen(_host);
+            _host.Reopen();
         }
 
         public void Dispose()
         {
             _host.Click("Pan Map");
             ShowValidation(false);
-            Issue14Tests.Reopen(_host);
+            _host.Reopen();
         }
 
         private MapToolCreateFlagPath FlagTool => _host.Ui(() => (MapToolCreateFlagPath)ActiveModel.MapPresenter.MapToolManager.GetMapTool(MapToolType.CreateFlagPath));
@@ -180,7 +180,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData(MUModelOption.WaterDistribution, "mw_Pipe", "Pipe_8")]
         public void J53_RunDatabaseValidationFindsTheInvalidRows(MUModelOption model, string table, string muid)
         {
-            Issue14Tests.Reopen(_host, model);
+            _host.Reopen(model);
             RunValidation();
             Assert.Empty(_host.Ui(() => _host.Shell.DataTables.GetTableHasValidationErrors()));
             BreakLink(table, muid);

@@ -174,7 +174,47 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
         }
 
-        private static IEnumerable<Control> Controls(Control parent)
+        /// <summary>
+        /// Runs the action on the UI thread and hands each modal dialog (message box or form) it
+        /// shows to the handler, from a WinForms timer on the UI thread; returns the captions of the
+        /// dialogs seen. A dialog the handler fails on is closed, and the failure is thrown once the
+        /// action has returned.
+        /// </summary>
+        public List<string> Dialogs(Action<Form> handle, Action action)
+        {
+            var captions = new List<string>();
+            Exception failure = null;
+            Ui(() =>
+            {
+                using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                        {
+                            captions.Add(dialog.Text);
+                            try
+                            {
+                                handle(dialog);
+                            }
+                            catch (Exception exception)
+                            {
+                                failure = failure ?? exception;
+                                dialog.Close();
+                            }
+                        }
+                    };
+                    timer.Start();
+                    action();
+                }
+            });
+            if (failure != null)
+                throw new InvalidOperationException("the handler failed on a dialog", failure);
+            return captions;
+        }
+
+        /// <summary>Every control below the parent, each before its own children.</summary>
+        internal static IEnumerable<Control> Controls(Control parent)
         {
             foreach (Control child in parent.Controls)
             {
@@ -184,7 +224,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
         }
 
-        private static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+        /// <summary>The tool strip items, each before the items of its drop-down.</summary>
+        internal static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
         {
             foreach (ToolStripItem item in items)
             {
@@ -195,6 +236,12 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                         yield return child;
                 }
             }
+        }
+
+        /// <summary>Asserts the actual value is within the tolerance of the expected one.</summary>
+        internal static void Near(double expected, double actual, double tolerance = 1)
+        {
+            Assert.InRange(actual, expected - tolerance, expected + tolerance);
         }
 
         public void Dispose()

@@ -50,13 +50,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private Control TopSmartPart => _host.Ui(() => View.Parent.Controls[0]);
 
-        private IEnumerable<ToolStripItem> Items(string caption)
-        {
-            IEnumerable<ToolStripItem> All(ToolStripItemCollection items) =>
-                items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? All(d.DropDownItems) : new ToolStripItem[0]));
-            IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
-            return _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => All(t.Items)).Where(i => i.Text == caption).ToList());
-        }
+        private IEnumerable<ToolStripItem> Items(string caption) =>
+            _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => HostFixture.Items(t.Items)).Where(i => i.Text == caption).ToList());
 
         private void ShowOtherView(Control other) => _host.Ui(() => _host.Shell.RootWorkItem.Workspaces["ShellMdiContentWorkspace"].Show(other));
 

@@ -45,34 +45,19 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private bool Enabled(string caption)
         {
-            return _host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+            return _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Any(i => i.Text == caption && i.Available && i.Enabled));
         }
 
         private bool Checked(string caption)
         {
-            return _host.Ui(() => All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Any(b => b.Text == caption && b.Checked));
+            return _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Any(b => b.Text == caption && b.Checked));
         }
 
         /// <summary>The in-place editor of the bar edit item with the caption.</summary>
         private Control Editor(string caption)
         {
-            return All(_host.Shell).First(c => c.Controls.Count > 1 && c.Controls[0] is Label && c.Controls[0].Text == caption).Controls[1];
-        }
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
-
-        private static void Near(double expected, double actual, double tolerance = 1)
-        {
-            Assert.InRange(actual, expected - tolerance, expected + tolerance);
+            return HostFixture.Controls(_host.Shell).First(c => c.Controls.Count > 1 && c.Controls[0] is Label && c.Controls[0].Text == caption).Controls[1];
         }
 
         [Fact]
@@ -83,9 +68,9 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var before = Extent();
             _host.MouseDrag(500300, 6200300, 500400, 6200250);
             var after = Extent();
-            Near(before.LowerLeftPoint.X - 100, after.LowerLeftPoint.X);
-            Near(before.LowerLeftPoint.Y + 50, after.LowerLeftPoint.Y);
-            Near(before.Width, after.Width);
+            HostFixture.Near(before.LowerLeftPoint.X - 100, after.LowerLeftPoint.X);
+            HostFixture.Near(before.LowerLeftPoint.Y + 50, after.LowerLeftPoint.Y);
+            HostFixture.Near(before.Width, after.Width);
         }
 
         [Fact]
@@ -98,8 +83,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseDrag(500300, 6200300, 500350, 6200300);
             Key("OnKeyUp", Keys.ShiftKey);
             var after = Extent();
-            Near(before.Width, after.Width);
-            Near(before.LowerLeftPoint.X - 50, after.LowerLeftPoint.X);
+            HostFixture.Near(before.Width, after.Width);
+            HostFixture.Near(before.LowerLeftPoint.X - 50, after.LowerLeftPoint.X);
             _host.MouseDrag(500200, 6200200, 500400, 6200400);
             Assert.True(Extent().Width < after.Width / 2, "after Shift is released the tool zooms again");
             _host.Click("Pan Map");
@@ -124,14 +109,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var first = Extent();
             _host.Click("Out");
             var second = Extent();
-            Near(first.Width * 1.3, second.Width);
-            Near(first.GetCenterPoint().X, second.GetCenterPoint().X);
+            HostFixture.Near(first.Width * 1.3, second.Width);
+            HostFixture.Near(first.GetCenterPoint().X, second.GetCenterPoint().X);
             _host.Click("Prev. View");
-            Near(first.Width, Extent().Width);
+            HostFixture.Near(first.Width, Extent().Width);
             _host.Click("Next View");
-            Near(second.Width, Extent().Width);
+            HostFixture.Near(second.Width, Extent().Width);
             _host.Click("Next View");
-            Near(second.Width, Extent().Width);
+            HostFixture.Near(second.Width, Extent().Width);
         }
 
         [Fact]
@@ -164,8 +149,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.True(e.Width < 200, "the map zooms in to the selected link");
             _host.MouseDrag(500300, 6200300, 500500, 6200300);
             _host.Click("Pan to Selection");
-            Near(500350, Extent().GetCenterPoint().X);
-            Near(e.Width, Extent().Width);
+            HostFixture.Near(500350, Extent().GetCenterPoint().X);
+            HostFixture.Near(e.Width, Extent().Width);
         }
 
         [Fact]
@@ -234,11 +219,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var before = Extent();
             Lookup(null, "Catchment_2");
             Assert.Null(LookupValue());
-            Near(before.Width, Extent().Width);
+            HostFixture.Near(before.Width, Extent().Width);
             Lookup("Nodes", "Node_10");
             Assert.Equal("Node_10", LookupValue());
-            Near(500150, Extent().GetCenterPoint().X);
-            Near(6200100, Extent().GetCenterPoint().Y);
+            HostFixture.Near(500150, Extent().GetCenterPoint().X);
+            HostFixture.Near(6200100, Extent().GetCenterPoint().Y);
             Assert.True(_host.Ui(() => _host.Map.CurrentScale) > _host.Ui(() => _host.Map.MinimumScale), "a point is shown at the smallest scale allowed, not at none");
             _host.Ui(() =>
             {
@@ -273,8 +258,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.False(Checked("Zoom In"));
             var before = Extent();
             _host.MouseDrag(500200, 6200200, 500400, 6200400);
-            Near(before.Width, Extent().Width);
-            Near(before.LowerLeftPoint.X - 200, Extent().LowerLeftPoint.X);
+            HostFixture.Near(before.Width, Extent().Width);
+            HostFixture.Near(before.LowerLeftPoint.X - 200, Extent().LowerLeftPoint.X);
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         /// <summary>Picks an entry of the ribbon's "Selection method" combo as the user does.</summary>
         private void Method(int index)
         {
-            _host.Ui(() => Controls(_host.Shell).OfType<ComboBoxEdit>()
+            _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ComboBoxEdit>()
                 .First(c => c.Properties.Items.Cast<object>().Any(i => i.ToString() == Properties.Resources.SelectionTypeNew)).SelectedIndex = index);
         }
 
@@ -74,11 +74,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Ui(() => Call(typeof(Control), _host.Map, "OnKeyUp", new KeyEventArgs(Keys.ControlKey)));
         }
 
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
-        }
-
         private string[] All(string table)
         {
             return _host.Ui(() => _host.Shell.DataTables[table].GetMUIDs().OrderBy(m => m).ToArray());
@@ -86,38 +81,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private bool Enabled(string caption)
         {
-            return _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+            return _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Where(i => i.Text == caption).All(i => i.Enabled));
-        }
-
-        /// <summary>
-        /// Runs the action on the UI thread; each modal dialog it shows is given to the answer
-        /// (by default closed, as a message box is). Returns how many were shown.
-        /// </summary>
-        private int Answering(Action action, Action<Form> answer = null)
-        {
-            return _host.Ui(() =>
-            {
-                var shown = 0;
-                var timer = new Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    {
-                        shown++;
-                        (answer ?? (f => f.Close()))(form);
-                    }
-                };
-                timer.Start();
-                action();
-                timer.Dispose();
-                return shown;
-            });
         }
 
         private static T Part<T>(Control parent, string name) where T : Control
         {
-            return (T)Controls(parent).First(c => c.Name == name);
+            return (T)HostFixture.Controls(parent).First(c => c.Name == name);
         }
 
         /// <summary>Calls a protected On... method, as the control does on user input.</summary>
@@ -273,7 +243,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_1", "Node_2", "Node_7" }, Selected("msm_Node"));
             Apply(3, "MUID = 'Node_2'");
             Assert.Equal(new[] { "Node_1", "Node_7" }, LastPublished()["msm_Node"].OrderBy(m => m));
-            Assert.Equal(1, Answering(() => Apply(0, "TypeNo = = 1")));
+            Assert.Single(_host.Dialogs(f => f.Close(), () => Apply(0, "TypeNo = = 1")));
             Assert.Equal(new[] { "Node_1", "Node_7" }, Selected("msm_Node"));
             _host.Ui(() => Part<Button>(dialog, "closeButton").PerformClick());
         }
@@ -300,7 +270,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Reopen();
             _host.Click("Show Map Layers");
-            var form = _host.Ui(() => Controls(_host.Shell).OfType<SelectionLayersForm>().Single(f => f.Visible));
+            var form = _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<SelectionLayersForm>().Single(f => f.Visible));
             var tree = _host.Ui(() => Part<TreeList>(form, "selectionTree"));
             int Row(string table) => _host.Ui(() => tree.Nodes.Cast<TreeListNode>().ToList().FindIndex(n => ActiveModel.MapLayerNameToDbTableName[(string)n.Tag] == table));
             object Count(string table) => _host.Ui(() => tree.Nodes[Row(table)].GetValue(2));
@@ -386,7 +356,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_10", "Node_6" }, Selected("msm_Node"));
             Assert.Empty(LastPublished()["msm_Link"]);
             _host.Click("Clear selection");
-            Assert.Equal(1, Answering(() => _host.Click("Select disconnected elements")));
+            Assert.Single(_host.Dialogs(f => f.Close(), () => _host.Click("Select disconnected elements")));
             Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));
             _host.Click("Pan Map");
         }
@@ -396,15 +366,15 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Reopen();
             var before = _host.Ui(() => MapToolSelectorBase.MapSelectionColour);
-            Assert.Equal(1, Answering(() => _host.Click("Selection Colour"), d => d.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick()));
+            Assert.Single(_host.Dialogs(d => d.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick(), () => _host.Click("Selection Colour")));
             Assert.Equal(before, _host.Ui(() => MapToolSelectorBase.MapSelectionColour));
-            Assert.Equal(1, Answering(() => _host.Click("Selection Colour"), dialog =>
+            Assert.Single(_host.Dialogs(dialog =>
             {
                 // The user clicks the first basic colour, then OK.
                 var swatch = dialog.Controls.Cast<Control>().Single(c => c.GetType().Name == "BaseColorControl").Controls[0];
                 swatch.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(swatch, new object[] { EventArgs.Empty });
                 dialog.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
-            }));
+            }, () => _host.Click("Selection Colour")));
             _host.Ui(() =>
             {
                 var chosen = MapToolSelectorBase.MapSelectionColour;

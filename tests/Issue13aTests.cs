@@ -40,46 +40,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var combo = All(_host.Shell).OfType<ComboBox>().First(c => c.Items.Cast<object>().Any(i => i.ToString() == displayName));
+                var combo = HostFixture.Controls(_host.Shell).OfType<ComboBox>().First(c => c.Items.Cast<object>().Any(i => i.ToString() == displayName));
                 combo.SelectedItem = combo.Items.Cast<object>().First(i => i.ToString() == displayName);
             });
         }
 
-        /// <summary>
-        /// Answers the next modal dialog the UI thread shows (a message box or form), from a timer
-        /// on the UI thread; the dialog's caption is recorded.
-        /// </summary>
-        private List<string> Answer(Func<Form, DialogResult> answer)
-        {
-            var captions = new List<string>();
-            _host.Ui(() =>
-            {
-                var timer = new Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
-                {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
-                    if (dialog == null)
-                        return;
-                    timer.Dispose();
-                    captions.Add(dialog.Text);
-                    dialog.DialogResult = answer(dialog);
-                };
-                timer.Start();
-            });
-            return captions;
-        }
-
-        private List<string> Answer(DialogResult result) => Answer(f => result);
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
+        /// <summary>A handler for <see cref="HostFixture.Dialogs"/> that answers the dialog (a message box or form) with the result.</summary>
+        private static Action<Form> Answer(DialogResult result) => dialog => dialog.DialogResult = result;
 
         private List<string> Muids(string table) => _host.Ui(() => _host.Shell.DataTables[table].GetMUIDs());
 
@@ -132,7 +99,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         private ToolStripItem ToolItem(string caption) =>
-            All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption && i.Available);
+            HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption && i.Available);
 
         [Theory]
         [InlineData("Nodes", "msm_Node", "Node_10", 500150, 6200100)]
@@ -170,8 +137,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Drawing");
             var nodes = Muids("msm_Node");
             var links = Muids("msm_Link");
-            var question = Answer(DialogResult.Yes);
-            _host.MouseClick(500150, 6200391);
+            var question = _host.Dialogs(Answer(DialogResult.Yes), () => _host.MouseClick(500150, 6200391));
             Assert.Equal(new[] { "Question" }, question);
             var node = NewMuid("msm_Node", nodes);
             var link = NewMuid("msm_Link", links);
@@ -193,8 +159,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Drawing");
             var nodes = Muids("msm_Node");
             var links = Muids("msm_Link");
-            Answer(DialogResult.No);
-            _host.MouseClick(500150, 6200391);
+            _host.Dialogs(Answer(DialogResult.No), () => _host.MouseClick(500150, 6200391));
             NewMuid("msm_Node", nodes);
             Assert.Equal(links, Muids("msm_Link"));
             Assert.Equal("Node_2", Value("msm_Link", "Link_1", "_ToNodeID"));
@@ -257,8 +222,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Drawing");
             var nodes = Muids("msm_Node");
             var links = Muids("msm_Link");
-            var question = Answer(DialogResult.Yes);
-            DrawLine(500150, 6200391, 500152, 6200102);
+            var question = _host.Dialogs(Answer(DialogResult.Yes), () => DrawLine(500150, 6200391, 500152, 6200102));
             Assert.Equal(new[] { "Question" }, question);
             var node = NewMuid("msm_Node", nodes);
             var added = Muids("msm_Link").Except(links).ToList();
@@ -297,8 +261,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Drawing");
             var nodes = Muids("msm_Node");
             var links = Muids("msm_Link");
-            var error = Answer(DialogResult.OK);
-            DrawLine(500230, 6200377.5, 500280, 6200362.5);
+            var error = _host.Dialogs(Answer(DialogResult.OK), () => DrawLine(500230, 6200377.5, 500280, 6200362.5));
             Assert.Equal(new[] { "Error" }, error);
             Assert.Equal(nodes, Muids("msm_Node"));
             Assert.Equal(links, Muids("msm_Link"));
@@ -420,8 +383,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public void J34_ANodeDroppedMidLinkSplitsTheLinkWhenTheUserAgrees()
         {
             var links = Muids("msm_Link");
-            var question = Answer(DialogResult.Yes);
-            EditShape("Nodes", 500150, 6200100, 500150, 6200100, 500250, 6200226);
+            var question = _host.Dialogs(Answer(DialogResult.Yes), () => EditShape("Nodes", 500150, 6200100, 500150, 6200100, 500250, 6200226));
             Assert.Equal(new[] { "Question" }, question);
             Assert.Equal("Node_10", Value("msm_Link", "Link_4", "_ToNodeID"));
             var rest = NewMuid("msm_Link", links);
@@ -513,8 +475,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             ChooseLayer("Catchments");
             _host.Click("Append catchment");
             var before = Muids("msm_Catchment");
-            var message = Answer(DialogResult.OK);
-            DrawLine(500100, 6200300, 500300, 6200300, 500300, 6200330, 500100, 6200330);
+            var message = _host.Dialogs(Answer(DialogResult.OK), () => DrawLine(500100, 6200300, 500300, 6200300, 500300, 6200330, 500100, 6200330));
             Assert.Single(message);
             _host.MouseClick(500500, 6200500, MouseButtons.Right);
             Assert.Equal(before, Muids("msm_Catchment"));
@@ -558,13 +519,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Contains("msm_LoadPointConnection", Synchronized());
         }
 
-        /// <summary>Fills the chainage boxes of the load point connection form as the user types them, then clicks OK.</summary>
-        private List<string> Chainages(string start, string end)
+        /// <summary>A dialog handler that fills the chainage boxes of the load point connection form as the user types them, then clicks OK.</summary>
+        private static Action<Form> Chainages(string start, string end)
         {
-            return Answer(form =>
+            return form =>
             {
-                var boxes = All(form).OfType<TextBox>().ToDictionary(b => b.Name);
-                var ok = All(form).OfType<Button>().Single(b => b.Text == "OK");
+                var boxes = HostFixture.Controls(form).OfType<TextBox>().ToDictionary(b => b.Name);
+                var ok = HostFixture.Controls(form).OfType<Button>().Single(b => b.Text == "OK");
                 boxes["textBoxStartChainage"].Focus();
                 if (start != null)
                     boxes["textBoxStartChainage"].Text = start;
@@ -573,8 +534,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 // The click on OK happens only when the focus may leave the box (its value
                 // validated); else the user gives up with Cancel.
                 ok.Focus();
-                return ok.Focused ? DialogResult.OK : DialogResult.Cancel;
-            });
+                form.DialogResult = ok.Focused ? DialogResult.OK : DialogResult.Cancel;
+            };
         }
 
         [Fact]
@@ -582,8 +543,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             ChooseLayer("Load points");
             _host.Click("Connect load point");
-            var form = Chainages(null, "80");
-            Connect(500550, 6200300, 500350, 6200325);
+            var form = _host.Dialogs(Chainages(null, "80"), () => Connect(500550, 6200300, 500350, 6200325));
             Assert.Equal(new[] { "LoadPointConnectionForm" }, form);
             Assert.Equal(new[] { "2", "Link_3", "80" }, new[] { "LoadConnectionTypeNo", "LinkId", "EndChainage" }.Select(f => Value("msm_LoadPoint", "LoadPoint_3", f)));
             // The form proposes the distance along the pipe to the clicked point (about 55.9 m).
@@ -597,8 +557,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             ChooseLayer("Load points");
             _host.Click("Connect load point");
-            Chainages(start, end);
-            Connect(500550, 6200300, 500350, 6200325);
+            _host.Dialogs(Chainages(start, end), () => Connect(500550, 6200300, 500350, 6200325));
             Assert.Equal("", Value("msm_LoadPoint", "LoadPoint_3", "LinkId"));
         }
 

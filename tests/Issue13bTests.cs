@@ -60,22 +60,12 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 return _host.Events.Fired.Where(p => p.Key == "DbTableSynchronizing").Select(p => ((DbCmdEventArgs)p.Value).TableActionMuids.Keys.ToArray()).ToList();
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
-
         /// <summary>Whether the ribbon or bar item with the caption is shown, and enabled.</summary>
         private bool[] Item(string caption)
         {
             return _host.Ui(() =>
             {
-                var items = All(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Where(i => i.Text == caption).ToList();
+                var items = HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Where(i => i.Text == caption).ToList();
                 return new[] { items.Any(i => i.Available), items.Any(i => i.Available && i.Enabled) };
             });
         }
@@ -85,7 +75,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var combo = All(_host.Shell).OfType<ComboBoxEdit>().First(c => c.Properties.Items.OfType<MapToolManager.MyComboBoxItem>().Any(i => (string)i.Id == layerId));
+                var combo = HostFixture.Controls(_host.Shell).OfType<ComboBoxEdit>().First(c => c.Properties.Items.OfType<MapToolManager.MyComboBoxItem>().Any(i => (string)i.Id == layerId));
                 combo.SelectedItem = combo.Properties.Items.OfType<MapToolManager.MyComboBoxItem>().First(i => (string)i.Id == layerId);
             });
         }
@@ -102,30 +92,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             {
                 foreach (var method in new[] { "OnKeyDown", "OnKeyUp" })
                     typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_host.Map, new object[] { new KeyEventArgs(key) });
-            });
-        }
-
-        /// <summary>Runs the action on the UI thread and closes the message boxes it shows; returns their number.</summary>
-        private int AnswerMessageBoxes(System.Action action)
-        {
-            return _host.Ui(() =>
-            {
-                var shown = 0;
-                using (var timer = new Timer { Interval = 50 })
-                {
-                    timer.Tick += (s, e) =>
-                    {
-                        foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                        {
-                            shown++;
-                            form.Close();
-                        }
-                    };
-                    timer.Start();
-                    action();
-                }
-
-                return shown;
             });
         }
 
@@ -292,7 +258,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             Reopen();
             Select(table, muids.Split(','));
-            Assert.Equal(1, AnswerMessageBoxes(() => _host.Click("Union selection")));
+            Assert.Single(_host.Dialogs(f => f.Close(), () => _host.Click("Union selection")));
             Assert.Empty(Synchronized());
             _host.Ui(MapToolSelectorBase.ClearAllSelection);
             _host.Click("Pan Map");
@@ -317,7 +283,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var controls = All(_host.Shell).ToList();
+                var controls = HostFixture.Controls(_host.Shell).ToList();
                 controls.OfType<CheckBox>().First(c => c.Text == "Enable snapping").Checked = enabled;
                 controls.OfType<SpinEdit>().First(c => c.Parent.Controls.OfType<Label>().Any(l => l.Text == "Distance")).Value = distance;
                 controls.OfType<ComboBoxEdit>().First(c => c.Properties.Items.Contains(unit)).SelectedItem = unit;

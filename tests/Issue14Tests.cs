@@ -28,55 +28,15 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Reopen();
         }
 
-        internal static IEnumerable<Control> Controls(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in Controls(child))
-                    yield return grandChild;
-            }
-        }
-
-        /// <summary>Runs the action on the UI thread, handing each modal dialog it shows to the handler (closing those it fails on); returns their captions.</summary>
-        internal static List<string> Dialogs(HostFixture host, Action<Form> handle, Action action)
-        {
-            var captions = new List<string>();
-            host.Ui(() =>
-            {
-                using (var timer = new Timer { Interval = 100 })
-                {
-                    timer.Tick += (s, e) =>
-                    {
-                        foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                        {
-                            captions.Add(dialog.Text);
-                            try
-                            {
-                                handle(dialog);
-                            }
-                            catch (Exception)
-                            {
-                                dialog.Close();
-                            }
-                        }
-                    };
-                    timer.Start();
-                    action();
-                }
-            });
-            return captions;
-        }
-
         internal static ToolStripItem Item(HostFixture host, string caption)
         {
-            return host.Ui(() => Controls(host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption));
+            return host.Ui(() => HostFixture.Controls(host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == caption));
         }
 
         /// <summary>Answers each message box the action shows with the button.</summary>
         private List<string> Answer(string button, Action action)
         {
-            return Dialogs(_host, box => Controls(box).OfType<Button>().First(b => b.Text == button).PerformClick(), action);
+            return _host.Dialogs(box => HostFixture.Controls(box).OfType<Button>().First(b => b.Text == button).PerformClick(), action);
         }
 
         /// <summary>Picks the layer in the "Layer to edit" combo, as the user does.</summary>
@@ -84,7 +44,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var combo = Controls(_host.Shell).OfType<ComboBoxEdit>().First(c => c.Items.OfType<MapToolManager.MyComboBoxItem>().Any(i => i.Id.Equals("StationsLayer")));
+                var combo = HostFixture.Controls(_host.Shell).OfType<ComboBoxEdit>().First(c => c.Items.OfType<MapToolManager.MyComboBoxItem>().Any(i => i.Id.Equals("StationsLayer")));
                 combo.SelectedItem = combo.Items.OfType<MapToolManager.MyComboBoxItem>().First(i => i.Id.Equals(layerId));
             });
         }

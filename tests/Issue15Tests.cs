@@ -48,7 +48,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         /// <summary>Opens the menu of the map view (the flag tool's while it is active) and clicks the item.</summary>
         private void Menu(string text, Action<Form> dialog = null, ContextMenuStrip menu = null)
         {
-            Issue14Tests.Dialogs(_host, dialog ?? (f => { }), () =>
+            _host.Dialogs(dialog ?? (f => { }), () =>
             {
                 menu = menu ?? ((Control)ActiveModel.MapPresenter.View).ContextMenuStrip;
                 menu.Show(_host.Map, 10, 10);
@@ -60,8 +60,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         /// <summary>Types the file name into the file dialog and presses its button.</summary>
         private static void FileDialog(Form dialog, string file, string button)
         {
-            Issue14Tests.Controls(dialog).OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = file;
-            Issue14Tests.Controls(dialog).OfType<Button>().First(b => b.Text == button).PerformClick();
+            HostFixture.Controls(dialog).OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = file;
+            HostFixture.Controls(dialog).OfType<Button>().First(b => b.Text == button).PerformClick();
         }
 
         [Fact]
@@ -78,9 +78,9 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
             Menu("Re-order Flags");
             _host.MouseMove(500450, 6200150);
-            Assert.Equal(new[] { "Flag order" }, Issue14Tests.Dialogs(_host, f =>
+            Assert.Equal(new[] { "Flag order" }, _host.Dialogs(f =>
             {
-                Issue14Tests.Controls(f).OfType<Button>().First(b => b.Text == "Up").PerformClick();
+                HostFixture.Controls(f).OfType<Button>().First(b => b.Text == "Up").PerformClick();
                 f.Close();
             }, () => _host.MouseClick(500450, 6200150)));
             Assert.Equal(new[] { "Node_1", "Node_9", "Node_4" }, Flags);

@@ -39,7 +39,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var box = Controls(_host.Shell).OfType<CheckBox>().Single(c => c.Text == caption && c.Enabled);
+                var box = HostFixture.Controls(_host.Shell).OfType<CheckBox>().Single(c => c.Text == caption && c.Enabled);
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { EventArgs.Empty });
             });
         }
@@ -69,16 +69,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var folder = Path.Combine(Path.GetTempPath(), "Issue16-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
-        }
-
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in Controls(child))
-                    yield return grandChild;
-            }
         }
 
         private PointShape World(float screenX, float screenY)
@@ -374,7 +364,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             var bar = _host.Ui(() =>
             {
-                var view = Controls(_host.Shell).OfType<Views.MapView>().Single();
+                var view = HostFixture.Controls(_host.Shell).OfType<Views.MapView>().Single();
                 return ((DevExpress.XtraBars.BarManager)typeof(Views.MapView).GetField("mapBarManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view)).Bars.First();
             });
             Customize(0, false, DialogResult.Cancel);

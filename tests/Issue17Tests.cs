@@ -39,7 +39,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var box = Controls(_host.Shell).OfType<CheckBox>().Single(b => b.Text == caption);
+                var box = HostFixture.Controls(_host.Shell).OfType<CheckBox>().Single(b => b.Text == caption);
                 Assert.True(box.Enabled, caption + " is disabled");
                 box.Checked = !box.Checked;
             });
@@ -48,7 +48,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         /// <summary>Clicks the ribbon button with the hint (captions such as "Select" are on several pages).</summary>
         private void ClickHint(string hint)
         {
-            _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == hint && i.Available).PerformClick());
+            _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == hint && i.Available).PerformClick());
         }
 
         /// <summary>Chooses the item with the text in the ribbon combo box that offers it.</summary>
@@ -56,7 +56,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() =>
             {
-                var box = Controls(_host.Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
+                var box = HostFixture.Controls(_host.Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
                 box.SelectedItem = box.Items.Cast<object>().Single(i => i.ToString() == text);
             });
         }
@@ -64,7 +64,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         /// <summary>The items of the ribbon combo box that offers the item with the text.</summary>
         private string[] ComboItems(string text)
         {
-            return _host.Ui(() => Controls(_host.Shell).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()).ToArray()).Single(i => i.Contains(text)));
+            return _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()).ToArray()).Single(i => i.Contains(text)));
         }
 
         /// <summary>Sets the 2D domain type as the flooding module does (1-3 grids, 4 flexible mesh).</summary>
@@ -72,9 +72,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Ui(() => _host.Shell.Flooding.Data.Domain2DType = type);
         }
-
-        private static IEnumerable<Control> Controls(Control parent) =>
-            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
         private FloodingMapManager Flooding => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager;
 
@@ -385,7 +382,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             Fresh();
             SetDomainType(domainType);
-            var enabled = _host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+            var enabled = _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Where(i => i.Available && i.Enabled).Select(i => i.ToolTipText).ToList());
             Assert.Equal(grid, enabled.Contains("Draw grid extent"));
             Assert.Equal(grid, enabled.Contains("Edit grid extent"));
@@ -400,7 +397,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Fresh();
             _host.Ui(() => _host.Shell.Flooding.GridDefinition.UpperRightEasting = 500000);
             Assert.Equal(0, _host.Ui(() => Flooding.GridExtentLayer.InternalFeatures.Count));
-            Assert.False(_host.Ui(() => Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Generate domain").Enabled));
+            Assert.False(_host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Generate domain").Enabled));
         }
 
         [Fact]

@@ -74,28 +74,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             public byte[] GeometryWKB { get; set; }
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (var grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
-
-        private static void Near(double expected, double actual, double tolerance = 1)
-        {
-            Assert.InRange(actual, expected - tolerance, expected + tolerance);
-        }
-
         [Fact]
         public void J71_ExtentsOfTheDataAndOfTheMap()
         {
             _host.Reopen();
             var current = Box(Accessor(a => a.CurrentMapExtent));
-            Near(Extent().Width, current.Width);
-            Near(Extent().GetCenterPoint().Y, current.GetCenterPoint().Y);
+            HostFixture.Near(Extent().Width, current.Width);
+            HostFixture.Near(Extent().GetCenterPoint().Y, current.GetCenterPoint().Y);
             var data = Box(Accessor(a => a.MapDbDataFullExtent));
             Assert.True(data.Contains(Box("msm_Node")) && data.Contains(Box("msm_Catchment")));
             Assert.False(data.Contains(Box("mw_Pipe")));
@@ -220,7 +205,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         public void J71_DisableAndEnableTheMapTools()
         {
             _host.Reopen();
-            Func<bool> toolbarShown = () => _host.Ui(() => All(_host.Shell).OfType<DevExpress.XtraBars.BarDockControl>().SelectMany(d => d.Controls.OfType<ToolStrip>()).Count(t => t.Visible) > 2);
+            Func<bool> toolbarShown = () => _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<DevExpress.XtraBars.BarDockControl>().SelectMany(d => d.Controls.OfType<ToolStrip>()).Count(t => t.Visible) > 2);
             Assert.True(toolbarShown());
             Accessor(a => a.DisableMapTools());
             Assert.False(toolbarShown());
@@ -247,13 +232,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Accessor(a => a.DrawCatchmentGaps());
             Assert.Equal(new[] { "Gap0" }, Keys(layer));
             var gap = _host.Ui(() => layer.InternalFeatures["Gap0"].GetBoundingBox());
-            Near(500750, gap.GetCenterPoint().X);
-            Near(200, gap.Width, 2);
+            HostFixture.Near(500750, gap.GetCenterPoint().X);
+            HostFixture.Near(200, gap.Width, 2);
             Accessor(a => a.DrawCatchmentOverlaps());
             var laps = _host.Ui(() => layer.InternalFeatures.Where(f => f.Id.StartsWith("Lap") && ((MultipolygonShape)f.GetShape()).Polygons.Count > 0).Select(f => f.GetBoundingBox()).ToList());
             Assert.Single(laps);
-            Near(20, laps[0].Width);
-            Near(50, laps[0].Height);
+            HostFixture.Near(20, laps[0].Width);
+            HostFixture.Near(50, laps[0].Height);
             Accessor(a => a.DrawCatchmentGaps());
             Assert.DoesNotContain("Gap0", Keys(layer));
             Assert.NotEmpty(Keys(layer));
@@ -268,26 +253,26 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var e = Extent();
             Assert.True(e.Contains(Box("msm_Catchment")) && e.Width < 600);
             Layers(l => l.PanTo("PumpsLayer"));
-            Near(500550, Extent().GetCenterPoint().X);
-            Near(e.Width, Extent().Width);
+            HostFixture.Near(500550, Extent().GetCenterPoint().X);
+            HostFixture.Near(e.Width, Extent().Width);
             Layers(l => l.ZoomTo("NoSuchLayer"));
-            Near(500550, Extent().GetCenterPoint().X);
+            HostFixture.Near(500550, Extent().GetCenterPoint().X);
             Layers(l => l.ZoomTo(new Rectangle(new Point2D(500000, 6200000), new Point2D(500100, 6200100))));
             Assert.True(Extent().Contains(new RectangleShape(500000, 6200100, 500100, 6200000)) && Extent().Height < 101);
             Layers(l => l.PanTo(new Rectangle(new Point2D(500400, 6200400), new Point2D(500600, 6200600))));
-            Near(500500, Extent().GetCenterPoint().X);
+            HostFixture.Near(500500, Extent().GetCenterPoint().X);
             Accessor(a => a.SetSelectionMuids("msm_Link", new List<string> { "Link_3" }));
             Layers(l => l.ZoomToSelection());
             Assert.True(Extent().Contains(Box("msm_Link").GetIntersection(new RectangleShape(500300, 6200350, 500400, 6200300))));
-            Near(500350, Extent().GetCenterPoint().X);
+            HostFixture.Near(500350, Extent().GetCenterPoint().X);
             Layers(l => l.ZoomTo("LinksLayer"));
             Layers(l => l.PanToSelection());
-            Near(500350, Extent().GetCenterPoint().X);
+            HostFixture.Near(500350, Extent().GetCenterPoint().X);
             Layers(l => l.ZoomToFeature("msm_Catchment", "Catchment_3"));
             Assert.True(Extent().Contains(new RectangleShape(500250, 6200480, 500400, 6200390)) && Extent().Width < 400);
             Layers(l => l.PanToFeature("msm_Node", "Node_10"));
-            Near(500150, Extent().GetCenterPoint().X);
-            Near(6200100, Extent().GetCenterPoint().Y);
+            HostFixture.Near(500150, Extent().GetCenterPoint().X);
+            HostFixture.Near(6200100, Extent().GetCenterPoint().Y);
         }
 
         [Fact]
@@ -397,8 +382,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Layers(l => l.PanToSelection());
             Layers(l => l.ZoomToFeature("no_table", "X"));
             Layers(l => l.ZoomTo((Rectangle)null));
-            Near(before.Width, Extent().Width);
-            Near(before.GetCenterPoint().X, Extent().GetCenterPoint().X);
+            HostFixture.Near(before.Width, Extent().Width);
+            HostFixture.Near(before.GetCenterPoint().X, Extent().GetCenterPoint().X);
         }
     }
 }

@@ -410,6 +410,42 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
+        public void SelectedWdFeaturesAreDrawnInTheSelectionLayer()
+        {
+            _host.Reopen(MUModelOption.WaterDistribution);
+            _host.Click("Select All");
+            var tables = _host.Ui(() => MapToolSelectorBase.SelectionMuids.Keys.ToList());
+            Assert.Superset(new HashSet<string> { "mw_Junction", "mw_Pipe", "mw_PumpStation", "mw_PumpStationConn" }, new HashSet<string>(tables));
+            Assert.All(tables, t => Assert.True(_host.Ui(() => MapToolSelectorBase.MapSelectionLayer.InternalFeatures.Contains(t)), t));
+            Assert.True(Highlighted(500400, 6200900));
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void TheTopologicalToolsReadingCsTablesAreDisabledInWd()
+        {
+            bool Offered(string caption) => _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => HostFixture.Items(t.Items))
+                .Any(i => i.Text == caption && i.Available && i.Enabled));
+            var tools = new[] { "Select end nodes", "Select end pipes", "Select loops", "Select parallel pipes" };
+            _host.Reopen(MUModelOption.WaterDistribution);
+            Assert.All(tools, c => Assert.False(Offered(c), c));
+            _host.Reopen();
+            Assert.All(tools, c => Assert.True(Offered(c), c));
+        }
+
+        [Fact]
+        public void TheSelectionToolsAreDisabledAfterDeleteSelection()
+        {
+            _host.Reopen();
+            _host.Click("Select by click");
+            _host.MouseClick(500100, 6200400);
+            Assert.True(Enabled("Move selection"));
+            _host.Click("Delete selection");
+            Assert.All(new[] { "Zoom to Selection", "Pan to Selection", "Move selection", "Delete selection" }, c => Assert.False(Enabled(c), c));
+            _host.Click("Pan Map");
+        }
+
+        [Fact]
         public void ZoomAndPanToSelection()
         {
             _host.Reopen();

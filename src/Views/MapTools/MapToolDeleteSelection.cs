@@ -41,6 +41,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             UpdateButtonsCheck(false);
             MapToolSelectorBase.ClearSelectionLayer();
             UpdateDataBase(null);
+            // The selection tools hear of the change again, now that the selection is empty.
+            MapToolSelectorBase.NotifyingSelectionToOutside();
             UpdateControlsStatus();
         }
 

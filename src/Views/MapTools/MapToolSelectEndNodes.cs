@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using ThinkGeo.MapSuite.DesktopEdition;
 using static LANNOLOR.Welrilio.MapView.Views.MapTools.MapToolSelectorBase;
@@ -18,6 +19,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         public override MapToolType ToolType
         {
             get { return MapToolType.SelectEndNodes; }
+        }
+
+        protected override MUModelOption[] BelongingModels
+        {
+            get { return new[] { MUModelOption.HD }; }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LANNOLOR.Welrilio.MapView.Views;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using ThinkGeo.MapSuite.DesktopEdition;
 using ThinkGeo.MapSuite.Core;
@@ -22,6 +23,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 return MapToolType.SelectParallelPipes;
             }
+        }
+
+        protected override MUModelOption[] BelongingModels
+        {
+            get { return new[] { MUModelOption.HD }; }
         }
 
         protected override bool IsEnable()

@@ -620,6 +620,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         case "msm_Node":
                         case "msm_LoadPoint":
                         case "m_Station":
+                        case "mw_Junction":
+                        case "mw_Tank":
+                        case "mw_Pump":
+                        case "mw_Valve":
+                        case "mw_DemAlloc":
                             var mpShape = new MultipointShape { Id = tableName };
                             foreach (var item in features)
                             {
@@ -665,6 +670,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         case "msm_CatchCon":
                         case "msm_LoadPointConnection":
                         case "m_StationCon":
+                        case "mw_Pipe":
+                        case "mw_DemAllocConn":
+                        case "mw_PumpStationConn":
                             var mlShape2 = new MultilineShape { Id = tableName };
                             foreach (var item in features)
                             {
@@ -676,6 +684,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             }
                             break;
                         case "msm_Catchment":
+                        case "mw_PumpStation":
                             var mgShape = new MultipolygonShape { Id = tableName };
                             foreach (var item in features)
                             {
@@ -685,8 +694,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             // even when the shape has no members.
                             feature = new Feature(mgShape);
                             break;                        
-                        // Tables not listed here get no highlight, even when they have selected
-                        // muids.
+                        // The CS and WD tables are listed above; a table not listed gets no
+                        // highlight, even when it has selected muids.
                         default:
                             break;
                     }

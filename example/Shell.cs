@@ -122,14 +122,15 @@ namespace MapViewHost
         }
 
         /// <summary>
-        /// Opens the model database, or another one when a file is given, telling the modules
-        /// before and after as the data module does.
+        /// Opens the model database, or another one when a file is given (closing the project first, as the shell
+        /// does), telling the modules before and after as the data module does.
         /// </summary>
         public void OpenDatabase(string database)
         {
             var args = new DbChangeEventArgs(DBTypes.SpatiaLite, InvokeReason.DataBaseChanged);
             if (database != null)
             {
+                RootWorkItem.EventTopics["topic://Shell/ProjectClosing"].Fire(this, EventArgs.Empty, null, PublicationScope.Global);
                 RootWorkItem.EventTopics["DataBaseChanging"].Fire(this, args, null, PublicationScope.Global);
                 DataSource.FileName = DatabaseFile(database);
             }

@@ -258,6 +258,40 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
         }
 
+        [Fact]
+        public void TheWdLayerOrderFollowsTheSymbologyModule()
+        {
+            _host.Reopen(MUModelOption.WaterDistribution);
+            foreach (var top in new[] { "Pipe", "Junction" })
+            {
+                var bottom = top == "Pipe" ? "Junction" : "Pipe";
+                var order = new List<KeyValuePair<string, List<string>>> { new KeyValuePair<string, List<string>>("Wd" + top + "sLayer", null), new KeyValuePair<string, List<string>>("Wd" + bottom + "sLayer", null) };
+                Fire("topic://SymbologyViewModule/SymbologyLayerOrderChangedEvent", this, new DataEventArgs<List<KeyValuePair<string, List<string>>>>(order));
+                Assert.True(OverlayIndex("mw_" + top) > OverlayIndex("mw_" + bottom), top);
+            }
+
+            _host.Reopen();
+        }
+
+        [Fact]
+        public void AnotherProjectDrawsItsCustomLayerOfTheSameNameAndNotTheFirstProjectsOthers()
+        {
+            _host.Reopen();
+            var file = System.IO.Path.GetTempFileName() + ".png";
+            using (var image = new Bitmap(8, 8))
+                image.Save(file);
+            foreach (var name in new[] { "Aerial", "Scan" })
+                FireSymbology("topic://Symbology/SymbologySettingModified", new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = name, FileName = file });
+            var scan = _host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Scan"));
+            // The shell's "Open database..." closes the project before it opens the other database.
+            _host.Reopen();
+            FireSymbology("topic://Symbology/SymbologySettingModified", new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = "Aerial", FileName = file });
+            var overlays = _host.Ui(() => _host.Map.Overlays.ToList());
+            Assert.Contains(_host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Aerial")), overlays);
+            Assert.DoesNotContain(scan, overlays);
+            Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
+        }
+
         /// <summary>An editor that asks the map for a node and takes the replies sent to it.</summary>
         public class Editor
         {

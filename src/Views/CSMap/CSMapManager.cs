@@ -1285,6 +1285,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 foreach (var item in _mapPresenter.CustomOverlaysManager.CustomOverlays)
                 {
                     _overlaysDisplayOrder.Remove(item.Key);
+                    (_mapPresenter.MapToolManager.ToolsCollection[MapToolType.DbTargetSelectionLayer] as MapToolSelectionLayers)?.SelectionLayersRemoved(item.Key);
                 }
                 _mapPresenter.CustomOverlaysManager.ClearCustomOverlays();
             }

@@ -593,8 +593,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapUtility
         }
 
         /// <summary>
-        /// Only the CSharp model is handled here. For any other model the call returns without
-        /// changing the layer order.
+        /// Reorders the layers of the active model's manager.
         /// </summary>
         public static void ApplyLayerReorder(List<KeyValuePair<string, List<string>>> layers)
         {
@@ -603,7 +602,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapUtility
                 case MUModelOption.CSharp:
                     MapPresenter.CsMapManager.ApplyLayerReorder(layers);
                     break;
-                
+                case MUModelOption.WaterDistribution:
+                    MapPresenter.WdMapManager.ApplyLayerReorder(layers);
+                    break;
             }
         }
 

@@ -931,6 +931,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
             foreach (var item in _mapPresenter.CustomOverlaysManager.CustomOverlays)
             {
                 _overlaysDisplayOrder.Remove(item.Key);
+                ((MapToolSelectionLayers)_mapPresenter.MapToolManager.ToolsCollection[MapToolType.DbTargetSelectionLayer]).SelectionLayersRemoved(item.Key);
             }
             _mapPresenter.CustomOverlaysManager.ClearCustomOverlays();
         }

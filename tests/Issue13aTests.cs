@@ -120,6 +120,18 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             AssertLayerFollows(table);
         }
 
+        [Fact]
+        public void J33_DeletingACatchmentDeletesItsConnectionInTheSameCommand()
+        {
+            ChooseLayer("Catchments");
+            _host.Click("Delete");
+            _host.MouseClick(500100, 6200421);
+            Assert.Equal(new[] { "CatchCon_2", "CatchCon_3" }, Muids("msm_CatchCon").OrderBy(m => m));
+            Assert.Equal(new[] { "msm_CatchCon", "msm_Catchment" }, Synchronized().Where(t => t.StartsWith("msm_")).OrderBy(t => t));
+            Assert.Equal(1, _host.Events.Count("DbTableSynchronizing"));
+            AssertLayerFollows("msm_CatchCon");
+        }
+
         /// <summary>The vertices of the feature as the map layer shows it, rounded to cm.</summary>
         private double[][] Xy(string table, string muid)
         {
@@ -447,6 +459,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             // Catchment_1 is 14000 m2 by its geometry and its Area, so each piece's Area is its own.
             Assert.All(pieces, p => Assert.Equal(Area(p), double.Parse(Value("msm_Catchment", p, "Area")), 3));
             Assert.All(pieces, p => Assert.Equal((int)(120 * Area(p) / 14000), int.Parse(Value("msm_Catchment", p, "Persons"))));
+            Assert.DoesNotContain("CatchCon_1", Muids("msm_CatchCon"));
             var copies = Muids("msm_CatchCon").Except(connections).ToList();
             Assert.Equal(pieces.OrderBy(p => p), copies.Select(c => Value("msm_CatchCon", c, "CatchID")).OrderBy(p => p));
             Assert.All(copies, c => Assert.Equal("Node_1", Value("msm_CatchCon", c, "NodeID")));

@@ -211,6 +211,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             EditLayer("WdPumpStationsLayer");
             var stations = Added("mw_PumpStation", () => { _host.MouseClick(500300, 6201000); _host.MouseDoubleClick(500300, 6200920); });
             Assert.Equal(new[] { "PumpStation_2", "PumpStation_3" }, _host.Ui(() => _host.Shell.DataTables["mw_PumpStation"].GetMUIDs()));
+            Assert.DoesNotContain("PumpStationConn_1", _host.Ui(() => _host.Shell.DataTables["mw_PumpStationConn"].GetMUIDs()));
             foreach (var station in stations)
                 Assert.Equal("Pump_1", Value("mw_PumpStationConn", _host.Ui(() => _host.Shell.DataTables["mw_PumpStationConn"].GetMUIDs("PumpStationID", station).Single()), "PumpID"));
             Assert.Empty(Added("mw_PumpStation", () => { _host.MouseClick(500500, 6201000); _host.MouseDoubleClick(500500, 6200950); }));

@@ -260,21 +260,26 @@ namespace LANNOLOR.Welrilio.DataModule.SQLite
         public IDBCommand DeleteByCommand(string muid, object scenario = null, bool reserved = true, bool reserved2 = false) =>
             MultiDeleteByCommand(new List<string> { muid }, scenario, reserved, reserved2);
 
-        public IDBCommand MultiDeleteByCommand(List<string> muids, object scenario, bool reserved, bool reserved2) =>
-            Run(() =>
-            {
-                var deleted = false;
-                foreach (var muid in muids)
-                {
-                    if (Source.Execute("DELETE FROM " + TableName + " WHERE MUID = @m", Parameters().With("@m", muid)) > 0)
-                    {
-                        deleted = true;
-                        _container.Record(TableName, DbAction.Delete, muid);
-                    }
-                }
+        public IDBCommand MultiDeleteByCommand(List<string> muids, object scenario, bool reserved, bool reserved2) => Run(() => Delete(muids));
 
-                return deleted;
-            });
+        /// <summary>Deletes the rows, and the connection rows of a deleted polygon with them, as the data module does.</summary>
+        private bool Delete(IEnumerable<string> muids)
+        {
+            var deleted = false;
+            foreach (var muid in muids)
+            {
+                var connections = GetConnectionIDsFromPolygonBasedID(muid).ToList();
+                if (Source.Execute("DELETE FROM " + TableName + " WHERE MUID = @m", Parameters().With("@m", muid)) > 0)
+                {
+                    deleted = true;
+                    _container.Record(TableName, DbAction.Delete, muid);
+                    if (connections.Count > 0)
+                        ((SqliteMUTable)_container[PolygonConnections[TableName].Key]).Delete(connections);
+                }
+            }
+
+            return deleted;
+        }
 
         public IDBCommand DuplicateRowByCommand(string muid, ref string newMuid, byte[] wkb = null, Dictionary<string, object> values = null)
         {

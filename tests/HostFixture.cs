@@ -152,14 +152,16 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Mouse("OnMouseDoubleClick", x, y, MouseButtons.Left, 2);
         }
 
-        /// <summary>A drag with a button held from one world point to another.</summary>
-        public void MouseDrag(double x1, double y1, double x2, double y2, MouseButtons button = MouseButtons.Left)
+        /// <summary>A drag with a button held from one world point to another, ended by the click the real mouse then sends if asked.</summary>
+        public void MouseDrag(double x1, double y1, double x2, double y2, MouseButtons button = MouseButtons.Left, bool click = false)
         {
             MouseMove(x1, y1);
             MouseDown(x1, y1, button);
             MouseMove((x1 + x2) / 2, (y1 + y2) / 2, button);
             MouseMove(x2, y2, button);
             MouseUp(x2, y2, button);
+            if (click)
+                Mouse("OnMouseClick", x2, y2, button, 1);
         }
 
         private void Mouse(string method, double x, double y, MouseButtons button, int clicks)

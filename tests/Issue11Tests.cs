@@ -120,6 +120,27 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
+        public void J15_PreviousViewsAreViewsTheMapHasShown()
+        {
+            string Box(RectangleShape e) => e == null ? null : string.Join(" ", e.UpperLeftPoint.X, e.UpperLeftPoint.Y, e.LowerRightPoint.X, e.LowerRightPoint.Y);
+            _host.Reopen();
+            // Back through the whole history, to the first view the map showed.
+            _host.Ui(() =>
+            {
+                for (RectangleShape e = null; Box(e) != Box(_host.Map.CurrentExtent);)
+                {
+                    e = _host.Map.CurrentExtent;
+                    _host.Map.ZoomToPreviousExtent();
+                }
+            });
+            var first = Extent();
+            Assert.True(first.Width > 10 && first.GetCenterPoint().X > 400000, Box(first));
+            _host.Click("Prev. View");
+            Assert.Equal(Box(first), Box(Extent()));
+            _host.Click("Full Extent");
+        }
+
+        [Fact]
         public void J17_FullExtentShowsTheWholeNetwork()
         {
             _host.Reopen();

@@ -105,14 +105,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var extent = _host.Ui(() => _host.Map.CurrentExtent);
             var from = World(x, y);
             var to = World(x + 100, y - 50);
-            _host.MouseDrag(from.X, from.Y, to.X, to.Y);
+            _host.MouseDrag(from.X, from.Y, to.X, to.Y, click: true);
             Assert.Equal(x + 100, _host.Ui(() => legend.XOffsetInPixel + legend.Width / 2), 0);
             Assert.Equal(y - 50, _host.Ui(() => legend.YOffsetInPixel + legend.Height / 2), 0);
             Assert.Equal(extent.UpperLeftPoint.X, _host.Ui(() => _host.Map.CurrentExtent.UpperLeftPoint.X), 6);
 
             from = World(x + 300, y - 200);
             to = World(x + 350, y - 200);
-            _host.MouseDrag(from.X, from.Y, to.X, to.Y);
+            _host.MouseDrag(from.X, from.Y, to.X, to.Y, click: true);
             Assert.Equal(x + 100, _host.Ui(() => legend.XOffsetInPixel + legend.Width / 2), 0);
             Assert.NotEqual(extent.UpperLeftPoint.X, _host.Ui(() => _host.Map.CurrentExtent.UpperLeftPoint.X), 6);
             Check("Show legend");

@@ -92,7 +92,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapAdornments
                 }
             }
 
-            return base.MouseMoveCore(interactionArguments);
+            var result = base.MouseMoveCore(interactionArguments);
+            // A press that starts a drag is not passed on to the other overlays, as the moves of the drag are not.
+            if (_isMoveStarted)
+                result.ProcessOtherOverlaysMode = (ProcessOtherOverlaysMode)1;
+            return result;
         }
 
         protected override InteractiveResult MouseMoveCore(InteractionArguments interactionArguments)
@@ -116,11 +120,15 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapAdornments
 
         protected override InteractiveResult MouseUpCore(InteractionArguments interactionArguments)
         {
+            var result = base.MouseUpCore(interactionArguments);
+            // The release that ends a drag is not passed on to the other overlays either.
+            if (_isMoveStarted)
+                result.ProcessOtherOverlaysMode = (ProcessOtherOverlaysMode)1;
             // We are no longer in the middle of dragging - so set this to false.
             _isMoveStarted = false;
             _mouseXOffset = 0;
             _mouseYOffset = 0;
-            return base.MouseUpCore(interactionArguments);
+            return result;
         }
 
         private float _mouseXOffset;

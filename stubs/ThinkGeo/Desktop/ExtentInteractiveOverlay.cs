@@ -51,6 +51,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
 
         private InteractionArguments _down;
         private bool _dragged;
+        private bool _clicked;
         private PointShape _rubberEnd;
 
         /// <summary>What a left drag does: TrackRubber zooms to a rubber band, every other mode pans.</summary>
@@ -84,6 +85,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         protected override InteractiveResult MouseMoveCore(InteractionArguments interactionArguments)
         {
             var result = new InteractiveResult();
+            _clicked = false;
             if (_down == null || interactionArguments.MouseButton != MapMouseButton.Left)
             {
                 return result;
@@ -139,6 +141,8 @@ namespace ThinkGeo.MapSuite.DesktopEdition
                 result.DrawThisOverlay = InteractiveOverlayDrawType.Draw;
             }
 
+            // A click follows a press and a release of this overlay's own, without a drag.
+            _clicked = !_dragged;
             _down = null;
             _rubberEnd = null;
             PanOffset = Point.Empty;
@@ -149,13 +153,14 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         {
             var result = new InteractiveResult();
             if (PanMode == MapPanMode.SingleClick && interactionArguments.MouseButton == MapMouseButton.Left &&
-                interactionArguments.CurrentExtent != null && !_dragged)
+                interactionArguments.CurrentExtent != null && _clicked)
             {
                 RectangleShape e = interactionArguments.CurrentExtent;
                 PointShape c = interactionArguments.ToWorld(interactionArguments.ScreenX, interactionArguments.ScreenY);
                 result.NewCurrentExtent = new RectangleShape(c.X - e.Width / 2, c.Y + e.Height / 2, c.X + e.Width / 2, c.Y - e.Height / 2);
             }
 
+            _clicked = false;
             return result;
         }
 

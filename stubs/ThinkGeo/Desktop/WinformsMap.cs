@@ -93,6 +93,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         private readonly Stack<RectangleShape> _previousExtents = new Stack<RectangleShape>();
         private readonly Stack<RectangleShape> _nextExtents = new Stack<RectangleShape>();
         private RectangleShape _currentExtent = new RectangleShape(-180, 90, 180, -90);
+        private bool _shown;
         private Bitmap _composite;
         private Size _lastSize;
         private TrackInteractiveOverlay _trackOverlay = new TrackInteractiveOverlay();
@@ -169,7 +170,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
 
         public MapThreadingMode ThreadingMode { get; set; }
 
-        /// <summary>The extent shown, fitted to the control's aspect ratio. Setting it records the old one for <see cref="ZoomToPreviousExtent"/>; the caller refreshes.</summary>
+        /// <summary>The extent shown, fitted to the control's aspect ratio. Setting it records the old one, if the map has shown it, for <see cref="ZoomToPreviousExtent"/>; the caller refreshes.</summary>
         public RectangleShape CurrentExtent
         {
             get => _currentExtent;
@@ -259,6 +260,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
             }
 
             e.Graphics.Clear(BackColor);
+            _shown = true;
             if (_composite != null)
             {
                 e.Graphics.DrawImageUnscaled(_composite, _extentOverlay?.PanOffset ?? Point.Empty);
@@ -452,13 +454,15 @@ namespace ThinkGeo.MapSuite.DesktopEdition
                 return;
             }
 
-            if (record)
+            // Only an extent the map has shown goes into the history.
+            if (record && _shown)
             {
                 _previousExtents.Push(old);
                 _nextExtents.Clear();
             }
 
             _currentExtent = fitted;
+            _shown = false;
             CurrentExtentChanged?.Invoke(this, new CurrentExtentChangedWinformsMapEventArgs(Copy(fitted), MapUnit, Width, Height));
             if (CurrentScale != oldScale)
             {

@@ -247,14 +247,20 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             var file = System.IO.Path.GetTempFileName() + ".png";
             using (var image = new Bitmap(8, 8))
                 image.Save(file);
-            var aerial = new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = "Aerial", FileName = file };
-            FireSymbology("topic://Symbology/SymbologySettingModified", aerial);
-            var overlay = _host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Aerial"));
-            Assert.NotNull(overlay);
-            Assert.Contains(overlay, _host.Ui(() => _host.Map.Overlays.ToList()));
-            Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
+            ImageSymbology Image(string name) => new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = name, FileName = file };
+            FireSymbology("topic://Symbology/SymbologySettingModified", Image("Aerial"), Image("Scan"));
+            var overlays = _host.Ui(() => new[] { "Aerial", "Scan" }.Select(n => Presenter.CustomOverlaysManager.GetTargetOverlay(n)).ToList());
+            Assert.All(overlays, o => Assert.Contains(o, _host.Ui(() => _host.Map.Overlays.ToList())));
+            // The shell's "Open database..." closes the project before it opens the other database.
+            _host.Reopen();
             Assert.Empty(_host.Ui(() => Presenter.CustomOverlaysManager.CustomOverlays));
             Assert.DoesNotContain("Aerial", _host.Ui(() => ActiveModel.OverlaysDisplayOrder.ToList()));
+            // The next project brings a custom layer of the same name.
+            FireSymbology("topic://Symbology/SymbologySettingModified", Image("Aerial"));
+            var drawn = _host.Ui(() => _host.Map.Overlays.ToList());
+            Assert.Contains(_host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Aerial")), drawn);
+            Assert.DoesNotContain(overlays[1], drawn);
+            Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
             Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
         }
 
@@ -271,25 +277,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
 
             _host.Reopen();
-        }
-
-        [Fact]
-        public void AnotherProjectDrawsItsCustomLayerOfTheSameNameAndNotTheFirstProjectsOthers()
-        {
-            _host.Reopen();
-            var file = System.IO.Path.GetTempFileName() + ".png";
-            using (var image = new Bitmap(8, 8))
-                image.Save(file);
-            foreach (var name in new[] { "Aerial", "Scan" })
-                FireSymbology("topic://Symbology/SymbologySettingModified", new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = name, FileName = file });
-            var scan = _host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Scan"));
-            // The shell's "Open database..." closes the project before it opens the other database.
-            _host.Reopen();
-            FireSymbology("topic://Symbology/SymbologySettingModified", new ImageSymbology { LayerCatogary = LayerCatogary.CSImageTile, NodeKeyName = "Aerial", FileName = file });
-            var overlays = _host.Ui(() => _host.Map.Overlays.ToList());
-            Assert.Contains(_host.Ui(() => Presenter.CustomOverlaysManager.GetTargetOverlay("Aerial")), overlays);
-            Assert.DoesNotContain(scan, overlays);
-            Fire("topic://Shell/ProjectClosing", _host.Shell, EventArgs.Empty);
         }
 
         /// <summary>An editor that asks the map for a node and takes the replies sent to it.</summary>

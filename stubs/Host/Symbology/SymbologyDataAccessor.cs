@@ -1,5 +1,6 @@
 // Stand-in for the symbology module's service (LANNOLOR.Welrilio.Symbology.Interface.Services): symbology nodes
-// kept in memory; a new project's defaults: one single symbol for each database layer of the CS map.
+// kept in memory; a new project's defaults: one single symbol for each database layer and each boundary layer of
+// the CS map (the map draws the boundary layers beneath the database layers, so their points and lines are wider).
 namespace LANNOLOR.Welrilio.Symbology.Interface.Services
 {
     using System.Collections.Generic;
@@ -29,15 +30,21 @@ namespace LANNOLOR.Welrilio.Symbology.Interface.Services
             foreach (var layer in new[] { "LoadPointsConnLayer", "StationsConnLayer", "CatchConnsLayer" })
                 AddDefault(layer, new SymbologyPolylineFeatureStyle { LineColor = Color.Gray, LineWidth = 1 });
             AddDefault("CatchmentsLayer", new SymbologyPolygonFeatureStyle());
+            foreach (var layer in new[] { "boundaryRainfallLayer", "boundaryEvapoTransLayer", "boundaryAirTempLayer", "boundaryCatchDischargeLayer", "boundaryCatchDischgAreaLayer", "boundaryCatchDischgPELayer" })
+                AddDefault(layer, new SymbologyPolygonFeatureStyle(), LayerCatogary.CSBoundary);
+            foreach (var layer in new[] { "boundaryLoadPointDischarge", "boundaryLoadPointDischargePerUnit", "boundaryInflowToNodeLayer", "boundaryOutletWLLayer", "boundaryExfiltrationFromNodeLayer" })
+                AddDefault(layer, new SymbologyPointFeatureStyle { Size = 16 }, LayerCatogary.CSBoundary);
+            foreach (var layer in new[] { "boundaryInflowToLinkLayer", "boundaryExfiltrationFromLinkLayer" })
+                AddDefault(layer, new SymbologyPolylineFeatureStyle { LineWidth = 6 }, LayerCatogary.CSBoundary);
         }
 
         public Dictionary<string, IProjectData> Nodes { get; } = new Dictionary<string, IProjectData>();
 
-        private void AddDefault(string layer, ISymbologyFeatureStyle style)
+        private void AddDefault(string layer, ISymbologyFeatureStyle style, LayerCatogary category = LayerCatogary.CSDbLayer)
         {
             Nodes.Add(layer, new ProjectSymbologyData
             {
-                LayerCatogary = LayerCatogary.CSDbLayer, NodeKeyName = layer, NodeTitle = layer,
+                LayerCatogary = category, NodeKeyName = layer, NodeTitle = layer,
                 SymbologyType = SymbologyOption.SingleSymbol, FeatureStyle = style
             });
         }

@@ -95,6 +95,35 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             return false;
         }
 
+        /// <summary>Opens a fresh copy of the sample database with the sample's flooding data, as when a project is opened.</summary>
+        public void FreshFlooding()
+        {
+            Ui(() => Shell.LoadFloodingData());
+            Reopen();
+        }
+
+        /// <summary>Clicks the ribbon button with the hint (captions such as "Select" are on several pages).</summary>
+        public void ClickHint(string hint)
+        {
+            Ui(() => Controls(Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == hint && i.Available).PerformClick());
+        }
+
+        /// <summary>Chooses the item with the text in the ribbon combo box that offers it.</summary>
+        public void Choose(string text)
+        {
+            Ui(() =>
+            {
+                var box = Controls(Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
+                box.SelectedItem = box.Items.Cast<object>().Single(i => i.ToString() == text);
+            });
+        }
+
+        /// <summary>Sets the 2D domain type as the flooding module does (1-3 grids, 4 flexible mesh).</summary>
+        public void SetDomainType(int type)
+        {
+            Ui(() => Shell.Flooding.Data.Domain2DType = type);
+        }
+
         /// <summary>The map control of the map view.</summary>
         public WinformsMap Map
         {

@@ -25,14 +25,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         /// <summary>Leaves the host on the sample's flooding data.</summary>
-        public void Dispose() => Fresh();
-
-        /// <summary>Opens a fresh copy of the sample database with the sample's flooding data, as when a project is opened.</summary>
-        private void Fresh()
-        {
-            _host.Ui(() => _host.Shell.LoadFloodingData());
-            _host.Reopen();
-        }
+        public void Dispose() => _host.FreshFlooding();
 
         /// <summary>Clicks the ribbon check box with the caption, as the user does.</summary>
         private void Toggle(string caption)
@@ -45,32 +38,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             });
         }
 
-        /// <summary>Clicks the ribbon button with the hint (captions such as "Select" are on several pages).</summary>
-        private void ClickHint(string hint)
-        {
-            _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == hint && i.Available).PerformClick());
-        }
-
-        /// <summary>Chooses the item with the text in the ribbon combo box that offers it.</summary>
-        private void Choose(string text)
-        {
-            _host.Ui(() =>
-            {
-                var box = HostFixture.Controls(_host.Shell).OfType<ComboBox>().Single(b => b.Items.Cast<object>().Any(i => i.ToString() == text));
-                box.SelectedItem = box.Items.Cast<object>().Single(i => i.ToString() == text);
-            });
-        }
-
         /// <summary>The items of the ribbon combo box that offers the item with the text.</summary>
         private string[] ComboItems(string text)
         {
             return _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()).ToArray()).Single(i => i.Contains(text)));
-        }
-
-        /// <summary>Sets the 2D domain type as the flooding module does (1-3 grids, 4 flexible mesh).</summary>
-        private void SetDomainType(int type)
-        {
-            _host.Ui(() => _host.Shell.Flooding.Data.Domain2DType = type);
         }
 
         private FloodingMapManager Flooding => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager;
@@ -88,7 +59,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J64TheDisplayTogglesShowAndHideTheDomainAndItsDefinitionItems()
         {
-            Fresh();
+            _host.FreshFlooding();
             Toggle("Show mesh");
             Assert.False(_host.Ui(() => Flooding.GridOverlay.IsVisible || Flooding.MeshOverlay.IsVisible));
             Toggle("Show definition items");
@@ -102,7 +73,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J65TheGridExtentIsSelectedDrawnAndEditedOnTheMap()
         {
-            Fresh();
+            _host.FreshFlooding();
             var grid = _host.Shell.Flooding.GridDefinition;
             _host.Events.Clear();
             _host.Click("Select grid extent");
@@ -133,79 +104,79 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J66MeshDefinitionArcsAndLocalAreasAreSelectedAddedEditedAndDeleted()
         {
-            Fresh();
-            SetDomainType(4);
+            _host.FreshFlooding();
+            _host.SetDomainType(4);
             var mesh = _host.Shell.Flooding.MeshDefinition;
             _host.Events.Clear();
             Assert.True(_host.Ui(() => _host.Map.Overlays.Contains("MeshArcsOverlay") && _host.Map.Overlays.Contains("MeshLocalAreasOverlay")));
-            Choose("Arcs");
-            ClickHint("Select mesh definition items");
+            _host.Choose("Arcs");
+            _host.ClickHint("Select mesh definition items");
             _host.MouseClick(500050, 6200300);
             Assert.Same(mesh.Arcs["Arc_1"], ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
 
-            ClickHint("Add mesh definition items");
+            _host.ClickHint("Add mesh definition items");
             _host.MouseClick(500350, 6200050);
             _host.MouseDoubleClick(500350, 6200450);
             var arc = mesh.Arcs.Values.Single(a => a.Id != "Arc_1" && a.Id != "Arc_2");
             Near(new[] { 500350.0, 6200050, 500350, 6200450 }, arc.First.X, arc.First.Y, arc.Last.X, arc.Last.Y);
             Assert.True(_host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Contains(arc.Id)));
 
-            ClickHint("Edit definition items");
+            _host.ClickHint("Edit definition items");
             _host.MouseClick(500350, 6200250);
             _host.MouseDrag(500350, 6200450, 500400, 6200450);
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
             Near(new[] { 500400.0, 6200450 }, mesh.Arcs[arc.Id].Last.X, mesh.Arcs[arc.Id].Last.Y);
 
-            ClickHint("Delete mesh definition items");
+            _host.ClickHint("Delete mesh definition items");
             _host.MouseClick(500000, 6200000);
             _host.MouseClick(500375, 6200250);
             Assert.Null(mesh.Arcs[arc.Id]);
             Assert.False(_host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Contains(arc.Id)));
             Assert.Equal(2, mesh.Arcs.Values.Count());
 
-            Choose("Mark local area");
-            ClickHint("Add mesh definition items");
+            _host.Choose("Mark local area");
+            _host.ClickHint("Add mesh definition items");
             _host.MouseClick(500200, 6200200);
             var area = mesh.PolygonIdentifiers.Values.Single(a => a.Id != "Area_1");
             Near(new[] { 500200.0, 6200200 }, area.X, area.Y);
             Assert.Contains(InMemOps(), o => o.Operation == InMemObjOperation.Add && ((object[])o.InMemObjects)[0] == area);
 
-            ClickHint("Edit definition items");
+            _host.ClickHint("Edit definition items");
             _host.MouseClick(500200, 6200200);
             _host.MouseDrag(500200, 6200200, 500250, 6200300);
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
             Near(new[] { 500250.0, 6200300 }, area.X, area.Y);
 
-            ClickHint("Delete mesh definition items");
+            _host.ClickHint("Delete mesh definition items");
             _host.MouseClick(500250, 6200300);
             Assert.False(mesh.PolygonIdentifiers.ContainsKey(area.Id));
             Assert.Equal(1, _host.Ui(() => Flooding.MeshLocalAreasLayer.InternalFeatures.Count));
-            SetDomainType(1);
+            _host.SetDomainType(1);
             _host.Click("Pan Map");
         }
 
         [Fact]
         public void J67GeneratingTheDomainDrawsTheGridOrTheMeshOfTheFloodingGenerator()
         {
-            Fresh();
+            _host.FreshFlooding();
             _host.Click("Generate domain");
             Assert.Equal(61 + 41, _host.Ui(() => Flooding.GridLayer.InternalFeatures.Count));
 
-            SetDomainType(4);
+            _host.SetDomainType(4);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
             var mesh = _host.Shell.Flooding.MdfContainer.MeshTopoData;
             Assert.Equal(mesh.MeshElemFaces.Count, _host.Ui(() => Flooding.MeshLayer.InternalFeatures.Count));
             Assert.True(_host.Ui(() => _host.Map.Overlays.Contains("MeshOverlay")));
-            SetDomainType(1);
+            _host.SetDomainType(1);
             _host.Click("Pan Map");
         }
 
         [Fact]
         public void J68SelectingADomainNodePublishesTheMeshNode()
         {
-            Fresh();
-            SetDomainType(4);
+            _host.FreshFlooding();
+            _host.SetDomainType(4);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
             var node = _host.Shell.Flooding.MdfContainer.MeshTopoData.Nodes.Values.First(n => n.X > 500200 && n.Y > 6200200);
@@ -216,20 +187,20 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseClick(node.X, node.Y);
             Assert.Same(node, ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
             Assert.Equal(1, _host.Ui(() => Flooding.DomainDefinitionSelectionLayer.InternalFeatures.Count));
-            SetDomainType(1);
+            _host.SetDomainType(1);
             _host.Click("Pan Map");
         }
 
         [Fact]
         public void AMeshGeneratedFromArcsEnclosingNothingClearsTheMeshAndItsNodes()
         {
-            Fresh();
-            SetDomainType(4);
+            _host.FreshFlooding();
+            _host.SetDomainType(4);
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
             var node = _host.Shell.Flooding.MdfContainer.MeshTopoData.Nodes.Values.First(n => n.X > 500200 && n.Y > 6200200);
-            Choose("Arcs");
-            ClickHint("Delete mesh definition items");
+            _host.Choose("Arcs");
+            _host.ClickHint("Delete mesh definition items");
             _host.MouseClick(500650, 6200250);
             Assert.Null(_host.Shell.Flooding.MeshDefinition.Arcs["Arc_2"]);
             _host.Click("Generate domain");
@@ -239,43 +210,43 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Select domain node");
             _host.MouseClick(node.X, node.Y);
             Assert.Equal(0, InMemOps().Length);
-            SetDomainType(1);
+            _host.SetDomainType(1);
             _host.Click("Pan Map");
         }
 
         [Fact]
         public void J69GridBoundariesAreAddedSelectedEditedAndDeleted()
         {
-            Fresh();
+            _host.FreshFlooding();
             _host.Click("Generate domain");
             var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
             _host.Events.Clear();
-            Choose("Discharge");
-            ClickHint("Add boundary");
+            _host.Choose("Discharge");
+            _host.ClickHint("Add boundary");
             _host.MouseDrag(500300, 6200150, 500300, 6200250);
             var line = boundaries.Single().Value;
             Assert.Equal(Boundary2DType.SourceDischarge, line.BndType);
             Near(new[] { 500300.0, 6200150, 500300, 6200250 }, line.FromX, line.FromY, line.ToX, line.ToY);
-            Choose("Point source");
+            _host.Choose("Point source");
             _host.MouseClick(500500, 6200350);
             var point = boundaries.Single(b => b.Value.BndType == Boundary2DType.PointSource).Value;
             Near(new[] { 500500.0, 6200350 }, point.SourceX, point.SourceY);
-            Choose("Distributed source");
+            _host.Choose("Distributed source");
             _host.MouseClick(500100, 6200300);
             _host.MouseClick(500200, 6200300);
             _host.MouseDoubleClick(500200, 6200400);
             var polygon = boundaries.Single(b => b.Value.BndType == Boundary2DType.DistributedSource).Value;
-            Choose("Q/H relation");
+            _host.Choose("Q/H relation");
             _host.MouseDrag(500400, 6200150, 500400, 6200250);
             Assert.Equal(3, boundaries.Count());
             Assert.Equal(new[] { line.Id, point.Id, polygon.Id }.OrderBy(i => i), _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Select(f => f.Id).OrderBy(i => i).ToArray()));
             Assert.Equal(3, InMemOps().Count(o => o.Operation == InMemObjOperation.Add));
 
-            ClickHint("Select boundary");
+            _host.ClickHint("Select boundary");
             _host.MouseClick(500300, 6200200);
             Assert.Same(line, ((object[])InMemOps().Single(o => o.Operation == InMemObjOperation.EditSelectFeatures).InMemObjects)[0]);
 
-            ClickHint("Edit boundary");
+            _host.ClickHint("Edit boundary");
             _host.MouseClick(500300, 6200200);
             _host.MouseDrag(500300, 6200250, 500350, 6200300);
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
@@ -285,7 +256,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
             Near(new[] { 500550.0, 6200300 }, point.SourceX, point.SourceY);
 
-            ClickHint("Delete boundary");
+            _host.ClickHint("Delete boundary");
             _host.MouseClick(500550, 6200300);
             Assert.Null(boundaries[point.Id]);
             Assert.False(_host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Contains(point.Id)));
@@ -295,7 +266,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void J70TheMapFollowsChangesMadeInTheFloodingData()
         {
-            Fresh();
+            _host.FreshFlooding();
             var flooding = _host.Shell.Flooding;
             Assert.Contains("M2DDischarge", ((Navigator.Interface.Services.SetupDataAccessor)_host.Shell.RootWorkItem.Services.Get<Navigator.Interface.Services.ISetupDataAccessor>()).VisibleNodes);
             var center = _host.Ui(() => _host.Map.CurrentExtent.GetCenterPoint());
@@ -313,8 +284,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Arc_1" }, _host.Ui(() => Flooding.MeshArcsLayer.InternalFeatures.Select(f => f.Id).ToArray()));
             Assert.Equal(500300, _host.Ui(() => ((PointShape)Flooding.MeshLocalAreasLayer.InternalFeatures.Single().GetShape()).X));
 
-            Choose("Discharge");
-            ClickHint("Add boundary");
+            _host.Choose("Discharge");
+            _host.ClickHint("Add boundary");
             _host.MouseDrag(500300, 6200150, 500300, 6200250);
             var line = flooding.M21Container.Boundaries.Single().Value;
             _host.Click("Pan Map");
@@ -329,31 +300,31 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void FlexibleMeshBoundariesLieOnTheMeshPeripheryAndTheTypeComboOffersClosed()
         {
-            Fresh();
+            _host.FreshFlooding();
             Assert.DoesNotContain("Closed", ComboItems("Discharge"));
-            SetDomainType(4);
+            _host.SetDomainType(4);
             Assert.Contains("Closed", ComboItems("Discharge"));
             _host.Click("Generate domain");
             Assert.True(_host.WaitUntil(() => Flooding.MeshLayer.InternalFeatures.Count > 0));
             var ring = _host.Shell.Flooding.MdfContainer.MeshTopoData.MeshDomainPeripheryNodes[0];
             var boundaries = _host.Shell.Flooding.M21FMContainer.Boundaries;
-            Choose("Discharge");
-            ClickHint("Add boundary");
+            _host.Choose("Discharge");
+            _host.ClickHint("Add boundary");
             _host.MouseDrag(ring[2].X, ring[2].Y, ring[5].X, ring[5].Y);
             var line = boundaries.Single().Value;
             Assert.Equal(ring.Skip(2).Take(4), line.Location);
-            Choose("Point source");
+            _host.Choose("Point source");
             _host.MouseClick(500300, 6200300);
             var point = boundaries.Single(b => b.Value.BndType == Boundary2DType.PointSource).Value;
             Near(new[] { 500300.0, 6200300 }, point.SourceX, point.SourceY);
-            Choose("Distributed source");
+            _host.Choose("Distributed source");
             _host.MouseClick(500100, 6200300);
             _host.MouseClick(500200, 6200300);
             _host.MouseDoubleClick(500200, 6200400);
             var polygon = boundaries.Single(b => b.Value.BndType == Boundary2DType.DistributedSource).Value;
             Assert.True(_host.Ui(() => Flooding.MeshBoundary2DLayer.InternalFeatures.Contains(polygon.Id)));
 
-            ClickHint("Edit boundary");
+            _host.ClickHint("Edit boundary");
             _host.MouseClick(500150, 6200300);
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
             _host.MouseClick(ring[3].X, ring[3].Y);
@@ -365,12 +336,12 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseClick(500000, 6200000, MouseButtons.Right);
             Near(new[] { 500350.0, 6200250 }, point.SourceX, point.SourceY);
 
-            ClickHint("Delete boundary");
+            _host.ClickHint("Delete boundary");
             _host.MouseClick(ring[4].X, ring[4].Y);
             _host.MouseClick(500150, 6200300);
             Assert.Equal(new[] { point.Id }, boundaries.Select(b => b.Key).ToArray());
             Assert.Equal(new[] { point.Id }, _host.Ui(() => Flooding.MeshBoundary2DLayer.InternalFeatures.Select(f => f.Id).ToArray()));
-            SetDomainType(1);
+            _host.SetDomainType(1);
             _host.Click("Pan Map");
         }
 
@@ -380,21 +351,21 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData(4, false)]
         public void TheDomainTypeEnablesEitherTheGridOrTheMeshDefinitionTools(int domainType, bool grid)
         {
-            Fresh();
-            SetDomainType(domainType);
+            _host.FreshFlooding();
+            _host.SetDomainType(domainType);
             var enabled = _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
                 .Where(i => i.Available && i.Enabled).Select(i => i.ToolTipText).ToList());
             Assert.Equal(grid, enabled.Contains("Draw grid extent"));
             Assert.Equal(grid, enabled.Contains("Edit grid extent"));
             Assert.Equal(!grid, enabled.Contains("Add mesh definition items"));
             Assert.Equal(!grid, enabled.Contains("Mesh definition item type"));
-            SetDomainType(1);
+            _host.SetDomainType(1);
         }
 
         [Fact]
         public void AnInvalidGridDefinitionLeavesNoExtentAndDisablesGeneration()
         {
-            Fresh();
+            _host.FreshFlooding();
             _host.Ui(() => _host.Shell.Flooding.GridDefinition.UpperRightEasting = 500000);
             Assert.Equal(0, _host.Ui(() => Flooding.GridExtentLayer.InternalFeatures.Count));
             Assert.False(_host.Ui(() => HostFixture.Controls(_host.Shell).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Generate domain").Enabled));
@@ -403,10 +374,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void AGridPointBoundaryMovedInTheFloodingDataIsRedrawnAndCanBeDeleted()
         {
-            Fresh();
+            _host.FreshFlooding();
             var boundaries = _host.Shell.Flooding.M21Container.Boundaries;
-            Choose("Point source");
-            ClickHint("Add boundary");
+            _host.Choose("Point source");
+            _host.ClickHint("Add boundary");
             _host.MouseClick(500500, 6200350);
             var point = boundaries.Single().Value;
             _host.Ui(() =>
@@ -415,7 +386,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 point.PushTransactionEndNotification("SourceX");
             });
             Assert.Equal(500550, _host.Ui(() => ((PointShape)Flooding.GridBoundary2DLayer.InternalFeatures[point.Id].GetShape()).X));
-            ClickHint("Delete boundary");
+            _host.ClickHint("Delete boundary");
             _host.MouseClick(500550, 6200350);
             Assert.Empty(boundaries);
             Assert.Equal(0, _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Count));

@@ -236,8 +236,6 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseClick(500200, 6200300);
             _host.MouseDoubleClick(500200, 6200400);
             var polygon = boundaries.Single(b => b.Value.BndType == Boundary2DType.DistributedSource).Value;
-            _host.Choose("Q/H relation");
-            _host.MouseDrag(500400, 6200150, 500400, 6200250);
             Assert.Equal(3, boundaries.Count());
             Assert.Equal(new[] { line.Id, point.Id, polygon.Id }.OrderBy(i => i), _host.Ui(() => Flooding.GridBoundary2DLayer.InternalFeatures.Select(f => f.Id).OrderBy(i => i).ToArray()));
             Assert.Equal(3, InMemOps().Count(o => o.Operation == InMemObjOperation.Add));

@@ -521,9 +521,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             switch (action)
             {
                 case FloodingDataChangedAction.Insert:
+                case FloodingDataChangedAction.InsertNewMemoryObj:
                     AddBoundaryToLayer(boundary);
                     break;
                 case FloodingDataChangedAction.Delete:
+                case FloodingDataChangedAction.DeleteMemoryObj:
                     GridBoundary2DLayer.InternalFeatures.Remove(boundary.Id);
                     if (Boundary2DSelectionLayer.InternalFeatures.Contains(boundary.Id))
                     {
@@ -547,10 +549,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             switch (action)
             {
                 case FloodingDataChangedAction.Insert:
+                case FloodingDataChangedAction.InsertNewMemoryObj:
                     MapToolInMemLayerInteractiveBase.FireInMemObjOperation(InMemObjOperation.AddOrUpdate,
                         boundary);
                     break;
                 case FloodingDataChangedAction.Delete:
+                case FloodingDataChangedAction.DeleteMemoryObj:
                 // Reset never changes the grid boundary layer above, but it still removes the
                 // boundary from the in-memory holders.
                 case FloodingDataChangedAction.Reset:
@@ -572,9 +576,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             switch (action)
             {
                 case FloodingDataChangedAction.Insert:
+                case FloodingDataChangedAction.InsertNewMemoryObj:
                     AddBoundaryToLayer(boundary);
                     break;
                 case FloodingDataChangedAction.Delete:
+                case FloodingDataChangedAction.DeleteMemoryObj:
                     // Remove is only attempted when the layer has features. On an empty layer the
                     // selection highlight is therefore also left untouched.
                     if (MeshBoundary2DLayer.InternalFeatures.Count > 0)
@@ -606,10 +612,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             switch (action)
             {
                 case FloodingDataChangedAction.Insert:
+                case FloodingDataChangedAction.InsertNewMemoryObj:
                     MapToolInMemLayerInteractiveBase.FireInMemObjOperation(InMemObjOperation.AddOrUpdate,
                         boundary);
                     break;
                 case FloodingDataChangedAction.Delete:
+                case FloodingDataChangedAction.DeleteMemoryObj:
                 case FloodingDataChangedAction.Reset:
                     MapToolInMemLayerInteractiveBase.FireInMemObjOperation(InMemObjOperation.Remove,
                         boundary);
@@ -664,9 +672,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
 
         /// <summary>
         /// Weir, pump, hydraulic-connection, side-weir, side-pipe, discharge and water-level boundaries
-        /// become a two-point line from (FromX, FromY) to (ToX, ToY). A point boundary uses
-        /// SourceX/SourceY. Polygon boundaries collect their vertices but build no shape, so they are
-        /// never added to the layer.
+        /// become a two-point line from (FromX, FromY) to (ToX, ToY). A point or Q/H boundary uses
+        /// SourceX/SourceY. A polygon boundary becomes a polygon of its LocationList.
         /// </summary>
         private void AddBoundaryToLayer(IM21Boundary boundary)
         {
@@ -685,6 +692,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                     vertexList.Add(new Vertex(boundary.ToX, boundary.ToY));
                     shape = new LineShape(vertexList) { Id = boundary.Id };
                     break;
+                case Boundary2DType.QH_Radiation:
                 case Boundary2DType.Point:
                     shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY)) { Id = boundary.Id };
                     break;
@@ -693,6 +701,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                     {
                         vertexList.Add(new Vertex(boundary.LocationList[i].X, boundary.LocationList[i].Y));
                     }
+                    shape = new PolygonShape(new RingShape(vertexList)) { Id = boundary.Id };
                     break;
             }
             if (shape != null)
@@ -704,8 +713,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
         }
 
         /// <summary>
-        /// Unlike the grid overload, this one also handles Trunk_Sewer and builds polygons. A
-        /// boundary whose Location is null is skipped entirely, and its types leave no feature.
+        /// Unlike the grid overload, this one also handles Trunk_Sewer and Closed lines. A line or
+        /// polygon boundary whose Location is null is skipped entirely, and leaves no feature.
         /// </summary>
         private void AddBoundaryToLayer(IM21FMBoundary boundary)
         {
@@ -721,6 +730,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 case Boundary2DType.Trunk_Sewer:
                 case Boundary2DType.Discharge:
                 case Boundary2DType.WaterLevel:
+                case Boundary2DType.Closed:
                     if (boundary.Location == null) return;
                     for (int i = 0; i < boundary.Location.Length; i++)
                     {
@@ -728,6 +738,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                     }
                     shape = new LineShape(vertexList) { Id = boundary.Id };
                     break;
+                case Boundary2DType.QH_Radiation:
                 case Boundary2DType.Point:
                     shape = new PointShape(new Vertex(boundary.SourceX, boundary.SourceY)) { Id = boundary.Id };
                     break;

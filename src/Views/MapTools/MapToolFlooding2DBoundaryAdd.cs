@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using LANNOLOR.Welrilio.MapView.Interface;
 using LANNOLOR.Welrilio.MapView.Views.Overlays;
@@ -7,6 +8,7 @@ using ThinkGeo.MapSuite.DesktopEdition;
 using LANNOLOR.Flooding.Interface.DataModule;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 {
@@ -41,8 +43,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             if (snappingFeatureLayer.InternalFeatures.Count > 0)
                 ((SnapToLayerTrackInteractiveOverlay)MapToolBase.MapCtrl.TrackOverlay).ToSnapOverlays = new List<FeatureLayer>() { snappingFeatureLayer };
 
-            // Line-type boundaries are drawn as a single straight segment, sources as a point and
-            // inflow areas as a polygon; TrackEnded casts the shape according to this choice.
+            // Line-type boundaries are drawn as a single straight segment, sources and Q/H relations
+            // as a point and inflow areas as a polygon; TrackEnded casts the shape according to this
+            // choice.
             switch (MapToolFloodingBoundaryType.BoundaryType)
             {
                 case Boundary2DType.NormalDepth:
@@ -51,8 +54,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 case Boundary2DType.Wave:
                 case Boundary2DType.NautilusFile:
                 case Boundary2DType.WaterLevel:
+                case Boundary2DType.Closed:
                     MapToolBase.MapCtrl.TrackOverlay.TrackMode = TrackMode.StraightLine;
                     break;
+                case Boundary2DType.QH_Radiation:
                 case Boundary2DType.Source:
                     MapToolBase.MapCtrl.TrackOverlay.TrackMode = TrackMode.Point;
                     break;
@@ -164,6 +169,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                     case Boundary2DType.Wave:
                     case Boundary2DType.NautilusFile:
                     case Boundary2DType.WaterLevel://1D-2D bnds
+                    case Boundary2DType.Closed:
                         var lineShape = (LineShape)e.TrackShape;
                         // Only the two end vertices of the straight line are used; mesh nodes
                         // between them become the boundary location and its displayed line.
@@ -184,6 +190,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             trackShape = bndLine;
                         }
                         break;
+                    case Boundary2DType.QH_Radiation:
                     case Boundary2DType.Source://point bnds
                         var pointShape = (PointShape)e.TrackShape;
                         trackShape = pointShape;
@@ -193,10 +200,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         fmBnd.SourceY = pointShape.Y;
                         break;
                     case Boundary2DType.InflowPolygon://polygon bnds
-                        // As on the grid, an inflow polygon gets a boundary record with its type only.
+                        // As on the grid, an inflow polygon gets a boundary record with its type and
+                        // the vertices of its ring.
                         trackShape = e.TrackShape as PolygonShape;
                         fmBnd = MapToolBase.floodingService.M21FMContainer.Boundaries.CreateItemObj(e.TrackShape.Id);
                         fmBnd.BndType = MapToolFloodingBoundaryType.BoundaryType;
+                        fmBnd.Location = ((PolygonShape)trackShape).OuterRing.Vertices.Select(v => (IMeshNode)new RingVertex { X = v.X, Y = v.Y }).ToArray();
                         break;
                 }
                 MapToolBase.floodingService.FloodingUndoManager.EndDisableUndoRecord();
@@ -211,7 +220,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             else
             {
                 // On the grid a boundary record is always created and added, including for inflow
-                // polygons which get only a type.
+                // polygons, which keep the vertices of their ring.
                 IM21Boundary grdBnd = MapToolBase.floodingService.M21Container.Boundaries.CreateItemObj(e.TrackShape.Id);
                 MapToolBase.floodingService.FloodingUndoManager.BeginDisableUndoRecord();
                 grdBnd.BndType = MapToolFloodingBoundaryType.BoundaryType;
@@ -232,6 +241,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         grdBnd.ToY = lineShape.Vertices[1].Y;
                         trackShape = lineShape;
                         break;
+                    case Boundary2DType.QH_Radiation:
                     case Boundary2DType.Source://point bnds
                         var pointShape = (PointShape)e.TrackShape;
                         trackShape = pointShape;
@@ -241,6 +251,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         break;
                     case Boundary2DType.InflowPolygon://polygon bnds
                         trackShape = e.TrackShape;
+                        foreach (Vertex vertex in ((PolygonShape)trackShape).OuterRing.Vertices)
+                            grdBnd.LocationList.Add(new Coordinate(vertex.X, vertex.Y));
                         break;
                 }
                 MapToolBase.floodingService.FloodingUndoManager.EndDisableUndoRecord();
@@ -290,6 +302,14 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         protected override void CommitEditing()
         {
             //do nothing here
+        }
+
+        /// <summary>A vertex of a drawn polygon boundary, kept in the mesh boundary's location.</summary>
+        private class RingVertex : IMeshNode
+        {
+            public double X { get; set; }
+
+            public double Y { get; set; }
         }
     }
 }

@@ -388,10 +388,11 @@ namespace LANNOLOR.Welrilio.Flooding
             return item;
         }
 
+        /// <summary>Removes the identifier, raised as a Reset of the identifiers (with the removed one), as the map takes a removal.</summary>
         public void RemoveIdentifier(string id)
         {
             if (_items.TryGetValue(id, out var item) && _items.Remove(id))
-                _owner.Raise(this, FloodingDataChangedAction.Delete, null, item);
+                _owner.Raise(this, FloodingDataChangedAction.Reset, null, item);
         }
 
         internal void Changed(PolygonIdentifier item, string name) =>
@@ -452,7 +453,10 @@ namespace LANNOLOR.Welrilio.Flooding
         public void PushTransactionEndNotification(string name) => Changed(this, name);
     }
 
-    /// <summary>Boundaries by id, raising BoundaryDataChanged with the list as sender.</summary>
+    /// <summary>
+    /// Boundaries by id, raising BoundaryDataChanged with the list as sender; a whole boundary added or removed is
+    /// raised as InsertNewMemoryObj or DeleteMemoryObj.
+    /// </summary>
     public class BoundaryList<T> : IEnumerable<KeyValuePair<string, T>>
         where T : class, IHasId
     {
@@ -471,13 +475,13 @@ namespace LANNOLOR.Welrilio.Flooding
         public void AddBoundary(T boundary)
         {
             _items[boundary.Id] = boundary;
-            Raise(FloodingDataChangedAction.Insert, null, boundary);
+            Raise(FloodingDataChangedAction.InsertNewMemoryObj, null, boundary);
         }
 
         public void RemoveBoundary(string id)
         {
             if (_items.TryGetValue(id, out var item) && _items.Remove(id))
-                Raise(FloodingDataChangedAction.Delete, null, item);
+                Raise(FloodingDataChangedAction.DeleteMemoryObj, null, item);
         }
 
         public IEnumerator<KeyValuePair<string, T>> GetEnumerator() => _items.ToList().GetEnumerator();

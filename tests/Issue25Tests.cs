@@ -25,15 +25,15 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private FloodingMapManager Flooding => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager;
 
-        /// <summary>Whether the boundary-visualization layer, drawn as the map draws it, colours the map point.</summary>
-        private bool Drawn(string layer, double x, double y) => _host.Ui(() =>
+        /// <summary>Whether the layer, drawn as the map draws it, colours the map point.</summary>
+        private bool Drawn(Func<Layer> layer, double x, double y) => _host.Ui(() =>
         {
             var map = _host.Map;
             using (var bitmap = new System.Drawing.Bitmap(map.Width, map.Height))
             {
                 var canvas = new GdiPlusGeoCanvas();
                 canvas.BeginDrawing(bitmap, map.CurrentExtent, map.MapUnit);
-                ActiveModel.MapPresenter.CsMapManager.BoundaryVisulization.GetTargetLayer(layer).Draw(canvas, new Collection<SimpleCandidate>());
+                layer().Draw(canvas, new Collection<SimpleCandidate>());
                 canvas.EndDrawing();
                 var point = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
                 return bitmap.GetPixel((int)point.X, (int)point.Y).A > 0;
@@ -46,10 +46,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Reopen();
             _host.Ui(() => _host.Shell.DataTables["msm_BBoundary"].SetValueByCommand("Inflow_1", "NodeID", "Node_3"));
             _host.Ui(() => _host.Map.ContextMenuStrip.Items.OfType<ToolStripItem>().Single(i => i.Text == "Refresh boundary visualization").PerformClick());
-            Assert.True(Drawn("boundaryInflowToNodeLayer", 500300, 6200350));
-            Assert.False(Drawn("boundaryInflowToNodeLayer", 500100, 6200400));
-            Assert.True(Drawn("boundaryInflowToLinkLayer", 500150, 6200390));
-            Assert.True(Drawn("boundaryRainfallLayer", 500150, 6200350));
+            Layer Visualization(string layer) => ActiveModel.MapPresenter.CsMapManager.BoundaryVisulization.GetTargetLayer(layer);
+            Assert.True(Drawn(() => Visualization("boundaryInflowToNodeLayer"), 500300, 6200350));
+            Assert.False(Drawn(() => Visualization("boundaryInflowToNodeLayer"), 500100, 6200400));
+            Assert.True(Drawn(() => Visualization("boundaryInflowToLinkLayer"), 500150, 6200390));
+            Assert.True(Drawn(() => Visualization("boundaryRainfallLayer"), 500150, 6200350));
         }
 
         [Fact]
@@ -106,6 +107,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 HostFixture.Near(500200, box.LowerRightPoint.X, 3);
                 HostFixture.Near(6200300, box.LowerRightPoint.Y, 3);
             }
+
+            Assert.True(Drawn(() => Flooding.GridBoundary2DLayer, 500150, 6200350) && Drawn(() => Flooding.MeshBoundary2DLayer, 500150, 6200350));
 
             _host.SetDomainType(1);
         }

@@ -1,6 +1,6 @@
 // Stand-in for the symbology module's service (LANNOLOR.Welrilio.Symbology.Interface.Services): symbology nodes
 // kept in memory; a new project's defaults: one single symbol for each database layer and each boundary layer of
-// the CS map (the map draws the boundary layers beneath the database layers, so their points and lines are wider).
+// the CS map, and one for the polygons of its 2D boundary layers (the map draws the boundary layers beneath the database layers, so their points and lines are wider).
 namespace LANNOLOR.Welrilio.Symbology.Interface.Services
 {
     using System.Collections.Generic;
@@ -36,6 +36,8 @@ namespace LANNOLOR.Welrilio.Symbology.Interface.Services
                 AddDefault(layer, new SymbologyPointFeatureStyle { Size = 16 }, LayerCatogary.CSBoundary);
             foreach (var layer in new[] { "boundaryInflowToLinkLayer", "boundaryExfiltrationFromLinkLayer" })
                 AddDefault(layer, new SymbologyPolylineFeatureStyle { LineWidth = 6 }, LayerCatogary.CSBoundary);
+            foreach (var layer in new[] { "GridBoundary2DOverlay", "MeshBoundary2DOverlay" })
+                AddDefault(layer, new SymbologyPolygonFeatureStyle(), LayerCatogary.Flooding2D);
         }
 
         public Dictionary<string, IProjectData> Nodes { get; } = new Dictionary<string, IProjectData>();

@@ -269,6 +269,21 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
         }
 
+        /// <summary>Whether the layer, drawn as the map draws it, colours the map point.</summary>
+        public bool Drawn(Func<Layer> layer, double x, double y) => Ui(() =>
+        {
+            var map = Map;
+            using (var bitmap = new System.Drawing.Bitmap(map.Width, map.Height))
+            {
+                var canvas = new GdiPlusGeoCanvas();
+                canvas.BeginDrawing(bitmap, map.CurrentExtent, map.MapUnit);
+                layer().Draw(canvas, new System.Collections.ObjectModel.Collection<SimpleCandidate>());
+                canvas.EndDrawing();
+                var point = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
+                return bitmap.GetPixel((int)point.X, (int)point.Y).A > 0;
+            }
+        });
+
         /// <summary>Asserts the actual value is within the tolerance of the expected one.</summary>
         internal static void Near(double expected, double actual, double tolerance = 1)
         {

@@ -29,22 +29,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         /// <summary>Whether the selection layer, drawn as the map draws it, colours the map point.</summary>
-        private bool Highlighted(double x, double y)
-        {
-            return _host.Ui(() =>
-            {
-                var map = _host.Map;
-                using (var bitmap = new System.Drawing.Bitmap(map.Width, map.Height))
-                {
-                    var canvas = new GdiPlusGeoCanvas();
-                    canvas.BeginDrawing(bitmap, map.CurrentExtent, map.MapUnit);
-                    MapToolSelectorBase.MapSelectionLayer.Draw(canvas, new System.Collections.ObjectModel.Collection<SimpleCandidate>());
-                    canvas.EndDrawing();
-                    var point = ExtentHelper.ToScreenCoordinate(map.CurrentExtent, x, y, map.Width, map.Height);
-                    return bitmap.GetPixel((int)point.X, (int)point.Y).A > 0;
-                }
-            });
-        }
+        private bool Highlighted(double x, double y) => _host.Drawn(() => MapToolSelectorBase.MapSelectionLayer, x, y);
 
         private string[] Selected(string table)
         {

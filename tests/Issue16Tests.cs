@@ -264,6 +264,9 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(2, Count("boundaryInflowToLinkLayer"));
             Assert.Equal(1, Count("boundaryOutletWLLayer"));
             Assert.True(Count("boundaryLoadPointDischarge") > 0);
+            // Drawn with the symbology module's symbols for these layers.
+            foreach (var (layer, x, y) in new[] { ("boundaryInflowToNodeLayer", 500100, 6200400), ("boundaryInflowToLinkLayer", 500150, 6200390), ("boundaryRainfallLayer", 500150, 6200350) })
+                Assert.True(_host.Drawn(() => boundaries.GetTargetLayer(layer), x, y), layer);
         }
 
         [Fact]

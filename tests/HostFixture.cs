@@ -193,7 +193,8 @@ namespace LANNOLOR.Welrilio.MapView.Tests
                 Mouse("OnMouseClick", x2, y2, button, 1);
         }
 
-        private void Mouse(string method, double x, double y, MouseButtons button, int clicks)
+        /// <summary>Raises one mouse event (the Control method's name) on the map at world coordinates.</summary>
+        public void Mouse(string method, double x, double y, MouseButtons button, int clicks)
         {
             Ui(() =>
             {

@@ -71,6 +71,10 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             HostFixture.Near(before.LowerLeftPoint.X - 100, after.LowerLeftPoint.X);
             HostFixture.Near(before.LowerLeftPoint.Y + 50, after.LowerLeftPoint.Y);
             HostFixture.Near(before.Width, after.Width);
+            _host.MouseDown(500500, 6200350); // Mono raises a click before the release
+            _host.Mouse("OnMouseClick", 500500, 6200350, MouseButtons.Left, 1);
+            _host.MouseUp(500500, 6200350);
+            HostFixture.Near(500500, Extent().GetCenterPoint().X);
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
                 result.DrawThisOverlay = InteractiveOverlayDrawType.Draw;
             }
 
-            // A click follows a press and a release of this overlay's own, without a drag.
+            // A click follows a press of this overlay's own without a drag: before its release (Mono) or after it.
             _clicked = !_dragged;
             _down = null;
             _rubberEnd = null;
@@ -153,7 +153,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         {
             var result = new InteractiveResult();
             if (PanMode == MapPanMode.SingleClick && interactionArguments.MouseButton == MapMouseButton.Left &&
-                interactionArguments.CurrentExtent != null && _clicked)
+                interactionArguments.CurrentExtent != null && (_clicked || (_down != null && !_dragged)))
             {
                 RectangleShape e = interactionArguments.CurrentExtent;
                 PointShape c = interactionArguments.ToWorld(interactionArguments.ScreenX, interactionArguments.ScreenY);

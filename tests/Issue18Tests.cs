@@ -186,14 +186,23 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         {
             _host.Reopen();
             var accessor = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>());
-            var drawing = _host.Shell.BeginInvoke(new Func<string>(() => accessor.DrawPolygonSelection()));
+            // The user's culture, here a German one, is the same after the selection as before.
+            var drawing = _host.Shell.BeginInvoke(new Func<string>(() =>
+            {
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { return accessor.DrawPolygonSelection() + "|" + System.Threading.Thread.CurrentThread.CurrentCulture.Name; }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            }));
             _host.MouseClick(500100, 6200600);
             _host.MouseClick(500300, 6200600);
             if (cancel)
                 _host.MouseClick(500300, 6200800, MouseButtons.Right);
             else
                 _host.MouseDoubleClick(500300, 6200800);
-            var polygon = (string)_host.Shell.EndInvoke(drawing);
+            var result = ((string)_host.Shell.EndInvoke(drawing)).Split('|');
+            Assert.Equal("de-DE", result[1]);
+            var polygon = result[0];
             var rounded = string.Join(";", polygon.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(p => string.Join(",", p.Split(',').Select(v => Math.Round(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture) / 10) * 10))));
             Assert.Equal(expected, rounded);

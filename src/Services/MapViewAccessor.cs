@@ -474,6 +474,7 @@ namespace LANNOLOR.Welrilio.MapView.Services
 
             //set the strWkt
             //format: x,y;x1,y2;x2,y2
+            System.Globalization.CultureInfo previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
             System.Globalization.NumberFormatInfo nFormat = System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat;
             nFormat.NumberDecimalSeparator = ".";
@@ -493,6 +494,7 @@ namespace LANNOLOR.Welrilio.MapView.Services
                 }
             }
 
+            System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
             MapToolBase.TrackOverlay.TrackMode = TrackMode.None;
 
             return strWkt;

@@ -435,6 +435,8 @@ namespace LANNOLOR.Welrilio.MapView.Services
             IDfsParameters parameter = DfsFileFactory.CreateDefaultParameters();
             parameter.Converters.Add(new DfsConvertToBaseUnit());
             Dfs2File file = DfsFileFactory.Dfs2FileOpen(Dfs2FilePath, parameter) as Dfs2File;
+            try
+            {
 
             // itemNumber is 1-based: it must be from 1 to the item count, and the item info lookup
             // below subtracts one.
@@ -479,6 +481,11 @@ namespace LANNOLOR.Welrilio.MapView.Services
                 return true;
 
             return false;
+            }
+            finally
+            {
+                if (file != null) file.Close();
+            }
         }
 
         /// <summary>
@@ -523,8 +530,8 @@ namespace LANNOLOR.Welrilio.MapView.Services
             if (z11 == _DelVal || z21 == _DelVal || z12 == _DelVal || z22 == _DelVal)
                 return _DelVal;
 
-            double dy = _dy - 0.5;
-            double dx = _dx - 0.5;
+            double dy = (y - _northing) / _dy - iy;
+            double dx = (x - _easting) / _dx - ix;
 
             double z = (z11) * (1 - dx) * (dy) + (z21) * (dx) * (dy) + (z12) * (1 - dx) * (1 - dy) + (z22) * (dx) * (1 - dy);
             return Convert.ToSingle(z);

@@ -84,6 +84,10 @@ namespace LANNOLOR.Generic.MikeZero.DFS.dfs123
             throw new ArgumentOutOfRangeException(nameof(itemNumber), "the file has " + ItemInfo.Count + " items");
         }
 
+        public void Close()
+        {
+        }
+
         private sealed class UndefinedAxis : IDfsSpatialAxis
         {
             public SpaceAxisType AxisType => SpaceAxisType.Undefined;

@@ -219,6 +219,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                     }
                 }
             }
+
+            currentLayer.BuildIndex();
         }
 
         public void ApplySymbology(string boundaryLayer,IProjectSymbologyData symbologyData)

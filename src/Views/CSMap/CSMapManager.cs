@@ -8,6 +8,7 @@ using ThinkGeo.MapSuite;
 using ThinkGeo.MapSuite.Core;
 using ThinkGeo.MapSuite.DesktopEdition;
 using LANNOLOR.Welrilio.DataModule.Interface;
+using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
 using LANNOLOR.Welrilio.ProjectNodeData;
 using LANNOLOR.Welrilio.ProjectNodeData.Interface;
@@ -403,11 +404,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
             _boundaryVisulization.Initialize(_mapPresenter);
         }
 
-        private void _CreateAllFeaturesFromDB(string tablename, List<Feature> returnFeatures)
+        private void _CreateAllFeaturesFromDB(IDataSource dataSource, string tablename, List<Feature> returnFeatures)
         {
             // The list is cleared first, so the caller's list holds only this table's features.
             returnFeatures.Clear();
-            var geomsDict = _mapPresenter.DataTables.DataSource.GetMuidGeometriesWhereAndOrdered(tablename, null, null, true, null);
+            var geomsDict = dataSource.GetMuidGeometriesWhereAndOrdered(tablename, null, null, true, null);
 
             foreach (var item in geomsDict) 
             {
@@ -449,7 +450,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
 
             List<Feature> features = new List<Feature>();
 
-            _CreateAllFeaturesFromDB(_mapPresenter.DataSource.OverviewGeometryTableName, features);
+            _CreateAllFeaturesFromDB(_mapPresenter.DataTables.DataSource, _mapPresenter.DataSource.OverviewGeometryTableName, features);
 
             {
                 // The layer's features are replaced as a whole, and the index is rebuilt after all
@@ -480,7 +481,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.CSMap
                 args = new StatusInfoEventArgs(Properties.Resources.RecreatingOverviewDone, false);
                 _mapPresenter.WorkItem.EventTopics["StatusUpdate"].Fire(this, args, null, PublicationScope.Global);
                 List<Feature> features = new List<Feature>();
-                _CreateAllFeaturesFromDB(newDb.OverviewGeometryTableName, features);
+                _CreateAllFeaturesFromDB(newDb, newDb.OverviewGeometryTableName, features);
                 newDb.CloseDatabase();
                 return features;
             });

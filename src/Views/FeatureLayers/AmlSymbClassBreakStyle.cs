@@ -47,6 +47,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
             _stopwatch.Restart();
 
             string whereInMuids = CreateWhereInMuids(features);
+            if (string.IsNullOrEmpty(whereInMuids))
+            {
+                return;
+            }
 
             string whereInMupuids = whereInMuids;
             if (!string.IsNullOrEmpty(SymbologyQueryExp))
@@ -87,7 +91,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                             // Double.MinValue is written in the current culture. The base style
                             // must parse it back in the same culture for it to stay the lowest
                             // value.
-                            feature.ColumnValues[SymbologyField] = string.Format(CultureInfo.CurrentCulture, "{0}", Double.MinValue);
+                            feature.ColumnValues[SymbologyField] = string.Format(CultureInfo.CurrentCulture, "{0:R}", Double.MinValue);
                         }
                     }
                     break;

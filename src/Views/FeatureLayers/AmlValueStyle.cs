@@ -73,9 +73,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
         {
             _stopwatch.Restart();
 
-            // When the feature list is empty, the clause starts with " AND (", so the extra
-            // expression is appended to an empty prefix.
+            // With no features there is nothing to draw, so no query runs.
             string whereInMuids = CreateWhereInMuids(features);
+            if (string.IsNullOrEmpty(whereInMuids))
+            {
+                return;
+            }
+
             if (!string.IsNullOrEmpty(SymbologyQueryExp))
             {
                 whereInMuids += " AND (" + SymbologyQueryExp + ")";

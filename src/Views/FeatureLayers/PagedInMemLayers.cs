@@ -125,6 +125,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                 // redistribute them.
                 if (_layerOverlay != null)
                 {
+                    if (pagedLayers.MapHook != null)
+                        pagedLayers.MapHook.Overlays.Remove(_layerOverlay);
                     pagedLayers.RemovePagedOvelay(
                         (AmlInMemoryFeatureLayer)_layerOverlay.Layers.First());
                     _layerOverlay = null;
@@ -174,12 +176,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                         ((AmlInMemoryFeatureLayer)node._layerOverlay.Layers[0]).InternalFeatures.Count;
                     return;
                 }
+                node._compactCount = 0;
                 foreach (PagedOverlaysQuadTreeNode child in node._children)
                 {
                     _CompactQuadTreeNode(child);
-                    _compactCount += child._compactCount;
+                    node._compactCount += child._compactCount;
                 }
-                if (_compactCount < pagedLayers._pageSize)
+                if (node._compactCount < pagedLayers._pageSize)
                 {
                     node._children = null;
                     if (!string.IsNullOrEmpty(_treeNodeName))
@@ -363,6 +366,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                     amlLayer.Columns.Clear();
                     if (_classBreakStyle != null)
                         amlLayer.Columns.Add(new FeatureSourceColumn(_classBreakStyle.ColumnName));
+                    if (_valueStyle != null)
+                        amlLayer.Columns.Add(new FeatureSourceColumn(_valueStyle.ColumnName));
                     if (_textStyle != null)
                         amlLayer.Columns.Add(new FeatureSourceColumn(_textStyle.TextColumnName));
                     amlLayer.Close();
@@ -876,13 +881,22 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
 
             // Zoom level 1 applies through level 20, so one style set covers all scales.
             pagedLayer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
-            if (_style != null)
-                pagedLayer.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(_style);
-            if (ClassBreakStyle != null)
+            Style style = (Style)_classBreakStyle ?? _valueStyle ?? _style;
+            if (style != null)
             {
-                pagedLayer.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(ClassBreakStyle);
+                pagedLayer.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(style);
+                if (_textStyle != null)
+                    pagedLayer.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(_textStyle);
+            }
+            if (_classBreakStyle != null || _valueStyle != null || _textStyle != null)
+            {
                 pagedLayer.Open();
-                pagedLayer.Columns.Add(new FeatureSourceColumn(ClassBreakStyle.ColumnName));
+                if (_classBreakStyle != null)
+                    pagedLayer.Columns.Add(new FeatureSourceColumn(_classBreakStyle.ColumnName));
+                if (_valueStyle != null)
+                    pagedLayer.Columns.Add(new FeatureSourceColumn(_valueStyle.ColumnName));
+                if (_textStyle != null)
+                    pagedLayer.Columns.Add(new FeatureSourceColumn(_textStyle.TextColumnName));
                 pagedLayer.Close();
             }
 
@@ -976,6 +990,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
 
             node.NodeOverlay = _CreateBoundingBoxFeaturesFromDBEx(
              MsmTable.TableName, node.Extent);
+            if (node.NodeOverlay == null)
+                return;
 
             AmlInMemoryFeatureLayer pagedLayer =
                 (AmlInMemoryFeatureLayer)node.NodeOverlay.Layers.First();
@@ -1096,7 +1112,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                     {
                         if (_checkIfCancelAndProgressBarUpdate != null &&
                             _checkIfCancelAndProgressBarUpdate(true))
+                        {
+                            foreach (Feature fea in pagedLayer.InternalFeatures)
+                                RemoveIdLayer(fea.Id, pagedLayer);
+                            RemovePagedOvelay(pagedLayer);
                             return null;
+                        }
                     }
 
                     GeometryContainer gc = _presenter.GetGeometryContainerFromDataSourceEx(reader, muidClmn);
@@ -1203,7 +1224,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
             if (_editingOutsideExtent == null)
                 throw new Exception("Editing layer extent is null.");
 
-            if (_editingOutsideExtent.Intersects(extent) && _editingOutsideExtentLayer.InternalFeatures.Count > 0)
+            if (_editingOutsideExtent.Intersects(extent) && _editingOutsideExtentLayer.InternalFeatures.Count > 0
+                && !winformsMap.Overlays.Contains(_editingOutsideExtentOverlay))
             {
                 winformsMap.Overlays.Add(_editingOutsideExtentOverlay);
             }

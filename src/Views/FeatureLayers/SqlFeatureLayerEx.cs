@@ -173,14 +173,18 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                 Style style = _classBreakStyle ?? (_valueStyle ?? _style);
 
                 // The column list is rebuilt between Open and Close so the source returns only the
-                // columns the current class-break and text styles read; a value style's column is
-                // not added here.
+                // columns the current class-break, value and text styles read.
                 Open();
                 Columns.Clear();
 
                 if (_classBreakStyle != null)
                 {
                     Columns.Add(new FeatureSourceColumn(_classBreakStyle.ColumnName));
+                }
+
+                if (_valueStyle != null)
+                {
+                    Columns.Add(new FeatureSourceColumn(_valueStyle.ColumnName));
                 }
 
                 if (_textStyle != null)

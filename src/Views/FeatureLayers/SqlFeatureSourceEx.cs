@@ -236,10 +236,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                     return null;
 
                 GeometryContainer theContainer = new GeometryContainer();
-                // GetBuffer returns the stream's whole internal array, which can be longer than
-                // the bytes written; for example 1500 bytes read can give a larger array with
-                // trailing zeros.
-                theContainer.WKB = memStream.GetBuffer();
+                theContainer.WKB = memStream.ToArray();
                 theContainer.Name = id;
                 return theContainer;
             }
@@ -388,6 +385,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
             //データ変更時のスレッドのTimeoutの問題を解決すため
             //編集作業中にロックする
             Monitor.Enter(_locker);
+            try
+            {
             if (_isFirstTime)
             {
                 _CreateAllFeaturesFromDB(returnFeatures);
@@ -402,7 +401,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
             _queryTimeAll = sw.Elapsed.TotalMilliseconds;
             if (UpdateCoreDBQueryTime != null)
                 UpdateCoreDBQueryTime(_tableName, _queryTime, _queryTimeAll);
-            Monitor.Exit(_locker);
+            }
+            finally
+            {
+                Monitor.Exit(_locker);
+            }
             return returnFeatures;
         }
 
@@ -515,7 +518,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
 
             //編集作業中にロックする
             Monitor.Enter(_locker);
-
+            try
+            {
             if (_isFirstTime)
             {
                 _CreateFeaturesInBoundingBoxFromDB(returnFeatures, boundingBox);
@@ -534,7 +538,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
             _queryTime = sw.Elapsed.TotalMilliseconds;
             if (UpdateCoreDBQueryTime != null)
                 UpdateCoreDBQueryTime(_tableName, _queryTime, _queryTimeAll);
-            Monitor.Exit(_locker);
+            }
+            finally
+            {
+                Monitor.Exit(_locker);
+            }
 
             return returnFeatures;
         }

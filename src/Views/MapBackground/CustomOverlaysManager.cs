@@ -129,7 +129,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapBackground
             Overlay layerOverlay = _customOverlays.ContainsKey(layerName) ? _customOverlays[layerName] : null;
             // Overlays for grid layers are MzChartThinkgeoOverlay, not LayerOverlay, so they are
             // excluded before the cast.
-            if (layerOverlay != null && !_mzLayers.ContainsKey(layerName))
+            if (layerOverlay != null && !_mzLayers.ContainsKey(layerName) && ((LayerOverlay)layerOverlay).Layers.Count > 0)
             {
                 return ((LayerOverlay)layerOverlay).Layers[0] as InMemoryFeatureLayer;
             }
@@ -150,10 +150,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapBackground
                 {
                     continue;
                 }
-                // Every LayerOverlay created here holds exactly one layer, so Layers[0] is the
-                // layer. Only shape layers are copied into InMemoryFeatureLayer, so only they are
-                // selectable.
-                if (((LayerOverlay)item.Value).Layers[0] is InMemoryFeatureLayer)
+                // Every LayerOverlay created here holds at most one layer, so Layers[0] is the
+                // layer when present. Only shape layers are copied into InMemoryFeatureLayer, so
+                // only they are selectable.
+                if (((LayerOverlay)item.Value).Layers.Count > 0 && ((LayerOverlay)item.Value).Layers[0] is InMemoryFeatureLayer)
                 {
                     result.Add(item.Key);
                 }
@@ -722,7 +722,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapBackground
                 else
                 {
                     var layerOverlay = item.Value as LayerOverlay;
-                    if (layerOverlay != null)
+                    if (layerOverlay != null && layerOverlay.Layers.Count > 0)
                     {
                         var layer = layerOverlay.Layers[0];
                         // Empty in-memory layers have no meaningful box and are skipped. The

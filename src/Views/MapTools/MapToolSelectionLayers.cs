@@ -77,8 +77,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 {
                     var layerOverlay = kvp.Value as ThinkGeo.MapSuite.DesktopEdition.LayerOverlay;
                     // Only the first layer of a custom overlay decides whether it is listed; an
-                    // overlay with no layers would throw here.
-                    if (layerOverlay != null && layerOverlay.Layers[0] is ThinkGeo.MapSuite.Core.FeatureLayer)
+                    // overlay with no layers is left out.
+                    if (layerOverlay != null && layerOverlay.Layers.Count > 0 && layerOverlay.Layers[0] is ThinkGeo.MapSuite.Core.FeatureLayer)
                         _selectionLayerIDs.Add(kvp.Key, true);
                 }
                 SelectionToolsTargetLayerAttach(null);

@@ -144,11 +144,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             if (MapCtrl.Width > 0)
             {
                 // This widens the extent until its scale sits above MinimumScale by at least the
-                // tolerance. If the width or the limits make that unreachable, the loop never
-                // ends.
-                while (ExtentHelper.GetScale(extent, MapCtrl.Width, MapCtrl.MapUnit) - MapCtrl.MinimumScale < WelrilioExtentInteractiveOverlay.ToleranceValue)
+                // tolerance, or until widening no longer raises the scale, as for a zero-size
+                // extent.
+                double scale;
+                while ((scale = ExtentHelper.GetScale(extent, MapCtrl.Width, MapCtrl.MapUnit)) - MapCtrl.MinimumScale < WelrilioExtentInteractiveOverlay.ToleranceValue)
                 {
                     extent.ScaleUp(5);
+                    if (ExtentHelper.GetScale(extent, MapCtrl.Width, MapCtrl.MapUnit) <= scale) break;
                 }
                 // This narrows the extent until it sits below MaximumScale by the tolerance. It
                 // runs after the widening loop, so the upper limit wins if both apply.
@@ -315,10 +317,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 MapCtrl.Cursor = OldCursor;
                 // This re-hooks KeyDown. If the tool was disabled while Shift was held, this adds
                 // a handler to a tool that is no longer active.
+                MapCtrl.KeyDown -= MapHook_KeyDown;
                 MapCtrl.KeyDown += MapHook_KeyDown;//为了避免按下shift+ctrl时，不能再按ctrl了
             }
             if (e.KeyCode == Keys.ControlKey)
             {
+                MapCtrl.KeyDown -= MapHook_KeyDown;
                 MapCtrl.KeyDown += MapHook_KeyDown;
             }
         }

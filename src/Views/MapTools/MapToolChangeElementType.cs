@@ -332,13 +332,17 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             // The delete and the insert are grouped in one transaction so they act as a single
             // change.
             this.MuTable.DataTables.BeginTransaction();
-            this.MuTable.DeleteByCommand(this._snappedMuid);
             // Only the geometry and the two end node IDs are carried over; every other attribute
             // of the old element is lost, and the new row gets a new ID.
             this.MuTable.DataTables[tableName].InsertByCommand(
                 out errorMsg,
                 geom,
                 new System.Collections.Generic.Dictionary<string, object> { { "_FromNodeID", fromNodeId }, { "_ToNodeID", toNodeId } });
+            if (string.IsNullOrEmpty(errorMsg))
+            {
+                this.MuTable.DeleteByCommand(this._snappedMuid);
+            }
+
             this.MuTable.DataTables.EndTransaction();
             return errorMsg;
         }

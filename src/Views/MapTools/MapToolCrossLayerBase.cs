@@ -115,14 +115,14 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         var layer = GetDbTargetLayer(kvp.Value);
                         if (layer != null)
                         {
-                            // Add throws if two layer names map to the same table.
-                            TableToLayerDict.Add(MapPresenter.DataTables[kvp.Value], layer);
+                            // A table mapped from two layer names is stored once.
+                            TableToLayerDict[MapPresenter.DataTables[kvp.Value]] = layer;
                         }
                     }
 
                     foreach (var o in MapPresenter.CustomOverlaysManager.CustomOverlays)
                     {
-                        if ((o.Value is LayerOverlay))
+                        if ((o.Value is LayerOverlay) && ((LayerOverlay) o.Value).Layers.Count > 0)
                         {
                             // Only the first layer of each overlay is used.
                             var layer = ((LayerOverlay) o.Value).Layers[0] as FeatureLayer;
@@ -152,18 +152,18 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         var layer = GetDbTargetLayer(tableName);
                         if (layer != null)
                         {
-                            TableToLayerDict.Add(MapPresenter.DataTables[tableName], layer);
+                            TableToLayerDict[MapPresenter.DataTables[tableName]] = layer;
                         }
                     }
                     else if (MapPresenter.CustomOverlaysManager.CustomOverlays.ContainsKey(s))
                     {
                         var lyrOverlay = MapPresenter.CustomOverlaysManager.CustomOverlays[s] as LayerOverlay;
-                        if (lyrOverlay != null)
+                        if (lyrOverlay != null && lyrOverlay.Layers.Count > 0)
                         {
                             var layer = lyrOverlay.Layers[0] as FeatureLayer;
                             if (layer != null)
                             {
-                                LayerNameToLayerDict.Add(s, layer);
+                                LayerNameToLayerDict[s] = layer;
                             }
                         }
                     }

@@ -141,7 +141,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             // The handler is detached while the ribbon index is set so this change
                             // does not loop back in.
                             barItem.EditValueChanged -= OnBoundaryType_Changed;
-                            ((RepositoryItemComboBox)barItem.Edit).OwnerEdit.SelectedIndex = (int)_boundaryType;
+                            foreach (MapToolManager.MyComboBoxItem option in _Options)
+                                if ((Boundary2DType)option.Id == _boundaryType)
+                                    barItem.EditValue = option;
                             barItem.EditValueChanged += OnBoundaryType_Changed;
                         }
                     }

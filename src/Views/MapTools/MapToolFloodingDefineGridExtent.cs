@@ -86,9 +86,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             MapToolBase.MapCtrl.TrackOverlay.TrackShapeLayer.Close();
 
             RectangleShape shape = (RectangleShape)e.TrackShape;
-            // A rectangle with no width, such as a plain click, is ignored so no transaction or
+            // A rectangle with no width or height, such as a plain click, is ignored so no transaction or
             // empty grid definition is created.
-            if (Math.Abs(shape.LowerLeftPoint.X - shape.UpperRightPoint.X) < 0.00001)
+            if (Math.Abs(shape.LowerLeftPoint.X - shape.UpperRightPoint.X) < 0.00001 ||
+                Math.Abs(shape.LowerLeftPoint.Y - shape.UpperRightPoint.Y) < 0.00001)
             {
                 return;
             }

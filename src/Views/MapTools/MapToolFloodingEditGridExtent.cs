@@ -149,6 +149,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             }
             // Runs even when nothing was being edited, restoring the hover handler and the
             // up-arrow cursor.
+            MapToolBase.MapCtrl.MouseMove -= MapHook_MouseMove;
             MapToolBase.MapCtrl.MouseMove += MapHook_MouseMove;
             MapToolBase.MapCtrl.Cursor = Cursors.Default;
             _cursor = Cursors.UpArrow;

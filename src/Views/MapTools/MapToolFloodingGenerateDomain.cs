@@ -79,7 +79,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
                 // Mesh generation runs on a worker thread so the UI stays responsive.
                 Task<IMeshTopoData> task = new Task<IMeshTopoData>(()=>{ return floodingMng.MeshGenerator.GenerateMesh(meshDef);});
-                // This continuation runs only on success, on the UI thread, so the map and message
+                // This continuation runs whatever the outcome, on the UI thread, so the map and message
                 // box are touched from the thread that owns them.
                 task.ContinueWith((Task<IMeshTopoData> dTask) => {try
                 {
@@ -96,10 +96,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(MapToolBase.MapCtrl, ex.Message, "Mesh generation failed", MessageBoxButtons.OK,
+                    MessageBox.Show(MapToolBase.MapCtrl, (ex is AggregateException && ex.InnerException != null) ? ex.InnerException.Message : ex.Message, "Mesh generation failed", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                 }
-                }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.FromCurrentSynchronizationContext());
+                }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
                 // A second continuation with no options observes the task whatever its outcome.
                 task.ContinueWith((Task<IMeshTopoData> dTask) => { }, TaskContinuationOptions.None);
                 task.Start();

@@ -340,6 +340,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Select disconnected elements");
             Assert.Equal(new[] { "Node_10", "Node_6" }, Selected("msm_Node"));
             Assert.Empty(LastPublished()["msm_Link"]);
+            // A selected link without a start node takes only its end node into the connected part.
+            _host.Ui(() => _host.Shell.DataTables["msm_Link"].SetValueByCommand("Link_1", "_FromNodeID", null));
+            _host.Click("Clear selection");
+            _host.Click("Select by click");
+            _host.MouseClick(500150, 6200390);
+            _host.Click("Select disconnected elements");
+            Assert.Equal(new[] { "Node_1", "Node_10", "Node_6" }, Selected("msm_Node"));
             _host.Click("Clear selection");
             Assert.Single(_host.Dialogs(f => f.Close(), () => _host.Click("Select disconnected elements")));
             Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));

@@ -143,11 +143,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         linkIdSelectionToBeFound.Add(linkId);
 
                         // Add all nodes to connected nodes selection if they haven't already been found
-                        if (!nodeIds.Contains(linkMuidAndFields[linkId][0]) && !nodeIdSelectionToBeFound.Contains(linkMuidAndFields[linkId][0]))
+                        if (linkMuidAndFields[linkId][0] != null && !nodeIds.Contains(linkMuidAndFields[linkId][0]) && !nodeIdSelectionToBeFound.Contains(linkMuidAndFields[linkId][0]))
                         {
                             nodeIds.Add(linkMuidAndFields[linkId][0].ToString());
                         }
-                        if (!nodeIds.Contains(linkMuidAndFields[linkId][1]) && !nodeIdSelectionToBeFound.Contains(linkMuidAndFields[linkId][1]))
+                        if (linkMuidAndFields[linkId][1] != null && !nodeIds.Contains(linkMuidAndFields[linkId][1]) && !nodeIdSelectionToBeFound.Contains(linkMuidAndFields[linkId][1]))
                         {
                             nodeIds.Add(linkMuidAndFields[linkId][1].ToString());
                         }

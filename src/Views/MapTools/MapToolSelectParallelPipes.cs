@@ -71,7 +71,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             string toNodeId;
                             // The lookup is tried with the from node first, then with the to node,
                             // so a reversed duplicate (B to A after A to B) is still matched.
-                            if(fromToLookup.ContainsKey(fromTo[muid]))
+                            if(fromToLookup.ContainsKey(fromTo[muid]) && (!fromToLookup.ContainsKey(toFrom[muid]) || fromToLookup[fromTo[muid]].Any(p => p.Key == toFrom[muid])))
                             {
                                 fromToLookupItem=fromToLookup[fromTo[muid]];
                                 toNodeId = toFrom[muid];

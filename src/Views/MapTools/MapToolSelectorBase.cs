@@ -414,10 +414,10 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 // below then drop the table's feature completely instead of rebuilding it.
                 var ids = SelectionMuids.ContainsKey(table) ? SelectionMuids[table] : null;
                 // The selection layer feature for a table is keyed by the table name, which is how
-                // FlushSelectedFeaturesInDisplayOrder stores it. Here the table must already have
-                // a feature in the layer.
-                Feature f = SelectionLayer.InternalFeatures[table];
-                BaseShape bs = f.GetShape();
+                // FlushSelectedFeaturesInDisplayOrder stores it. A table without a feature in the
+                // layer leaves bs null, and nothing is rebuilt.
+                Feature f = SelectionLayer.InternalFeatures.Contains(table) ? SelectionLayer.InternalFeatures[table] : null;
+                BaseShape bs = f != null ? f.GetShape() : null;
 
                 SqlFeatureLayerEx sfl = GetDbTargetLayer(table);
                 if (bs is MultipointShape)

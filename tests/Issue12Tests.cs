@@ -230,6 +230,23 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_1", "Node_7" }, LastPublished()["msm_Node"].OrderBy(m => m));
             Assert.Single(_host.Dialogs(f => f.Close(), () => Apply(0, "TypeNo = = 1")));
             Assert.Equal(new[] { "Node_1", "Node_7" }, Selected("msm_Node"));
+            // On a German system decimals are still listed with a point, and such a value goes
+            // into the query whole after a domain field is picked.
+            _host.Ui(() =>
+            {
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var fields = Part<ListBox>(dialog, "fieldListBox");
+                fields.SelectedItem = "GroundLevel";
+                Part<Button>(dialog, "uniqueValuesButton").PerformClick();
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                var values = Part<ListBox>(dialog, "uniqueValuesListBox");
+                fields.SelectedItem = "TypeNo";
+                values.SelectedItem = "11.8";
+                query.Text = string.Empty;
+                Call(typeof(Control), values, "OnDoubleClick", EventArgs.Empty);
+                Assert.Equal("11.8", query.Text.Trim());
+            });
             _host.Ui(() => Part<Button>(dialog, "closeButton").PerformClick());
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Windows.Forms;
 
 using LANNOLOR.Welrilio.MapView.Views.FeatureLayers;
@@ -215,7 +216,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                         // Null distinct values are skipped and never offered.
                         if (uniqueValue != null)
                         {
-                            uniqueValuesListBox.Items.Add(uniqueValue.ToString());
+                            uniqueValuesListBox.Items.Add(uniqueValue.Value.ToString(CultureInfo.InvariantCulture));
                         }
                     }
                 }
@@ -309,7 +310,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 string selectedItem = uniqueValuesListBox.SelectedItem.ToString();
                 // Keeps only the value before " - ".
-                item = selectedItem.Substring(0, selectedItem.IndexOf(" "));
+                item = selectedItem.IndexOf(" ") >= 0 ? selectedItem.Substring(0, selectedItem.IndexOf(" ")) : selectedItem;
             }
             else
             {

@@ -28,6 +28,12 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapUtility
             SetSelectionLayerIDs(selectionLayers);
             MapToolSelectorBase.SelectionChanged += MapToolSelectorBase_SelectionChanged;
             repositoryItemCheckEdit1.CheckedChanged += repositoryItemCheckEdit1_CheckedChanged;
+            Disposed += SelectionLayersForm_Disposed;
+        }
+
+        private void SelectionLayersForm_Disposed(object sender, EventArgs e)
+        {
+            MapToolSelectorBase.SelectionChanged -= MapToolSelectorBase_SelectionChanged;
         }
 
         ~SelectionLayersForm()

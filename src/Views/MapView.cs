@@ -179,8 +179,8 @@ namespace LANNOLOR.Welrilio.MapView.Views
             {
                 labelMapInit.Text = "Map initialization cancelling";
                 _cancellationTokenSource.Cancel();
-                // Waits with no timeout. It returns only once the cancelled continuation, or the
-                // success continuation on an early stop, has set the event.
+                // Waits with no timeout. It returns once whichever continuation ends the restore
+                // has set the event.
                 _eventCancel.WaitOne();
                 labelMapInit.Text = "Map initialization cancelled";
                 toolStripProgressBar.Visible = false;
@@ -211,9 +211,9 @@ namespace LANNOLOR.Welrilio.MapView.Views
             {
                 labelMapInit.Text = "Map initialization cancelling";
                 _cancellationTokenSource.Cancel();
-                // Unlike ClearViewData, this wait gives up after 5000 ms and goes on with the new
-                // restore either way.
-                _eventCancel.WaitOne(5000);
+                // Like ClearViewData, this waits with no timeout, so the previous restore has
+                // ended before the new one starts.
+                _eventCancel.WaitOne();
                 labelMapInit.Text = "Map initialization cancelled";
                 toolStripProgressBar.Visible = false;
             }
@@ -495,6 +495,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
             stopWatch.Start();
 
             _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationTokenSource.Token;
            
             // The task is created, not started, so that all three continuations are attached
             // before Start is called.
@@ -536,8 +537,12 @@ namespace LANNOLOR.Welrilio.MapView.Views
                                                return;
                                            }
 
+                                           _eventCancel.Set();
+
                                            this.BeginInvoke(new Action(() =>
                                                                  {
+                                                                     if (cancellationToken.IsCancellationRequested)
+                                                                         return;
                                                                      try
                                                                      {
                                                                          // Runs on the UI thread through BeginInvoke, because
@@ -629,8 +634,11 @@ namespace LANNOLOR.Welrilio.MapView.Views
                     restoreDBTask.ContinueWith(task =>
                                                {
                                                    _cancellationTokenSource = null;
+                                                   _eventCancel.Set();
                                                    this.BeginInvoke(new Action(() =>
                                                                          {
+                                                                             if (cancellationToken.IsCancellationRequested)
+                                                                                 return;
                                                                              labelMapInit.Text = task.Exception == null
                                                                                                      ? String.Format("Map initialization failed.")
                                                                                                      : String.Format("Map initialization failed. \r\nException:{0}", task.Exception.Flatten().InnerExceptions[0].Message);
@@ -641,8 +649,8 @@ namespace LANNOLOR.Welrilio.MapView.Views
                                                TaskScheduler.Default);
 
                    // Runs when the token is cancelled before or during the task, because the token
-                   // is passed to the Task constructor. It is one of only two places that set
-                   // _eventCancel. ClearViewData waits on that event with no timeout.
+                   // is passed to the Task constructor. It sets _eventCancel, as the other two
+                   // continuations also do. ClearViewData waits on that event with no timeout.
                    restoreDBTask.ContinueWith(task =>
                                               {
                                                   _cancellationTokenSource = null;

@@ -481,7 +481,12 @@ namespace LANNOLOR.Welrilio.MapView.Views
             catch (Exception e)
             {
                 MessageBox.Show("Get data module table container failed.");
-                throw e.InnerException;
+                if (e.InnerException != null)
+                {
+                    throw e.InnerException;
+                }
+
+                throw;
             }
 
             // Fetched without requiring it, so this may be null if no log service is registered.
@@ -590,7 +595,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
                     return null;
                 }
 
-                var geometryContainer = new GeometryContainer { WKB = ms.GetBuffer(), Name = DataSource.GetStringEx(reader, idColumnName) };
+                var geometryContainer = new GeometryContainer { WKB = ms.ToArray(), Name = DataSource.GetStringEx(reader, idColumnName) };
                 
                 return geometryContainer;
             }
@@ -639,7 +644,7 @@ namespace LANNOLOR.Welrilio.MapView.Views
                     return null;
                 }
 
-                var geometryContainer = new GeometryContainer { WKB = ms.GetBuffer(), Name = this.DataSource.GetString(idColumnName) };
+                var geometryContainer = new GeometryContainer { WKB = ms.ToArray(), Name = this.DataSource.GetString(idColumnName) };
 
                 // Column values are read in the order given and added to the container in the same
                 // order, so ColumnNames and ColumnValues stay index-aligned.

@@ -305,11 +305,11 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
             _pipeOverViewOverlay.Layers.Add(_pipeOverViewInMemoryLayer);
         }
 
-        void _CreateAllFeaturesFromDB(string tablename, List<Feature> returnFeatures)
+        void _CreateAllFeaturesFromDB(IDataSource dataSource, string tablename, List<Feature> returnFeatures)
         {
             // The list is emptied first, so the caller gets only this table's features.
             returnFeatures.Clear();
-            var geometries = _mapPresenter.DataTables.DataSource.GetMuidGeometriesWhereAndOrdered(
+            var geometries = dataSource.GetMuidGeometriesWhereAndOrdered(
                 tablename,
                 null);
             foreach (var geometry in geometries)
@@ -349,7 +349,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
             }
 
             var features = new List<Feature>();
-            _CreateAllFeaturesFromDB(_mapPresenter.DataSource.OverviewGeometryTableName,
+            _CreateAllFeaturesFromDB(_mapPresenter.DataTables.DataSource, _mapPresenter.DataSource.OverviewGeometryTableName,
                                      features);
 
             // Features are swapped in only after loading finishes, and the index is rebuilt
@@ -385,7 +385,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.WDMap
                     _mapPresenter.WorkItem.EventTopics["StatusUpdate"].Fire(this, statusInfoEventArgs, null, PublicationScope.Global);
                     var backgounfFeatures = new List<Feature>();
 
-                    _CreateAllFeaturesFromDB(syncDataSource.OverviewGeometryTableName,
+                    _CreateAllFeaturesFromDB(syncDataSource, syncDataSource.OverviewGeometryTableName,
                                              backgounfFeatures);
                     syncDataSource.CloseDatabase();
                     return backgounfFeatures;

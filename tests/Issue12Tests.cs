@@ -230,6 +230,23 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(new[] { "Node_1", "Node_7" }, LastPublished()["msm_Node"].OrderBy(m => m));
             Assert.Single(_host.Dialogs(f => f.Close(), () => Apply(0, "TypeNo = = 1")));
             Assert.Equal(new[] { "Node_1", "Node_7" }, Selected("msm_Node"));
+            // On a German system decimals are still listed with a point, and such a value goes
+            // into the query whole after a domain field is picked.
+            _host.Ui(() =>
+            {
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var fields = Part<ListBox>(dialog, "fieldListBox");
+                fields.SelectedItem = "GroundLevel";
+                Part<Button>(dialog, "uniqueValuesButton").PerformClick();
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                var values = Part<ListBox>(dialog, "uniqueValuesListBox");
+                fields.SelectedItem = "TypeNo";
+                values.SelectedItem = "11.8";
+                query.Text = string.Empty;
+                Call(typeof(Control), values, "OnDoubleClick", EventArgs.Empty);
+                Assert.Equal("11.8", query.Text.Trim());
+            });
             _host.Ui(() => Part<Button>(dialog, "closeButton").PerformClick());
         }
 
@@ -340,6 +357,13 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Click("Select disconnected elements");
             Assert.Equal(new[] { "Node_10", "Node_6" }, Selected("msm_Node"));
             Assert.Empty(LastPublished()["msm_Link"]);
+            // A selected link without a start node takes only its end node into the connected part.
+            _host.Ui(() => _host.Shell.DataTables["msm_Link"].SetValueByCommand("Link_1", "_FromNodeID", null));
+            _host.Click("Clear selection");
+            _host.Click("Select by click");
+            _host.MouseClick(500150, 6200390);
+            _host.Click("Select disconnected elements");
+            Assert.Equal(new[] { "Node_1", "Node_10", "Node_6" }, Selected("msm_Node"));
             _host.Click("Clear selection");
             Assert.Single(_host.Dialogs(f => f.Close(), () => _host.Click("Select disconnected elements")));
             Assert.Empty(_host.Ui(() => MapToolSelectorBase.SelectionMuids));

@@ -23,11 +23,11 @@ using Xunit;
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
     [Collection("Host")]
-    public class Issue16Tests
+    public class AdornmentsAndLayersTests
     {
         private readonly HostFixture _host;
 
-        public Issue16Tests(HostFixture host)
+        public AdornmentsAndLayersTests(HostFixture host)
         {
             _host = host;
         }
@@ -66,7 +66,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 
         private static string TempFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "Issue16-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "MapViewTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }

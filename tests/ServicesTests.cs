@@ -21,11 +21,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 {
     /// <summary>The services the module gives other modules, resolved from the root work item as they do.</summary>
     [Collection("Host")]
-    public class Issue18Tests
+    public class ServicesTests
     {
         private readonly HostFixture _host;
 
-        public Issue18Tests(HostFixture host)
+        public ServicesTests(HostFixture host)
         {
             _host = host;
         }
@@ -75,7 +75,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_ExtentsOfTheDataAndOfTheMap()
+        public void ExtentsOfTheDataAndOfTheMap()
         {
             _host.Reopen();
             var current = Box(Accessor(a => a.CurrentMapExtent));
@@ -93,7 +93,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_SetGetAndClearTheSelectionShownOnTheMap()
+        public void SetGetAndClearTheSelectionShownOnTheMap()
         {
             _host.Reopen();
             Accessor(a => a.SetSelectionMuids("msm_Node", new List<string> { "Node_1", "Node_2" }));
@@ -109,7 +109,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_HighlightAndRemoveHighlights()
+        public void HighlightAndRemoveHighlights()
         {
             _host.Reopen();
             var layer = OverlayLayer("HighLightOverlay", "HighLightLayer");
@@ -125,7 +125,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_HighlightFeaturesOfALayerWithoutDatabase()
+        public void HighlightFeaturesOfALayerWithoutDatabase()
         {
             _host.Reopen();
             var parcels = new InMemoryFeatureLayer();
@@ -144,7 +144,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Ui(() => custom.Remove("Parcels"));
         }
         [Fact]
-        public void J71_ScenarioDifferenceShownAndRemoved()
+        public void ScenarioDifferenceShownAndRemoved()
         {
             _host.Reopen();
             var layer = OverlayLayer("SceDiffOverlay", "SceDiffLayer");
@@ -161,7 +161,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_TrackPolygonAddedDisplayedAndRemoved()
+        public void TrackPolygonAddedDisplayedAndRemoved()
         {
             _host.Reopen();
             var track = _host.Ui(() => _host.Map.TrackOverlay.TrackShapeLayer);
@@ -182,7 +182,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Theory]
         [InlineData(false, "500100,6200600;500300,6200600;500300,6200800;500100,6200600")]
         [InlineData(true, "")]
-        public void J71_DrawPolygonSelectionWaitsForTheUserPolygon(bool cancel, string expected)
+        public void DrawPolygonSelectionWaitsForTheUserPolygon(bool cancel, string expected)
         {
             _host.Reopen();
             var accessor = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>());
@@ -211,7 +211,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_DisableAndEnableTheMapTools()
+        public void DisableAndEnableTheMapTools()
         {
             _host.Reopen();
             Func<bool> toolbarShown = () => _host.Ui(() => HostFixture.Controls(_host.Shell).OfType<DevExpress.XtraBars.BarDockControl>().SelectMany(d => d.Controls.OfType<ToolStrip>()).Count(t => t.Visible) > 2);
@@ -225,7 +225,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J71_CatchmentGapsAndOverlapsDrawnAndToggledOff()
+        public void CatchmentGapsAndOverlapsDrawnAndToggledOff()
         {
             _host.Reopen();
             var table = _host.Ui(() => _host.Shell.DataTables["msm_Catchment"]);
@@ -255,7 +255,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Empty(Keys(layer));
         }
         [Fact]
-        public void J72_ZoomAndPanToALayerARectangleTheSelectionAndAFeature()
+        public void ZoomAndPanToALayerARectangleTheSelectionAndAFeature()
         {
             _host.Reopen();
             Layers(l => l.ZoomTo("CatchmentsLayer"));
@@ -285,7 +285,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J72_LayerNamesTablesAndTheMapBitmap()
+        public void LayerNamesTablesAndTheMapBitmap()
         {
             _host.Reopen();
             Assert.Equal("msm_Node", Layers(l => l.GetDbTableNameByLayerName("NodesLayer")));
@@ -306,7 +306,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J72_FloodingLayersReset()
+        public void FloodingLayersReset()
         {
             _host.Reopen();
             var flooding = _host.Ui(() => ActiveModel.MapPresenter.CsMapManager.FloodingMapManager);
@@ -344,7 +344,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J72_Dfs2SamplingThroughItsPlainStandIn()
+        public void Dfs2SamplingThroughItsPlainStandIn()
         {
             _host.Reopen();
             var file = Path.GetTempFileName();

@@ -9,13 +9,13 @@ using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Editing the collection-system network (issue 13, J31-J38).</summary>
+    /// <summary>Editing the collection-system network.</summary>
     [Collection("Host")]
-    public class Issue13aTests : IDisposable
+    public class CsEditingTests : IDisposable
     {
         private readonly HostFixture _host;
 
-        public Issue13aTests(HostFixture host)
+        public CsEditingTests(HostFixture host)
         {
             _host = host;
             _host.Reopen();
@@ -71,7 +71,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J31_ChoosingTheLayerToEditTargetsTheEditingTools()
+        public void ChoosingTheLayerToEditTargetsTheEditingTools()
         {
             Assert.False(_host.Ui(() => ToolItem("Delete").Enabled));
             ChooseLayer("Links");
@@ -84,7 +84,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J31_TheActiveToolFollowsTheLayerChosenToEdit()
+        public void TheActiveToolFollowsTheLayerChosenToEdit()
         {
             ChooseLayer("Nodes");
             _host.Click("Drawing");
@@ -106,7 +106,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData("Links", "msm_Link", "Link_1", 500150, 6200391)]
         [InlineData("Catchments", "msm_Catchment", "Catchment_1", 500100, 6200421)]
         [InlineData("Load points", "msm_LoadPoint", "LoadPoint_1", 500320, 6200330)]
-        public void J33_DeleteRemovesTheClickedFeature(string layer, string table, string muid, double x, double y)
+        public void DeleteRemovesTheClickedFeature(string layer, string table, string muid, double x, double y)
         {
             ChooseLayer(layer);
             _host.Click("Delete");
@@ -121,7 +121,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J33_DeletingACatchmentDeletesItsConnectionInTheSameCommand()
+        public void DeletingACatchmentDeletesItsConnectionInTheSameCommand()
         {
             ChooseLayer("Catchments");
             _host.Click("Delete");
@@ -143,7 +143,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private string NewMuid(string table, IEnumerable<string> before) => Muids(table).Except(before).Single();
 
         [Fact]
-        public void J32_ANodeDrawnMidLinkSplitsTheLinkWhenTheUserAgrees()
+        public void ANodeDrawnMidLinkSplitsTheLinkWhenTheUserAgrees()
         {
             ChooseLayer("Nodes");
             _host.Click("Drawing");
@@ -165,7 +165,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ANodeDrawnMidLinkIsOnlyInsertedWhenTheUserDeclinesTheSplit()
+        public void ANodeDrawnMidLinkIsOnlyInsertedWhenTheUserDeclinesTheSplit()
         {
             ChooseLayer("Nodes");
             _host.Click("Drawing");
@@ -183,7 +183,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ANodeDrawnOnAFreeLinkEndBecomesThatEnd()
+        public void ANodeDrawnOnAFreeLinkEndBecomesThatEnd()
         {
             _host.Ui(() => _host.Shell.DataTables["msm_Node"].DeleteByCommand("Node_1"));
             ChooseLayer("Nodes");
@@ -212,7 +212,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData("Valves", "msm_Valve")]
         [InlineData("Orifices", "msm_Orifice")]
         [InlineData("Curb inlets", "msm_CurbInlet")]
-        public void J32_ALinkLikeElementIsDrawnBetweenTheNodesItSnapsTo(string layer, string table)
+        public void ALinkLikeElementIsDrawnBetweenTheNodesItSnapsTo(string layer, string table)
         {
             ChooseLayer(layer);
             _host.Click("Drawing");
@@ -228,7 +228,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ALinkStartingMidLinkSplitsThatLinkAtANewNode()
+        public void ALinkStartingMidLinkSplitsThatLinkAtANewNode()
         {
             ChooseLayer("Links");
             _host.Click("Drawing");
@@ -250,7 +250,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ALinkStartingOnAFreeLinkEndMakesANodeThereForBoth()
+        public void ALinkStartingOnAFreeLinkEndMakesANodeThereForBoth()
         {
             _host.Ui(() => _host.Shell.DataTables["msm_Node"].DeleteByCommand("Node_1"));
             ChooseLayer("Links");
@@ -267,7 +267,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ALinkStartingAndEndingOnTheSameLinkIsRefused()
+        public void ALinkStartingAndEndingOnTheSameLinkIsRefused()
         {
             ChooseLayer("Links");
             _host.Click("Drawing");
@@ -280,7 +280,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_ACatchmentIsDrawnAsAPolygon()
+        public void ACatchmentIsDrawnAsAPolygon()
         {
             ChooseLayer("Catchments");
             _host.Click("Drawing");
@@ -297,7 +297,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Theory]
         [InlineData("Load points", "msm_LoadPoint")]
         [InlineData("Stations", "m_Station")]
-        public void J32_ALoadPointOrStationIsDrawnWhereClicked(string layer, string table)
+        public void ALoadPointOrStationIsDrawnWhereClicked(string layer, string table)
         {
             ChooseLayer(layer);
             _host.Click("Drawing");
@@ -314,7 +314,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J32_HoldingCtrlDrawsLinksOneAfterAnother()
+        public void HoldingCtrlDrawsLinksOneAfterAnother()
         {
             ChooseLayer("Links");
             _host.Click("Drawing");
@@ -325,13 +325,15 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.MouseMove(500598, 6200198);
             _host.MouseDoubleClick(500598, 6200198);
             Key("OnKeyUp", Keys.ControlKey);
+            // The next link already starts at the last end; the mouse moves on with it.
+            _host.MouseMove(500700, 6200300);
             var second = NewMuid("msm_Link", links.Concat(new[] { first }));
             Assert.Equal(new[] { "Node_10", "Node_9" }, new[] { Value("msm_Link", first, "_FromNodeID"), Value("msm_Link", first, "_ToNodeID") });
             Assert.Equal(new[] { "Node_9", "Node_6" }, new[] { Value("msm_Link", second, "_FromNodeID"), Value("msm_Link", second, "_ToNodeID") });
         }
 
         [Fact]
-        public void J32_EscapeDropsTheLinkBeingDrawn()
+        public void EscapeDropsTheLinkBeingDrawn()
         {
             ChooseLayer("Links");
             _host.Click("Drawing");
@@ -358,7 +360,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J34_MovingANodeDragsItsLinksAlong()
+        public void MovingANodeDragsItsLinksAlong()
         {
             EditShape("Nodes", 500200, 6200250, 500200, 6200250, 500180, 6200230);
             var at = new[] { 500180.0, 6200230 };
@@ -371,7 +373,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J34_MovingALinkVertexReshapesTheLink()
+        public void MovingALinkVertexReshapesTheLink()
         {
             EditShape("Links", 500230, 6200377.5, 500260, 6200375, 500260, 6200400);
             var xy = Xy("msm_Link", "Link_2");
@@ -382,7 +384,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J34_MovingACatchmentCornerReshapesTheCatchment()
+        public void MovingACatchmentCornerReshapesTheCatchment()
         {
             EditShape("Catchments", 500190, 6200270, 500260, 6200360, 500240, 6200340);
             var xy = Xy("msm_Catchment", "Catchment_2");
@@ -392,7 +394,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J34_ANodeDroppedMidLinkSplitsTheLinkWhenTheUserAgrees()
+        public void ANodeDroppedMidLinkSplitsTheLinkWhenTheUserAgrees()
         {
             var links = Muids("msm_Link");
             var question = _host.Dialogs(Answer(DialogResult.Yes), () => EditShape("Nodes", 500150, 6200100, 500150, 6200100, 500250, 6200226));
@@ -405,7 +407,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J34_ALinkEndDraggedOntoANodeIsReconnectedToIt()
+        public void ALinkEndDraggedOntoANodeIsReconnectedToIt()
         {
             EditShape("Links", 500250, 6200225, 500300, 6200200, 500447, 6200152);
             Assert.Equal(new[] { "Node_7", "Node_9" }, new[] { Value("msm_Link", "Link_4", "_FromNodeID"), Value("msm_Link", "Link_4", "_ToNodeID") });
@@ -415,7 +417,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Theory]
         [InlineData("Link_1", 500150, 6200391, "Node_2", 1)]
         [InlineData("Link_2", 500260, 6200375, "Node_3", 0)]
-        public void J35_SplittingALinkPutsANodeBetweenItsTwoParts(string link, double x, double y, string toNode, int addedVertices)
+        public void SplittingALinkPutsANodeBetweenItsTwoParts(string link, double x, double y, string toNode, int addedVertices)
         {
             ChooseLayer("Links");
             _host.Click("Split");
@@ -446,7 +448,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private double Area(string catchment) => Geometry("msm_Catchment", catchment).Area;
 
         [Fact]
-        public void J35_SplittingACatchmentSharesItsAreaPersonsAndConnections()
+        public void SplittingACatchmentSharesItsAreaPersonsAndConnections()
         {
             ChooseLayer("Catchments");
             _host.Click("Split");
@@ -467,7 +469,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J36_AnAppendedCatchmentFillsOnlyTheGapBesideTheOthers()
+        public void AnAppendedCatchmentFillsOnlyTheGapBesideTheOthers()
         {
             ChooseLayer("Catchments");
             _host.Click("Append catchment");
@@ -483,7 +485,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J36_ATraceThatACatchmentCutsInTwoIsRefused()
+        public void ATraceThatACatchmentCutsInTwoIsRefused()
         {
             ChooseLayer("Catchments");
             _host.Click("Append catchment");
@@ -495,7 +497,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J36_ATraceLeftWhenTheToolIsSwitchedOffIsNotAppendedLater()
+        public void ATraceLeftWhenTheToolIsSwitchedOffIsNotAppendedLater()
         {
             ChooseLayer("Catchments");
             _host.Click("Append catchment");
@@ -522,7 +524,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J37_ALoadPointIsConnectedToANode()
+        public void ALoadPointIsConnectedToANode()
         {
             ChooseLayer("Load points");
             _host.Click("Connect load point");
@@ -552,7 +554,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J37_ALoadPointIsConnectedToAPipeAtTheChainagesOfTheForm()
+        public void ALoadPointIsConnectedToAPipeAtTheChainagesOfTheForm()
         {
             ChooseLayer("Load points");
             _host.Click("Connect load point");
@@ -566,7 +568,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Theory]
         [InlineData("abc", "80")]
         [InlineData("20", "abc")]
-        public void J37_ChainagesThatAreNoNumbersAreNotWritten(string start, string end)
+        public void ChainagesThatAreNoNumbersAreNotWritten(string start, string end)
         {
             ChooseLayer("Load points");
             _host.Click("Connect load point");
@@ -581,7 +583,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [InlineData(500450, 6200275, "4", "Weir_1", "msm_Weir")]
         [InlineData(500200, 6200315, "5", "Orifice_1", "msm_Orifice")]
         [InlineData(500525, 6200175, "6", "Valve_1", "msm_Valve")]
-        public void J38_AStationIsConnectedToTheElementClicked(double x, double y, string type, string location, string table)
+        public void AStationIsConnectedToTheElementClicked(double x, double y, string type, string location, string table)
         {
             ChooseLayer("Stations");
             _host.Click("Connect station");

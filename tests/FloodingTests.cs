@@ -13,11 +13,11 @@ using Xunit;
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
     [Collection("Host")]
-    public class Issue17Tests : IDisposable
+    public class FloodingTests : IDisposable
     {
         private readonly HostFixture _host;
 
-        public Issue17Tests(HostFixture host)
+        public FloodingTests(HostFixture host)
         {
             _host = host;
             // The pointer of the X display is moved off the map, so its moves do not mix with those of the tests.
@@ -57,7 +57,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Events.Fired.Where(p => p.Key == "InMemMapObjOperation").Select(p => (InMemObjectOpEventArgs)p.Value).ToArray();
 
         [Fact]
-        public void J64TheDisplayTogglesShowAndHideTheDomainAndItsDefinitionItems()
+        public void TheDisplayTogglesShowAndHideTheDomainAndItsDefinitionItems()
         {
             _host.FreshFlooding();
             Toggle("Show mesh");
@@ -71,7 +71,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J65TheGridExtentIsSelectedDrawnAndEditedOnTheMap()
+        public void TheGridExtentIsSelectedDrawnAndEditedOnTheMap()
         {
             _host.FreshFlooding();
             var grid = _host.Shell.Flooding.GridDefinition;
@@ -102,7 +102,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J66MeshDefinitionArcsAndLocalAreasAreSelectedAddedEditedAndDeleted()
+        public void MeshDefinitionArcsAndLocalAreasAreSelectedAddedEditedAndDeleted()
         {
             _host.FreshFlooding();
             _host.SetDomainType(4);
@@ -156,7 +156,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J67GeneratingTheDomainDrawsTheGridOrTheMeshOfTheFloodingGenerator()
+        public void GeneratingTheDomainDrawsTheGridOrTheMeshOfTheFloodingGenerator()
         {
             _host.FreshFlooding();
             _host.Click("Generate domain");
@@ -173,7 +173,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J68SelectingADomainNodePublishesTheMeshNode()
+        public void SelectingADomainNodePublishesTheMeshNode()
         {
             _host.FreshFlooding();
             _host.SetDomainType(4);
@@ -215,7 +215,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J69GridBoundariesAreAddedSelectedEditedAndDeleted()
+        public void GridBoundariesAreAddedSelectedEditedAndDeleted()
         {
             _host.FreshFlooding();
             _host.Click("Generate domain");
@@ -262,7 +262,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J70TheMapFollowsChangesMadeInTheFloodingData()
+        public void TheMapFollowsChangesMadeInTheFloodingData()
         {
             _host.FreshFlooding();
             var flooding = _host.Shell.Flooding;
@@ -392,7 +392,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J69QHRelationAndClosedBoundariesAreAdded()
+        public void QHRelationAndClosedBoundariesAreAdded()
         {
             _host.FreshFlooding();
             _host.Choose("Q/H relation");
@@ -423,7 +423,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J69PolygonBoundariesAreRedrawnAfterTheDatabaseIsReopened()
+        public void PolygonBoundariesAreRedrawnAfterTheDatabaseIsReopened()
         {
             _host.FreshFlooding();
             _host.Choose("Distributed source");
@@ -452,7 +452,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J70BoundariesAndLocalAreasAddedOrRemovedInTheFloodingDataAreDrawnOrRemoved()
+        public void BoundariesAndLocalAreasAddedOrRemovedInTheFloodingDataAreDrawnOrRemoved()
         {
             _host.FreshFlooding();
             var flooding = _host.Shell.Flooding;

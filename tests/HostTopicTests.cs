@@ -29,13 +29,13 @@ using Boundary2DType = LANNOLOR.Flooding.Interface.DataModule.Boundary2DType;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Showing the map and the events the host sends it (issue 10, jobs J1-J12).</summary>
+    /// <summary>Showing the map and the events the host sends it.</summary>
     [Collection("Host")]
-    public class Issue10Tests
+    public class HostTopicTests
     {
         private readonly HostFixture _host;
 
-        public Issue10Tests(HostFixture host)
+        public HostTopicTests(HostFixture host)
         {
             _host = host;
         }

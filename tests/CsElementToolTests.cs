@@ -15,13 +15,13 @@ using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Issue 13, jobs J39-J46: changing, moving, deleting, flipping, merging and connecting CS elements; snapping.</summary>
+    /// <summary>Changing, moving, deleting, flipping, merging and connecting CS elements; snapping.</summary>
     [Collection("Host")]
-    public class Issue13bTests
+    public class CsElementToolTests
     {
         private readonly HostFixture _host;
 
-        public Issue13bTests(HostFixture host)
+        public CsElementToolTests(HostFixture host)
         {
             _host = host;
         }

@@ -16,11 +16,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
 {
     /// <summary>Navigation and lookup: the Navigate group, the view toolbar and the quick lookup bar.</summary>
     [Collection("Host")]
-    public class Issue11Tests
+    public class NavigationTests
     {
         private readonly HostFixture _host;
 
-        public Issue11Tests(HostFixture host)
+        public NavigationTests(HostFixture host)
         {
             _host = host;
         }
@@ -61,7 +61,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J13_PanIsTheDefaultToolAndADragMovesTheMap()
+        public void PanIsTheDefaultToolAndADragMovesTheMap()
         {
             _host.Reopen();
             Assert.True(Checked("Pan Map"));
@@ -78,7 +78,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J13_ShiftDragPansInAnotherTool()
+        public void ShiftDragPansInAnotherTool()
         {
             _host.Reopen();
             _host.Click("Zoom In");
@@ -95,7 +95,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J14_ZoomInDragsARubberBandAndZoomsToIt()
+        public void ZoomInDragsARubberBandAndZoomsToIt()
         {
             _host.Reopen();
             _host.Click("Zoom In");
@@ -107,7 +107,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J15_J16_ZoomOutThenPreviousAndNextView()
+        public void ZoomOutThenPreviousAndNextView()
         {
             _host.Reopen();
             var first = Extent();
@@ -124,18 +124,16 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J15_PreviousViewsAreViewsTheMapHasShown()
+        public void PreviousViewsAreViewsTheMapHasShown()
         {
             string Box(RectangleShape e) => e == null ? null : string.Join(" ", e.UpperLeftPoint.X, e.UpperLeftPoint.Y, e.LowerRightPoint.X, e.LowerRightPoint.Y);
             _host.Reopen();
-            // Back through the whole history, to the first view the map showed.
+            // Back through the whole history, to the first view the map showed; a step back can
+            // land on the view already shown, so the steps go on past it.
             _host.Ui(() =>
             {
-                for (RectangleShape e = null; Box(e) != Box(_host.Map.CurrentExtent);)
-                {
-                    e = _host.Map.CurrentExtent;
+                for (var i = 0; i < 10000; i++)
                     _host.Map.ZoomToPreviousExtent();
-                }
             });
             var first = Extent();
             Assert.True(first.Width > 10 && first.GetCenterPoint().X > 400000, Box(first));
@@ -145,7 +143,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J17_FullExtentShowsTheWholeNetwork()
+        public void FullExtentShowsTheWholeNetwork()
         {
             _host.Reopen();
             _host.Click("Zoom In");
@@ -160,7 +158,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             }
         }
         [Fact]
-        public void J18_ZoomAndPanToTheSelection()
+        public void ZoomAndPanToTheSelection()
         {
             _host.Reopen();
             Assert.False(Enabled("Zoom to Selection"));
@@ -179,7 +177,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J19_GotoOpensTheRecordEditorOfTheClickedFeature()
+        public void GotoOpensTheRecordEditorOfTheClickedFeature()
         {
             _host.Reopen();
             _host.Events.Clear();
@@ -193,7 +191,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J20_IdentifyAddsTheClickedFeatureToTheDataViews()
+        public void IdentifyAddsTheClickedFeatureToTheDataViews()
         {
             _host.Reopen();
             _host.Events.Clear();
@@ -226,7 +224,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private object LookupValue() => _host.Ui(() => ((PopupContainerEdit)Editor("Lookup")).EditValue);
 
         [Fact]
-        public void J20_QuickLookupZoomsToTheFeatureFoundInTheSearchLayer()
+        public void QuickLookupZoomsToTheFeatureFoundInTheSearchLayer()
         {
             _host.Reopen();
             var before = Extent();

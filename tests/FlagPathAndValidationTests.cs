@@ -16,13 +16,13 @@ using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Flag path (shortest path) and validation (J52-J55).</summary>
+    /// <summary>Flag path (shortest path) and validation.</summary>
     [Collection("Host")]
-    public class Issue15Tests : IDisposable
+    public class FlagPathAndValidationTests : IDisposable
     {
         private readonly HostFixture _host;
 
-        public Issue15Tests(HostFixture host)
+        public FlagPathAndValidationTests(HostFixture host)
         {
             _host = host;
             _host.Reopen();
@@ -65,7 +65,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J52_FlagsSetReorderedAndRemovedGiveTheShortestPathOnDoubleClick()
+        public void FlagsSetReorderedAndRemovedGiveTheShortestPathOnDoubleClick()
         {
             _host.Click("Set flag");
             _host.MouseClick(500100, 6200400);
@@ -96,7 +96,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J52_FlagsWrittenToAPathFileLoadBack()
+        public void FlagsWrittenToAPathFileLoadBack()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".path");
             _host.Click("Set flag");
@@ -116,7 +116,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J52_TheMapViewAccessorDrivesTheFlagPath()
+        public void TheMapViewAccessorDrivesTheFlagPath()
         {
             var accessor = _host.Ui(() => _host.Shell.RootWorkItem.Services.Get<IMapViewAccessor>());
             var created = new List<string>();
@@ -178,7 +178,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Theory]
         [InlineData(MUModelOption.CSharp, "msm_Link", "Link_4")]
         [InlineData(MUModelOption.WaterDistribution, "mw_Pipe", "Pipe_8")]
-        public void J53_RunDatabaseValidationFindsTheInvalidRows(MUModelOption model, string table, string muid)
+        public void RunDatabaseValidationFindsTheInvalidRows(MUModelOption model, string table, string muid)
         {
             _host.Reopen(model);
             RunValidation();
@@ -190,25 +190,25 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J54_ValidationMarkersShowAndHideWithTheRepairTool()
+        public void ValidationMarkersShowAndHideWithTheRepairTool()
         {
             _host.Ui(() => _host.Shell.RootWorkItem.EventTopics["topic://SimulationModule/ShowEngineValidation"].Fire(this,
                 new EventArgs<List<IValidationItem>>(new List<IValidationItem>()), null, PublicationScope.Global));
             RunValidation();
             ShowValidation(true);
             Assert.Empty(Markers());
-            Assert.False(Issue14Tests.Item(_host, "Repair").Enabled);
+            Assert.False(WdEditingTests.Item(_host, "Repair").Enabled);
             BreakLink("msm_Link", "Link_4");
             RunValidation();
             Assert.Equal(new[] { "500250 6200225" }, Markers());
-            Assert.True(Issue14Tests.Item(_host, "Repair").Enabled);
+            Assert.True(WdEditingTests.Item(_host, "Repair").Enabled);
             ShowValidation(false);
             Assert.Empty(Markers());
-            Assert.False(Issue14Tests.Item(_host, "Repair").Enabled);
+            Assert.False(WdEditingTests.Item(_host, "Repair").Enabled);
         }
 
         [Fact]
-        public void J55_RepairShowsTheInvalidItemUnderTheMouseAndOpensItsEditor()
+        public void RepairShowsTheInvalidItemUnderTheMouseAndOpensItsEditor()
         {
             BreakLink("msm_Link", "Link_4");
             RunValidation();

@@ -17,13 +17,13 @@ using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Selection (issue 12, jobs J21-J30).</summary>
+    /// <summary>Selection.</summary>
     [Collection("Host")]
-    public class Issue12Tests
+    public class SelectionTests
     {
         private readonly HostFixture _host;
 
-        public Issue12Tests(HostFixture host)
+        public SelectionTests(HostFixture host)
         {
             _host = host;
         }
@@ -82,7 +82,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J21_ClickSelectsInEachMethod()
+        public void ClickSelectsInEachMethod()
         {
             _host.Reopen();
             _host.Click("Select by click");
@@ -106,7 +106,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J21_RectangleAndPolygonSelect()
+        public void RectangleAndPolygonSelect()
         {
             _host.Reopen();
             _host.Click("Select by Rectangle");
@@ -143,7 +143,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J22_ClearSelectionEmptiesEveryTable()
+        public void ClearSelectionEmptiesEveryTable()
         {
             _host.Reopen();
             _host.Click("Select by Rectangle");
@@ -159,7 +159,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J23_InvertSelection()
+        public void InvertSelection()
         {
             _host.Reopen();
             _host.Click("Select by click");
@@ -175,7 +175,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J24_SelectAllSelectsEveryMapTable()
+        public void SelectAllSelectsEveryMapTable()
         {
             _host.Reopen();
             _host.Click("Select All");
@@ -187,7 +187,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J25_SelectByAttributeAppliesTheQueryInEachMethod()
+        public void SelectByAttributeAppliesTheQueryInEachMethod()
         {
             _host.Reopen();
             _host.Click("Select by Attributes");
@@ -268,7 +268,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J26_SelectableLayersAndTheirMenus()
+        public void SelectableLayersAndTheirMenus()
         {
             _host.Reopen();
             _host.Click("Show Map Layers");
@@ -314,7 +314,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J27_ExpandSelectionFromSelectedNodesAndLinks()
+        public void ExpandSelectionFromSelectedNodesAndLinks()
         {
             _host.Reopen();
             _host.Click("Select by click");
@@ -337,7 +337,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J28_TopologicalSelection()
+        public void TopologicalSelection()
         {
             _host.Reopen();
             // Without its curb inlet, Node_1 hangs on Link_1 alone.
@@ -371,7 +371,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J29_SelectionColourRecoloursTheSelectionStyles()
+        public void SelectionColourRecoloursTheSelectionStyles()
         {
             _host.Reopen();
             var before = _host.Ui(() => MapToolSelectorBase.MapSelectionColour);
@@ -396,7 +396,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J30_SelectionToolsFollowTheSelection()
+        public void SelectionToolsFollowTheSelection()
         {
             _host.Reopen();
             var items = new[] { "Clear selection", "Zoom to Selection", "Pan to Selection", "Delete selection" };

@@ -11,13 +11,13 @@ using Xunit;
 
 namespace LANNOLOR.Welrilio.MapView.Tests
 {
-    /// <summary>Editing the water-distribution network (J47-J51), in the WD model.</summary>
+    /// <summary>Editing the water-distribution network, in the WD model.</summary>
     [Collection("Host")]
-    public class Issue14Tests : IDisposable
+    public class WdEditingTests : IDisposable
     {
         private readonly HostFixture _host;
 
-        public Issue14Tests(HostFixture host)
+        public WdEditingTests(HostFixture host)
         {
             _host = host;
             _host.Reopen(MUModelOption.WaterDistribution);
@@ -73,7 +73,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         private bool OnMap(string table, string muid) => _host.Ui(() => ActiveModel.GetDbTargetLayer(table).GetFeature(muid) != null);
 
         [Fact]
-        public void J47_DrawingAJunctionOnAPipeSplitsItAndNewPipesGetJunctionsAtTheirEnds()
+        public void DrawingAJunctionOnAPipeSplitsItAndNewPipesGetJunctionsAtTheirEnds()
         {
             EditLayer("WdJunctionsLayer");
             _host.Click("Drawing");
@@ -117,7 +117,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J47_DrawingPlacesDemandAllocationsStationsAndPumpStations()
+        public void DrawingPlacesDemandAllocationsStationsAndPumpStations()
         {
             EditLayer("WdDemAllocsLayer");
             _host.Click("Drawing");
@@ -150,7 +150,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J48_EditMovesAJunctionWithItsPipesAndReshapesAndReconnectsPipes()
+        public void EditMovesAJunctionWithItsPipesAndReshapesAndReconnectsPipes()
         {
             EditLayer("WdJunctionsLayer");
             _host.Click("Edit");
@@ -195,7 +195,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J49_SplitCutsPipesAtTheClickAndAPumpStationAlongTheLine()
+        public void SplitCutsPipesAtTheClickAndAPumpStationAlongTheLine()
         {
             EditLayer("WdPipesLayer");
             _host.Click("Split");
@@ -218,7 +218,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J50_MoveSelectionMovesEverySelectedWdRowByTheDrag()
+        public void MoveSelectionMovesEverySelectedWdRowByTheDrag()
         {
             Assert.False(Item(_host, "Move selection").Enabled);
             _host.Click("Select by Rectangle");
@@ -234,7 +234,7 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
-        public void J51_ConnectDemandAllocationToAJunctionAndToAPipe()
+        public void ConnectDemandAllocationToAJunctionAndToAPipe()
         {
             EditLayer("WdDemAllocsLayer");
             _host.Click("Connect demand allocation");

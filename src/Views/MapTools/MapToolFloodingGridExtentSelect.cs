@@ -23,9 +23,9 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
 		protected override bool IsEnable()
 		{
-			// Available only for domain types below 4; the mesh definition delete tool covers type
-			// 4.
-			return MapToolBase.floodingService.FloodingDataContainer.Domain2DType < 4 && base.IsEnable();
+			// Available only for the grid domain types; the mesh definition delete tool covers the
+			// unstructured mesh.
+			return MapToolBase.floodingService.FloodingDataContainer.Domain2DType < Infrastructure.Interface.Enum.Domain2DType.UnstructuredMesh && base.IsEnable();
 		}
 
 		protected override object[] GetSelectedDataObject()

@@ -33,8 +33,8 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
 
 		protected override bool IsEnable()
 		{
-			// Available only for domain type 4, the complement of the grid extent tool.
-			return MapToolBase.floodingService.FloodingDataContainer.Domain2DType == 4 && base.IsEnable();
+			// Available only for the unstructured mesh, the complement of the grid extent tool.
+			return MapToolBase.floodingService.FloodingDataContainer.Domain2DType == Infrastructure.Interface.Enum.Domain2DType.UnstructuredMesh && base.IsEnable();
 		}
 
 		protected override void SetToolCursor(bool bSet)

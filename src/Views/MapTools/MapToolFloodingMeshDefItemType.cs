@@ -96,8 +96,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                             // The handler is detached while the bar item's index is set, so the
                             // change does not come back here and retarget a second time.
                             item.EditValueChanged -= OnMeshDefItemType_Changed;
-                            var repoItem = (DevExpress.XtraEditors.Repository.RepositoryItemComboBox)item.Edit;
-                            item.EditValue = comBoBox.SelectedIndex >= 0 ? repoItem.Items[comBoBox.SelectedIndex] : null;
+                            item.EditValue = comBoBox.SelectedIndex >= 0 ? ((DevExpress.XtraEditors.Repository.RepositoryItemComboBox)item.Edit).Items[comBoBox.SelectedIndex] : null;
                             item.EditValueChanged += OnMeshDefItemType_Changed;
                         }
                     }

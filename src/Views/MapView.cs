@@ -526,18 +526,15 @@ namespace LANNOLOR.Welrilio.MapView.Views
                                                               stopWatch.Elapsed.TotalMilliseconds),
                                                               TraceEventType.Verbose);
 
-                                           // The restore can stop early without a cancelled task
-                                           // state. In that case only the cancel event is
-                                           // released, so a caller waiting on it in ClearViewData
-                                           // or RestoreViewData can go on, and the map is not set
-                                           // up.
+                                           // The cancel event is released first, so a caller
+                                           // waiting on it in ClearViewData or RestoreViewData can
+                                           // go on. The restore can stop early without a cancelled
+                                           // task state; then the map is not set up.
+                                           _eventCancel.Set();
                                            if (MapUtility.ActiveModel.TaskCaneled)
                                            {
-                                               _eventCancel.Set();
                                                return;
                                            }
-
-                                           _eventCancel.Set();
 
                                            this.BeginInvoke(new Action(() =>
                                                                  {

@@ -373,6 +373,19 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         }
 
         [Fact]
+        public void ShiftWhileMovingANodeKeepsTheMove()
+        {
+            ChooseLayer("Nodes");
+            _host.Click("Edit");
+            _host.MouseClick(500200, 6200250);
+            _host.MouseDrag(500200, 6200250, 500180, 6200230);
+            Key("OnKeyDown", Keys.ShiftKey);
+            Key("OnKeyUp", Keys.ShiftKey);
+            _host.MouseClick(500480, 6200530, MouseButtons.Right);
+            Assert.Equal(new[] { 500180.0, 6200230 }, Xy("msm_Node", "Node_7").Single(), new RoundedComparer());
+        }
+
+        [Fact]
         public void MovingALinkVertexReshapesTheLink()
         {
             EditShape("Links", 500230, 6200377.5, 500260, 6200375, 500260, 6200400);

@@ -145,6 +145,17 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             _host.Ui(() => accessor.EndFlagsTool());
             Assert.False(FlagTool.IsActived);
             Assert.Empty(Drawn("FlagLayer"));
+            // A flagged node renamed in the database is known as flagged under its new id.
+            _host.Ui(() =>
+            {
+                accessor.StartFlagsTool(null);
+                accessor.AddFlag("Node_1");
+                _host.Shell.DataTables["msm_Node"].SetValueByCommand("Node_1", "MUID", "Node_1a");
+                accessor.FlagPathRenameNode("Node_1a", "Node_1");
+                accessor.AddFlag("Node_1a");
+            });
+            Assert.Equal(new[] { "Node_1a" }, _host.Ui(() => accessor.GetFlagsMuid()));
+            _host.Ui(() => accessor.EndFlagsTool());
         }
 
         /// <summary>Makes the link invalid (an end names no node), as another editor would.</summary>

@@ -184,7 +184,25 @@ namespace LANNOLOR.Welrilio.MapView.Views.FeatureLayers
                 }
                 if (node._compactCount < pagedLayers._pageSize)
                 {
+                    // The children's pages are merged into one page of this node, so their
+                    // features still answer extent queries.
+                    PagedOverlaysQuadTreeNode[] children = node._children;
                     node._children = null;
+                    List<Overlay> overlays = new List<Overlay>();
+                    HashSet<string> mergedIds = new HashSet<string>();
+                    foreach (PagedOverlaysQuadTreeNode child in children.Where(c => c._layerOverlay != null))
+                    {
+                        if (pagedLayers.MapHook != null)
+                            pagedLayers.MapHook.Overlays.Remove(child._layerOverlay);
+                        AmlInMemoryFeatureLayer childLayer = (AmlInMemoryFeatureLayer)child._layerOverlay.Layers.First();
+                        pagedLayers.RemovePagedOvelay(childLayer);
+                        foreach (Feature fea in childLayer.InternalFeatures)
+                        {
+                            pagedLayers.RemoveIdLayer(fea.Id, childLayer);
+                            if (mergedIds.Add(fea.Id))
+                                node.AddToIntersectionOverlay(fea, overlays);
+                        }
+                    }
                     if (!string.IsNullOrEmpty(_treeNodeName))
                         pagedLayers.Presenter.LogService.AddToView(
                             string.Format("Map Quadtree node '{0}' compacted for {1}",

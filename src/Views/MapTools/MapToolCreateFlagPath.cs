@@ -237,9 +237,13 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         /// </summary>
         internal void UpdateMapPath(string newId, string oldId)
         {
-            foreach (var feature in _flagLayer.InternalFeatures.Where(n => n.Id == oldId))
+            // A flag is keyed by its id, so it is put back at its place under the new key.
+            foreach (var feature in _flagLayer.InternalFeatures.Where(n => n.Id == oldId).ToList())
             {
+                int index = _flagLayer.InternalFeatures.IndexOf(feature);
+                _flagLayer.InternalFeatures.RemoveAt(index);
                 feature.Id = newId;
+                _flagLayer.InternalFeatures.Insert(index, newId, feature);
             }
 
             foreach (var feature in _pathLayer.InternalFeatures.Where(n => n.Id == oldId))

@@ -19,12 +19,6 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             {
                 CommitEditing();
             }
-            else if (e.KeyCode == Keys.ShiftKey)
-            {
-                // Pressing Shift drops the edit in progress, since the base class also stops
-                // snapping while Shift is held.
-                CancelEditing();
-            }
 
             base.MapHook_KeyDown(sender, e);
         }

@@ -164,6 +164,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
                 SnapToLayerEditInteractiveOverlay snappingOverlay = (SnapToLayerEditInteractiveOverlay)MapCtrl.EditOverlay;
                 snappingOverlay.ClearSnappingData();
 
+                MapCtrl.MouseMove -= MapHook_MouseMove;
                 MapCtrl.MouseMove += MapHook_MouseMove;
                 MapCtrl.Cursor = System.Windows.Forms.Cursors.Default;
                 _cursor = System.Windows.Forms.Cursors.UpArrow;

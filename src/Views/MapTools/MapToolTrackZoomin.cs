@@ -33,7 +33,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
             MapCtrl.ExtentOverlay.PanMode = MapPanMode.TrackRubber;
             // These drag settings hold only while the tool is active; OnDisabled puts back
             // click-or-track with no drag key.
-            MapCtrl.ExtentOverlay.LeftClickDragMode = MapLeftClickDragMode.Pan;
+            MapCtrl.ExtentOverlay.LeftClickDragMode = MapLeftClickDragMode.Track;
             MapCtrl.ExtentOverlay.LeftClickDragKey = Keys.LButton;
             return true;
         }
@@ -45,7 +45,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools
         {
             // Restores the default extent behaviour so later tools do not zoom on drag.
             MapCtrl.ExtentOverlay.PanMode = MapPanMode.ClickOrTrack;
-            MapCtrl.ExtentOverlay.LeftClickDragMode = MapLeftClickDragMode.Track;
+            MapCtrl.ExtentOverlay.LeftClickDragMode = MapLeftClickDragMode.Pan;
             MapCtrl.ExtentOverlay.LeftClickDragKey = Keys.None;
             base.OnDisabled();
         }

@@ -123,6 +123,7 @@ namespace LANNOLOR.Welrilio.MapView.Views.MapTools.WDTools
                 editOl.ClearSnappingData();
 
                 // Restores the hover handler that the selecting click detached.
+                MapCtrl.MouseMove -= MapHook_MouseMove;
                 MapCtrl.MouseMove += MapHook_MouseMove;
                 MapCtrl.Cursor = Cursors.Default;
                 _cursor = Cursors.UpArrow;

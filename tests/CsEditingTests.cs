@@ -349,13 +349,14 @@ namespace LANNOLOR.Welrilio.MapView.Tests
             Assert.Equal(2, Xy("msm_Link", NewMuid("msm_Link", links)).Length);
         }
 
-        /// <summary>Picks the feature with the Edit tool, drags a point of it and commits with a right click.</summary>
-        private void EditShape(string layer, double pickX, double pickY, double fromX, double fromY, double toX, double toY)
+        /// <summary>Picks the feature with the Edit tool, drags a point of it, does what is given before the commit, and commits with a right click.</summary>
+        private void EditShape(string layer, double pickX, double pickY, double fromX, double fromY, double toX, double toY, Action beforeCommit = null)
         {
             ChooseLayer(layer);
             _host.Click("Edit");
             _host.MouseClick(pickX, pickY);
             _host.MouseDrag(fromX, fromY, toX, toY);
+            beforeCommit?.Invoke();
             _host.MouseClick(toX + 300, toY + 300, MouseButtons.Right);
         }
 
@@ -375,13 +376,11 @@ namespace LANNOLOR.Welrilio.MapView.Tests
         [Fact]
         public void ShiftWhileMovingANodeKeepsTheMove()
         {
-            ChooseLayer("Nodes");
-            _host.Click("Edit");
-            _host.MouseClick(500200, 6200250);
-            _host.MouseDrag(500200, 6200250, 500180, 6200230);
-            Key("OnKeyDown", Keys.ShiftKey);
-            Key("OnKeyUp", Keys.ShiftKey);
-            _host.MouseClick(500480, 6200530, MouseButtons.Right);
+            EditShape("Nodes", 500200, 6200250, 500200, 6200250, 500180, 6200230, () =>
+            {
+                Key("OnKeyDown", Keys.ShiftKey);
+                Key("OnKeyUp", Keys.ShiftKey);
+            });
             Assert.Equal(new[] { 500180.0, 6200230 }, Xy("msm_Node", "Node_7").Single(), new RoundedComparer());
         }
 
